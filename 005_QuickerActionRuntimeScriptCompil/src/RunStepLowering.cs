@@ -1,0 +1,76 @@
+using System;
+using System.Linq;
+using Quicker.ActionRuntime.Abstractions.Models;
+
+namespace Quicker.ActionRuntime.ScriptCompiler;
+
+/// <summary>
+/// 阶段 3-1：将 <c>ActionStep</c> 下沉成
+/// <c>ctx.runStep(key, inputs, outputs)</c> 调用。
+/// <para>
+/// 写法约定：
+/// 第一个参数为 jsOps key 字符串字面量；第二个参数为输入对象字面量，
+/// 每个键值沿用 <see cref="StepLoweringRegistry.EmitParamStatic"/> 的参数语义；
+/// 第三个参数为输出映射对象字面量（没有输出参数时省略）。
+/// </para>
+/// </summary>
+internal static class RunStepLowering
+{
+    internal static void Emit(ActionStep step, CompileContext context)
+    {
+        var key = step.StepRunnerKey.Replace("\\", "\\\\", StringComparison.Ordinal).Replace("'", "\\'", StringComparison.Ordinal);
+        var inputs = BuildInputsObject(step);
+        var outputs = BuildOutputsObject(step);
+
+        if (string.IsNullOrEmpty(outputs))
+        {
+            context.Emit($"ctx.runStep('{key}', {inputs});");
+        }
+        else
+        {
+            context.Emit($"ctx.runStep('{key}', {inputs}, {outputs});");
+        }
+    }
+
+    private static string BuildInputsObject(ActionStep step)
+    {
+        if (step.InputParams.Count == 0)
+        {
+            return "{}";
+        }
+
+        var pairs = step.InputParams
+            .OrderBy(pair => pair.Key, StringComparer.OrdinalIgnoreCase)
+            .Select(pair =>
+                $"{ToJsIdentifier(pair.Key)}: {StepLoweringRegistry.EmitParamStatic(pair.Value)}");
+
+        return "{ " + string.Join(", ", pairs) + " }";
+    }
+
+    private static string BuildOutputsObject(ActionStep step)
+    {
+        if (step.OutputParams.Count == 0)
+        {
+            return string.Empty;
+        }
+
+        var pairs = step.OutputParams
+            .OrderBy(pair => pair.Key, StringComparer.OrdinalIgnoreCase)
+            .Select(pair =>
+            {
+                var escapedValue = pair.Value.Replace("\\", "\\\\").Replace("'", "\\'");
+                return $"{ToJsIdentifier(pair.Key)}: '{escapedValue}'";
+            });
+
+        return "{ " + string.Join(", ", pairs) + " }";
+    }
+
+    /// <summary>把原始名转成合法 JS 标识符（仅替换非字母/数字/下划线的字符为下划线）。</summary>
+    private static string ToJsIdentifier(string name)
+    {
+        var safe = new string(name
+            .Select(ch => char.IsLetterOrDigit(ch) || ch == '_' ? ch : '_')
+            .ToArray());
+        return string.IsNullOrWhiteSpace(safe) ? "var_" + Guid.NewGuid().ToString("N")[..6] : safe;
+    }
+}

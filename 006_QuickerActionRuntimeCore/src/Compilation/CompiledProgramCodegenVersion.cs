@@ -1,0 +1,6 @@
+namespace Quicker.ActionRuntime.Core.Compilation;
+
+public static class CompiledProgramCodegenVersion
+{
+    public const int Current = 1;
+}

@@ -1,0 +1,12 @@
+using Quicker.ActionRuntime.Abstractions.Models;
+using Quicker.ActionRuntime.Abstractions.Operations.Variables;
+using Quicker.ActionRuntime.Core.Operations;
+
+namespace Quicker.ActionRuntime.Core.Compilation;
+
+internal enum StepEmitContext
+{
+    Linear,
+    LoopBody,
+    GroupBody,
+}

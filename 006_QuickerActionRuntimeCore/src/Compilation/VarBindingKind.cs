@@ -1,0 +1,15 @@
+using Quicker.ActionRuntime.Abstractions.Models;
+using Quicker.ActionRuntime.Abstractions.Operations.Variables;
+using Quicker.ActionRuntime.Core.Operations;
+
+namespace Quicker.ActionRuntime.Core.Compilation;
+
+internal enum VarBindingKind
+{
+    Text,
+    Integer,
+    Number,
+    Boolean,
+    List,
+    Object,
+}

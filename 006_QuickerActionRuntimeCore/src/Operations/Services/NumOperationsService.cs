@@ -1,0 +1,37 @@
+/*
+ * Stateless adapter that exposes NumOperations through INumOperations for computing, evaluating,
+ * formatting and rounding, each forwarding its request unchanged.
+ */
+namespace Quicker.ActionRuntime.Core.Operations.Services;
+
+public sealed class NumOperationsService :
+    Quicker.ActionRuntime.Abstractions.Operations.Core.INumOperations
+{
+    public object Compute(
+        Quicker.ActionRuntime.Abstractions.Operations.Core.NumComputeRequest request)
+    {
+        return NumOperations.Compute(request);
+    }
+
+    public object Eval(
+        Quicker.ActionRuntime.Abstractions.Operations.Core.NumEvalRequest request)
+    {
+        return NumOperations.Eval(request);
+    }
+
+    public string FormatNumber(
+        Quicker.ActionRuntime.Abstractions.Operations.Core.NumFormatRequest request)
+    {
+        return NumOperations.FormatNumber(request);
+    }
+
+    /// <summary>
+    /// Returns long, so the rounded value comes back as an integer type, while Compute and Eval
+    /// return object.
+    /// </summary>
+    public long RoundNumber(
+        Quicker.ActionRuntime.Abstractions.Operations.Core.NumRoundRequest request)
+    {
+        return NumOperations.RoundNumber(request);
+    }
+}

@@ -1,0 +1,40 @@
+using Quicker.ActionRuntime.Abstractions;
+using Quicker.ActionRuntime.Abstractions.Models;
+
+namespace Quicker.ActionRuntime.Core;
+
+public abstract class RuntimeAttributeStepModule<TParams> : IStepModule
+    where TParams : RuntimeStepParams
+{
+    public abstract string StepRunnerKey { get; }
+
+    public StepResult Execute(ActionStep step, IRuntimeContext context)
+    {
+        var p = RuntimeStepParamsFactory.Create<TParams>(step, context);
+
+        StepResult r;
+        try
+        {
+            r = ExecuteInternal(p);
+        }
+        catch (Exception ex)
+        {
+            context.Logger.Error(ex.Message);
+            r = StepResult.Failed(ex.Message, ActionStopFlag.ManualStop);
+        }
+
+        p.ApplyStandardOutputs(r);
+
+        if (!r.IsSuccess && p.StopIfFail)
+        {
+            var fr = r.FailReason == ActionRuntime.Abstractions.Models.ActionStopFlag.None
+                ? ActionRuntime.Abstractions.Models.ActionStopFlag.ManualStop
+                : r.FailReason;
+            context.Stop(fr, r.Message ?? "步骤失败");
+        }
+
+        return r;
+    }
+
+    protected abstract StepResult ExecuteInternal(TParams p);
+}

@@ -1,0 +1,22 @@
+namespace Quicker.ActionRuntime.Abstractions.Operations.Core;
+
+/// <summary>
+/// JSON 重复提取请求选项。
+/// </summary>
+public sealed class JsonExtractRequest
+{
+    /// <summary>
+    /// JSON 字符串或 JsonNode。留空时调用方应改用共享上下文的 <c>jsonCtx</c>。
+    /// </summary>
+    public object Data { get; init; }
+
+    /// <summary>
+    /// JSON 路径表达式。
+    /// </summary>
+    public required string Path { get; init; }
+
+    /// <summary>
+    /// 是否将 DateTime 类型的值转为字符串返回。
+    /// </summary>
+    public bool DateAsString { get; init; }
+}

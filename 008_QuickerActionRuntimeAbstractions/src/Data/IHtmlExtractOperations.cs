@@ -1,0 +1,6 @@
+namespace Quicker.ActionRuntime.Abstractions.Operations.Data;
+
+public interface IHtmlExtractOperations
+{
+    HtmlExtractResult Execute(HtmlExtractRequest request);
+}

@@ -1,0 +1,6 @@
+namespace Quicker.ActionRuntime.Abstractions.Operations.Network;
+
+public interface IAiOperations
+{
+    AiInvokeResult Execute(AiInvokeRequest request);
+}

@@ -1,0 +1,7 @@
+namespace Quicker.ActionRuntime.Abstractions.Scripting;
+
+public enum ScriptEntryMode
+{
+    MainFunction,
+    QuickerExec
+}
