@@ -48,6 +48,8 @@ internal sealed class CompiledExecutionEngine
             // block pops the operations scope.
             using var context = RuntimeContext.Create(package);
             context.BindModuleRegistry(registry);
+            // Child lists run by modules (and interpreted sub-programs) go through the cached engine.
+            context.BindRunner(new ExecutionEngine(registry, Compilation.CompiledProgramCacheHost.Shared).RunChildSteps);
 
             try
             {

@@ -124,7 +124,18 @@ internal void RunChildSteps(RuntimeContext context, IList<ActionStep> steps)
             return false;
         }
 
-        var compilation = _compileCache.GetOrCompile(steps, context.CurrentProgram.Variables);
+        ProgramCompilationResult compilation;
+        try
+        {
+            compilation = _compileCache.GetOrCompile(steps, context.CurrentProgram.Variables);
+        }
+        catch (Exception ex)
+        {
+            // Anything that breaks compiling or loading leaves the list to the interpreter.
+            context.Logger.Warning(ex.Message);
+            return false;
+        }
+
         if (!compilation.IsSuccess || compilation.Runner == null)
         {
             return false;

@@ -7,6 +7,7 @@ using System.Runtime.CompilerServices;
 using Quicker.ActionRuntime.Abstractions;
 using Quicker.ActionRuntime.Abstractions.Models;
 using Quicker.ActionRuntime.Abstractions.Operations.Flow;
+using Quicker.ActionRuntime.Abstractions.Operations.Expr;
 using Quicker.ActionRuntime.Core.Modules.Flow;
 using Quicker.ActionRuntime.Core.Routing;
 using static Quicker.ActionRuntime.Core.Compilation.CompiledSubProgramSupport;

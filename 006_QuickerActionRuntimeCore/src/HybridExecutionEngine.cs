@@ -30,8 +30,19 @@ internal sealed class HybridExecutionEngine
             return WithMode(fail, RuntimeExecutionMode.AstInterpretive);
         }
 
-        var compilation = _cache.GetOrCompile(steps, package.Program?.Variables);
-        if (compilation.IsSuccess && compilation.Runner != null)
+        ProgramCompilationResult compilation;
+        try
+        {
+            compilation = _cache.GetOrCompile(steps, package.Program?.Variables);
+        }
+        catch (Exception)
+        {
+            // Anything that breaks compiling or loading leaves the program to the interpreter.
+            compilation = new ProgramCompilationResult { IsSuccess = false };
+        }
+
+        // Only a program compiled as a whole (no step left to the interpreter) takes the compiled path.
+        if (compilation.IsSuccess && compilation.Runner != null && compilation.UnsupportedStepKeys.Count == 0)
         {
             var compiledResult = _compiled.Execute(package, compilation.Runner, _registry);
             return WithMode(compiledResult, RuntimeExecutionMode.DynamicCompiled);

@@ -17,7 +17,7 @@ public abstract class RuntimeAttributeStepModule<TParams> : IStepModule
         {
             r = ExecuteInternal(p);
         }
-        catch (Exception ex)
+        catch (Exception ex) when (ex is not ActionStopException)
         {
             context.Logger.Error(ex.Message);
             r = StepResult.Failed(ex.Message, ActionStopFlag.ManualStop);
@@ -27,8 +27,8 @@ public abstract class RuntimeAttributeStepModule<TParams> : IStepModule
 
         if (!r.IsSuccess && p.StopIfFail)
         {
-            var fr = r.FailReason == ActionRuntime.Abstractions.Models.ActionStopFlag.None
-                ? ActionRuntime.Abstractions.Models.ActionStopFlag.ManualStop
+            var fr = r.FailReason == ActionStopFlag.None
+                ? ActionStopFlag.ManualStop
                 : r.FailReason;
             context.Stop(fr, r.Message ?? "步骤失败");
         }

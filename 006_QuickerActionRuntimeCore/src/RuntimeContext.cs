@@ -16,7 +16,6 @@ using Quicker.ActionRuntime.Abstractions.Operations.Network;
 using Quicker.ActionRuntime.Abstractions.Operations.Flow;
 using Quicker.ActionRuntime.Abstractions.Operations.Expr;
 using Quicker.ActionRuntime.Abstractions.Operations.Info;
-using Quicker.ActionRuntime.Abstractions.Operations.Interact;
 using Quicker.ActionRuntime.Abstractions.Operations.Text;
 using Quicker.ActionRuntime.Abstractions.Operations.Ui;
 using Quicker.ActionRuntime.Core.Routing;
@@ -103,6 +102,7 @@ internal sealed class RuntimeContext : IRuntimeContext, IDisposable
         _file = parent._file;
         _http = parent._http;
         _runChildSteps = parent._runChildSteps;
+        _moduleRegistry = parent._moduleRegistry;
         _programStack = parent._programStack;
         _programStack.Push(program);
 
@@ -372,6 +372,12 @@ internal sealed class RuntimeContext : IRuntimeContext, IDisposable
 
     internal bool TryGetStoredVariable(string key, out object? value)
     {
+        // While a compiled program runs, its declared variables live in the typed fields.
+        if (_compiledVars is Compilation.CompiledProgramVars bcv && bcv.TryGetDeclaredInternal(key, out value))
+        {
+            return true;
+        }
+
         return _variables.TryGetValue(key, out value);
     }
 
@@ -607,7 +613,7 @@ internal sealed class RuntimeContext : IRuntimeContext, IDisposable
         {
             if (!string.IsNullOrEmpty(variable.Key))
             {
-                SetVar(variable.Key, variable.DefaultValue ?? string.Empty);
+                SetVar(variable.Key, ActionVarDefaults.Resolve(variable));
             }
         }
     }

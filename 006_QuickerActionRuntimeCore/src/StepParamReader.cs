@@ -64,7 +64,7 @@ internal static class StepParamReader
         var raw = param.Value ?? string.Empty;
         if (raw.StartsWith("$=", StringComparison.Ordinal))
         {
-            var evaluated = context.EvalExpression(raw, treatAsVarRefIfSingleIdentifier: true);
+            var evaluated = context.EvalExpression(raw, useVariables: true);
             return ConvertToBoolean(evaluated ?? false);
         }
 
@@ -114,7 +114,7 @@ internal static class StepParamReader
                 return context.GetVar(expression);
             }
 
-            return context.EvalExpression(expression, treatAsVarRefIfSingleIdentifier: true);
+            return context.EvalExpression(expression, useVariables: true);
         }
 
         if (raw.StartsWith("$$", StringComparison.Ordinal))

@@ -119,8 +119,8 @@ internal sealed class TextReader : ITextReader
         var regexOptions = BuildRegexOptions(options);
         return options.Operation switch
         {
-            RegexExtractOperation.Group => ExtractFirstMatchGroups(data, options.Pattern, regexOptions),
-            RegexExtractOperation.GroupList => ExtractAllMatchGroups(data, options.Pattern, regexOptions),
+            RegexExtractOperation.FirstMatchGroups => ExtractFirstMatchGroups(data, options.Pattern, regexOptions),
+            RegexExtractOperation.AllMatchGroups => ExtractAllMatchGroups(data, options.Pattern, regexOptions),
             _ => ExtractMatchValues(data, options.Pattern, regexOptions),
         };
     }

@@ -256,7 +256,7 @@ namespace QuickerAgent.Installer
                         return new ProcessStopResult(false, "OWNERSHIP_CHECK_TIMEOUT", requests);
                     if (stableIterations >= 2) return new ProcessStopResult(true, "VERIFIED_ROOTS_CLOSED", requests);
                     if (platform.MonotonicMilliseconds >= deadline)
-                        return new ProcessStopResult(false, "PROCESS_STILL_RUNNING", requests);
+                        return new ProcessStopResult(false, seenRunning ? "PROCESS_STILL_RUNNING" : "OWNERSHIP_CHECK_TIMEOUT", requests);
                     previousSeenRunning = seenRunning;
                     // Waits at most 50 ms between passes, and less when the deadline is closer, so
                     // the last pass still runs before time is up.

@@ -56,5 +56,15 @@ namespace QuickerAgent.Installer
         /// </summary>
         [DllImport("user32.dll")] internal static extern uint GetWindowThreadProcessId(IntPtr window, out int pid);
         [DllImport("user32.dll", SetLastError=true)] internal static extern IntPtr SendMessageTimeout(IntPtr window, uint message, IntPtr wParam, IntPtr lParam, uint flags, uint timeout, out UIntPtr result);
+        /// <summary>
+        /// Documented Windows SDK values for the flags, classes and codes passed to and returned by
+        /// the imports above. The two information classes are int, as GetFileInformationByHandleEx
+        /// takes its kind here.
+        /// </summary>
+        internal const uint FILE_ATTRIBUTE_DIRECTORY = 0x10, FILE_ATTRIBUTE_REPARSE_POINT = 0x400, FILE_ATTRIBUTE_OFFLINE = 0x1000, FILE_ATTRIBUTE_RECALL_ON_OPEN = 0x40000, FILE_ATTRIBUTE_RECALL_ON_DATA_ACCESS = 0x400000;
+        internal const uint FILE_READ_ATTRIBUTES = 0x80, FILE_SHARE_READ = 0x1, FILE_SHARE_WRITE = 0x2, FILE_SHARE_DELETE = 0x4, OPEN_EXISTING = 3, FILE_FLAG_OPEN_REPARSE_POINT = 0x00200000, FILE_FLAG_BACKUP_SEMANTICS = 0x02000000;
+        internal const int FileAttributeTagInfo = 9, FileCaseSensitiveInfo = 23;
+        internal const uint FILE_CS_FLAG_CASE_SENSITIVE_DIR = 0x1;
+        internal const uint PROCESS_QUERY_LIMITED_INFORMATION = 0x1000, WAIT_OBJECT_0 = 0, WAIT_TIMEOUT = 0x102, WM_CLOSE = 0x0010, SMTO_ABORTIFHUNG = 0x2;
     }
 }

@@ -35,6 +35,8 @@ public sealed class HttpStepCodeEmitter : IStepCodeEmitter
         var contentType = StepCodegenHelper.EmitInputExpression(step, "contentType");
         var ua = StepCodegenHelper.EmitInputExpression(step, "ua");
         var expire = StepCodegenHelper.EmitInputExpression(step, "expireSeconds");
+        // Same default as HttpStepModule: 100 seconds when expireSeconds is not given.
+        if (expire == "null") expire = "100";
         var noRedirect = StepCodegenHelper.EmitInputBoolean(step, "noAutoRedirect", false);
         var skipCertVerify = StepCodegenHelper.EmitInputBoolean(step, "skipCertVerify", false);
         var useSse = StepCodegenHelper.EmitInputBoolean(step, "useSSE", false);

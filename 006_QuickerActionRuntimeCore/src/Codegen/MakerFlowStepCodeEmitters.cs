@@ -10,6 +10,8 @@ public sealed class WaitTimeStepCodeEmitter : IStepCodeEmitter
     public IReadOnlyList<string> EmitStatements(ActionStep step)
     {
         var delay = StepCodegenHelper.EmitInputExpression(step, "delayMs");
+        // Same default as WaitTimeStepModule: 100 ms when delayMs is not given.
+        if (delay == "null") delay = "100";
         return new[] { "ctx.Flow.DelayMs(Convert.ToInt32(" + delay + "));" };
     }
 }

@@ -1,12 +1,3 @@
-using Quicker.ActionRuntime.Core.Codegen.Emitters;
-using Quicker.ActionRuntime.Core.Codegen.Emitters.Flow;
-using Quicker.ActionRuntime.Core.Codegen.Emitters.Others;
-using Quicker.ActionRuntime.Core.Codegen.Emitters.SystemInfos;
-using Quicker.ActionRuntime.Core.Codegen.Emitters.Text;
-using Quicker.ActionRuntime.Core.Codegen.Emitters.Datas;
-using Quicker.ActionRuntime.Core.Codegen.Emitters.Images;
-using Quicker.ActionRuntime.Core.Codegen.Emitters.Dialog;
-using Quicker.ActionRuntime.Core.Codegen.Emitters.Network;
 using Quicker.ActionRuntime.Abstractions.Compilation;
 using Quicker.ActionRuntime.Abstractions.Models;
 

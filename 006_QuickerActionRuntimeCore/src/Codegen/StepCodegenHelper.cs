@@ -55,11 +55,6 @@ internal static class StepCodegenHelper
         if (raw.StartsWith("$$", StringComparison.Ordinal))
             return $"ctx.Interpolate({CsStringLiteral(raw)})";
 
-        if (bool.TryParse(raw, out var b))
-            return b ? "true" : "false";
-        if (long.TryParse(raw, out var l))
-            return l.ToString();
-
         return CsStringLiteral(raw);
     }
 
@@ -101,18 +96,11 @@ internal static class StepCodegenHelper
             return $"Convert.ToString({EmitVarGet(param.VarKey, vars)}) ?? \"\"";
 
         var raw = param.Value ?? string.Empty;
-        if (raw.StartsWith("$=", StringComparison.Ordinal))
-        {
-            var expr = raw[2..].Trim();
-            if (IsSimpleVarKey(expr))
-                return $"ctx.Expr.Str({CsStringLiteral(expr)})";
-        }
-
         return CsStringLiteral(raw);
     }
 
     private static bool IsSimpleVarKey(string value)
-        => !string.IsNullOrEmpty(value) && value.All(ch => char.IsLetterOrDigit(ch) || ch == '.' || ch == '_');
+        => !string.IsNullOrEmpty(value) && (char.IsLetter(value[0]) || value[0] == '_') && value.All(ch => char.IsLetterOrDigit(ch) || ch == '_');
 
     public static string EmitOutputVarKey(ActionStep step, string outputKey)
     {
@@ -208,8 +196,6 @@ internal static class StepCodegenHelper
         }
 
         var argExpr = EmitExpressionInput(step, inputKey, vars);
-        if (argExpr.StartsWith("\"", StringComparison.Ordinal))
-            return $"ctx.Expr.I64({argExpr})";
         return $"ctx.Expr.Compute({argExpr}, true)";
     }
 
@@ -335,6 +321,10 @@ internal static class StepCodegenHelper
             args.Add($"skipErr: {EmitInputBoolean(step, "skipErr")}");
         if (EmitInputBoolean(step, "useMultiThread") != "false")
             args.Add($"useMultiThread: {EmitInputBoolean(step, "useMultiThread")}");
+        if (!string.IsNullOrWhiteSpace(EmitOutputVarKey(step, "isSuccess")))
+            args.Add($"isSuccessVar: {CsStringLiteral(EmitOutputVarKey(step, "isSuccess"))}");
+        if (!string.IsNullOrWhiteSpace(EmitOutputVarKey(step, "errorMessage")))
+            args.Add($"errorMessageVar: {CsStringLiteral(EmitOutputVarKey(step, "errorMessage"))}");
 
         return args.Count == 0 ? string.Empty : $", {string.Join(", ", args)}";
     }
@@ -370,7 +360,7 @@ internal static class StepCodegenHelper
             statements.Add($"{indent}        or ActionStopFlag.OperationFailed");
             statements.Add($"{indent}        or ActionStopFlag.StopFromCode)");
             statements.Add($"{indent}{{");
-            statements.Add($"{indent}    {EmitVarSetStatement(errorMessageVarKey, "ctx.AsRuntime().StopReason", registry)}");
+            statements.Add($"{indent}    {EmitVarSetStatement(errorMessageVarKey, "CompiledGroupSupport.StopReason(ctx)", registry)}");
             statements.Add($"{indent}}}");
         }
 
@@ -451,8 +441,6 @@ internal static class StepCodegenHelper
         var raw = param.Value ?? string.Empty;
         if (raw.StartsWith("$=", StringComparison.Ordinal))
             return $"ctx.Expr.Str({CsStringLiteral(raw)})";
-        if (long.TryParse(raw, out var l)) return l.ToString();
-        if (bool.TryParse(raw, out var b)) return b ? "true" : "false";
         return CsStringLiteral(raw);
     }
 

@@ -18,47 +18,47 @@ internal static class SysInfoOutputRuntime
 
     private static object ReadValue(IRuntimeContext context, SysInfoOutputBinding binding)
     {
-        if (binding.Group == SysInfoApiGroup.SystemInfo)
+        if (binding.Group == SysInfoApiGroup.System)
         {
             return binding.ReaderMethod switch
             {
-                nameof(ISystemInfoBackend.MachineName) => context.SystemInfo.MachineName(),
-                nameof(ISystemInfoBackend.OsVersion) => context.SystemInfo.OsVersion(),
-                nameof(ISystemInfoBackend.IsWin10) => context.SystemInfo.IsWin10(),
-                nameof(ISystemInfoBackend.IsWin11) => context.SystemInfo.IsWin11(),
-                nameof(ISystemInfoBackend.StartupSeconds) => context.SystemInfo.StartupSeconds(),
-                nameof(ISystemInfoBackend.IsLocked) => context.SystemInfo.IsLocked(),
-                nameof(ISystemInfoBackend.UserName) => context.SystemInfo.UserName(),
-                nameof(ISystemInfoBackend.UserDomainName) => context.SystemInfo.UserDomainName(),
-                nameof(ISystemInfoBackend.SysEnv) => context.SystemInfo.SysEnv(),
-                nameof(ISystemInfoBackend.PrimaryScreenRes) => context.SystemInfo.PrimaryScreenRes(),
-                nameof(ISystemInfoBackend.IsFullscreen) => context.SystemInfo.IsFullscreen(),
-                nameof(ISystemInfoBackend.IsNetworkConnected) => context.SystemInfo.IsNetworkConnected(),
-                nameof(ISystemInfoBackend.LanIp) => context.SystemInfo.LanIp(),
-                nameof(ISystemInfoBackend.IsWinInDarkMode) => context.SystemInfo.IsWinInDarkMode(),
+                nameof(ISystemInfoReader.MachineName) => context.SystemInfo.MachineName(),
+                nameof(ISystemInfoReader.OsVersion) => context.SystemInfo.OsVersion(),
+                nameof(ISystemInfoReader.IsWin10) => context.SystemInfo.IsWin10(),
+                nameof(ISystemInfoReader.IsWin11) => context.SystemInfo.IsWin11(),
+                nameof(ISystemInfoReader.StartupSeconds) => context.SystemInfo.StartupSeconds(),
+                nameof(ISystemInfoReader.IsLocked) => context.SystemInfo.IsLocked(),
+                nameof(ISystemInfoReader.UserName) => context.SystemInfo.UserName(),
+                nameof(ISystemInfoReader.UserDomainName) => context.SystemInfo.UserDomainName(),
+                nameof(ISystemInfoReader.SysEnv) => context.SystemInfo.SysEnv(),
+                nameof(ISystemInfoReader.PrimaryScreenRes) => context.SystemInfo.PrimaryScreenRes(),
+                nameof(ISystemInfoReader.IsFullscreen) => context.SystemInfo.IsFullscreen(),
+                nameof(ISystemInfoReader.IsNetworkConnected) => context.SystemInfo.IsNetworkConnected(),
+                nameof(ISystemInfoReader.LanIp) => context.SystemInfo.LanIp(),
+                nameof(ISystemInfoReader.IsWinInDarkMode) => context.SystemInfo.IsWinInDarkMode(),
                 _ => throw new InvalidOperationException("Unknown system info reader method: " + binding.ReaderMethod),
             };
         }
 
         return binding.ReaderMethod switch
         {
-            nameof(IQuickerInfoBackend.IsAutoRun) => context.QuickerInfo.IsAutoRun(),
-            nameof(IQuickerInfoBackend.QuickerVersion) => context.QuickerInfo.QuickerVersion(),
-            nameof(IQuickerInfoBackend.QuickerStartupSeconds) => context.QuickerInfo.QuickerStartupSeconds(),
-            nameof(IQuickerInfoBackend.ActionId) => context.QuickerInfo.ActionId(),
-            nameof(IQuickerInfoBackend.ActionName) => context.QuickerInfo.ActionName(),
-            nameof(IQuickerInfoBackend.SharedActionId) => context.QuickerInfo.SharedActionId(),
-            nameof(IQuickerInfoBackend.SharedActionRevision) => context.QuickerInfo.SharedActionRevision(),
-            nameof(IQuickerInfoBackend.ActionCount) => context.QuickerInfo.ActionCount(),
-            nameof(IQuickerInfoBackend.IsDebugging) => context.QuickerInfo.IsDebugging(),
-            nameof(IQuickerInfoBackend.Trigger) => context.QuickerInfo.Trigger(),
-            nameof(IQuickerInfoBackend.TextParam) => context.QuickerInfo.TextParam(),
-            nameof(IQuickerInfoBackend.IsPro) => context.QuickerInfo.IsPro(),
-            nameof(IQuickerInfoBackend.UnionId) => context.QuickerInfo.UnionId(),
-            nameof(IQuickerInfoBackend.HasBaiduAccount) => context.QuickerInfo.HasBaiduAccount(),
-            nameof(IQuickerInfoBackend.QuickerThemeMode) => context.QuickerInfo.QuickerThemeMode(),
-            nameof(IQuickerInfoBackend.IsPaused) => context.QuickerInfo.IsPaused(),
-            nameof(IQuickerInfoBackend.ImageParam) => context.QuickerInfo.ImageParam(true),
+            nameof(IQuickerInfoReader.IsAutoRun) => context.QuickerInfo.IsAutoRun(),
+            nameof(IQuickerInfoReader.QuickerVersion) => context.QuickerInfo.QuickerVersion(),
+            nameof(IQuickerInfoReader.QuickerStartupSeconds) => context.QuickerInfo.QuickerStartupSeconds(),
+            nameof(IQuickerInfoReader.ActionId) => context.QuickerInfo.ActionId(),
+            nameof(IQuickerInfoReader.ActionName) => context.QuickerInfo.ActionName(),
+            nameof(IQuickerInfoReader.SharedActionId) => context.QuickerInfo.SharedActionId(),
+            nameof(IQuickerInfoReader.SharedActionRevision) => context.QuickerInfo.SharedActionRevision(),
+            nameof(IQuickerInfoReader.ActionCount) => context.QuickerInfo.ActionCount(),
+            nameof(IQuickerInfoReader.IsDebugging) => context.QuickerInfo.IsDebugging(),
+            nameof(IQuickerInfoReader.Trigger) => context.QuickerInfo.Trigger(),
+            nameof(IQuickerInfoReader.TextParam) => context.QuickerInfo.TextParam(),
+            nameof(IQuickerInfoReader.IsPro) => context.QuickerInfo.IsPro(),
+            nameof(IQuickerInfoReader.UnionId) => context.QuickerInfo.UnionId(),
+            nameof(IQuickerInfoReader.HasBaiduAccount) => context.QuickerInfo.HasBaiduAccount(),
+            nameof(IQuickerInfoReader.QuickerThemeMode) => context.QuickerInfo.QuickerThemeMode(),
+            nameof(IQuickerInfoReader.IsPaused) => context.QuickerInfo.IsPaused(),
+            nameof(IQuickerInfoReader.ImageParam) => context.QuickerInfo.ImageParam(true),
             _ => throw new InvalidOperationException("Unknown quicker info reader method: " + binding.ReaderMethod),
         };
     }

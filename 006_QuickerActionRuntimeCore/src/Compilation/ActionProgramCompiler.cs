@@ -16,11 +16,21 @@ public static class ActionProgramCompiler
         ArgumentNullException.ThrowIfNull(request);
         registry ??= StepCodeEmitterRegistry.CreateDefault();
 
-        var draft = ProgramCodeGenerator.Generate(request, registry);
+        ProgramCodegenDraft draft;
+        try
+        {
+            draft = ProgramCodeGenerator.Generate(request, registry);
+        }
+        catch (Exception ex)
+        {
+            // A step the generator cannot handle makes the program non-compilable; callers interpret it.
+            return new ProgramCompilationResult { IsSuccess = false, Diagnostics = ["Code generation failed: " + ex.Message] };
+        }
+
         var compiled = RoslynProgramCompiler.Compile(draft.SourceCode, draft.TypeName);
         if (!compiled.IsSuccess)
         {
-            return compiled;
+            return new ProgramCompilationResult { IsSuccess = false, SourceCode = draft.SourceCode, Diagnostics = compiled.Diagnostics };
         }
 
         var result = new ProgramCompilationResult

@@ -14,7 +14,7 @@ public static class CompiledGroupSupport
         return context.BreakFlag || context.ContinueFlag || context.IsShouldStopAction();
     }
 
-    public static bool Run(IRuntimeContext context, Action body, bool skipErr = false, bool useMultiThread = false)
+    public static bool Run(IRuntimeContext context, Action body, bool skipErr = false, bool useMultiThread = false, string? isSuccessVar = null, string? errorMessageVar = null)
     {
         ArgumentNullException.ThrowIfNull(context);
         ArgumentNullException.ThrowIfNull(body);
@@ -30,11 +30,14 @@ public static class CompiledGroupSupport
         }
         finally
         {
-            Finalize(context, skipErr);
+            Finalize(context, skipErr, isSuccessVar, errorMessageVar);
         }
 
         return ShouldPropagateStop(context);
     }
+
+    /// <summary>Stop reason of the context, for generated code (which cannot reach internal members).</summary>
+    public static string? StopReason(IRuntimeContext context) => context.AsRuntime().StopReason;
 
     public static void Finalize(
         IRuntimeContext context,

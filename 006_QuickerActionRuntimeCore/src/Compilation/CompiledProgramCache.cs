@@ -14,6 +14,7 @@ public sealed class CompiledProgramCache
 
     private readonly ConcurrentDictionary<string, ICompiledProgramRunner> _runners = new(StringComparer.Ordinal);
     private readonly ConcurrentDictionary<string, byte> _nonCompilable = new(StringComparer.Ordinal);
+    private readonly ConcurrentDictionary<string, IReadOnlyList<string>> _unsupportedStepKeys = new(StringComparer.Ordinal);
     private readonly LinkedList<string> _lruOrder = new();
     private readonly Dictionary<string, LinkedListNode<string>> _lruNodes = new(StringComparer.Ordinal);
     private readonly object _lruSync = new();
@@ -74,6 +75,7 @@ public sealed class CompiledProgramCache
     {
         _runners.Clear();
         _nonCompilable.Clear();
+        _unsupportedStepKeys.Clear();
         _compileCount = _memoryHitCount = _diskHitCount = 0;
         lock (_lruSync)
         {
@@ -95,7 +97,7 @@ public sealed class CompiledProgramCache
         {
             Interlocked.Increment(ref _memoryHitCount);
             Touch(fingerprint);
-            return new ProgramCompilationResult { IsSuccess = true, Runner = cached };
+            return new ProgramCompilationResult { IsSuccess = true, Runner = cached, UnsupportedStepKeys = _unsupportedStepKeys.GetValueOrDefault(fingerprint, []) };
         }
 
         if (_nonCompilable.ContainsKey(fingerprint))
@@ -108,8 +110,9 @@ public sealed class CompiledProgramCache
         {
             Interlocked.Increment(ref _diskHitCount);
             _runners[fingerprint] = entry.Runner;
+            _unsupportedStepKeys[fingerprint] = entry.UnsupportedStepKeys;
             RegisterEntry(fingerprint);
-            return new ProgramCompilationResult { IsSuccess = true, Runner = entry.Runner };
+            return new ProgramCompilationResult { IsSuccess = true, Runner = entry.Runner, UnsupportedStepKeys = entry.UnsupportedStepKeys };
         }
 
         // 磁盘未命中才触发 Roslyn
@@ -126,6 +129,7 @@ public sealed class CompiledProgramCache
         if (result.IsSuccess && result.Runner != null)
         {
             _runners[fingerprint] = result.Runner;
+            _unsupportedStepKeys[fingerprint] = result.UnsupportedStepKeys;
             RegisterEntry(fingerprint);
 
             // 写磁盘缓存
@@ -133,7 +137,7 @@ public sealed class CompiledProgramCache
                 result.AssemblyBytes is { Length: > 0 })
             {
                 var persistedTypeName = result.CompiledTypeName ?? compileTypeName;
-                _diskStore.Save(fingerprint, result.AssemblyBytes, persistedTypeName);
+                _diskStore.Save(fingerprint, result.AssemblyBytes, persistedTypeName, result.UnsupportedStepKeys);
             }
         }
         else
@@ -186,6 +190,7 @@ public sealed class CompiledProgramCache
                 _lruOrder.RemoveFirst();
                 _lruNodes.Remove(victim);
                 _runners.TryRemove(victim, out _);
+                _unsupportedStepKeys.TryRemove(victim, out _);
                 _nonCompilable.TryRemove(victim, out _);
             }
         }

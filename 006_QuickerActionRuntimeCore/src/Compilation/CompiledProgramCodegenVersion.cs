@@ -2,5 +2,5 @@ namespace Quicker.ActionRuntime.Core.Compilation;
 
 public static class CompiledProgramCodegenVersion
 {
-    public const int Current = 1;
+    public const int Current = 2;
 }

@@ -71,7 +71,7 @@ public sealed class CompiledProgramDiskCacheStore
         {
             var json = File.ReadAllText(metaPath);
             var meta = JsonSerializer.Deserialize<CompiledProgramDiskCacheMeta>(json);
-            if (meta == null || meta.FormatVersion != FormatVersion)
+            if (meta == null || meta.FormatVersion != FormatVersion || meta.CodegenVersion != CompiledProgramCodegenVersion.Current)
                 return false;
             if (!string.Equals(meta.Fingerprint, fingerprint, StringComparison.Ordinal))
                 return false;
@@ -119,7 +119,7 @@ public sealed class CompiledProgramDiskCacheStore
         {
             var json = File.ReadAllText(metaPath);
             meta = JsonSerializer.Deserialize<CompiledProgramDiskCacheMeta>(json);
-            if (meta == null || meta.FormatVersion != FormatVersion || meta.CodegenVersion != 1)
+            if (meta == null || meta.FormatVersion != FormatVersion || meta.CodegenVersion != CompiledProgramCodegenVersion.Current)
                 return false;
             if (!string.Equals(meta.Fingerprint, fingerprint, StringComparison.Ordinal))
                 return false;
@@ -134,11 +134,11 @@ public sealed class CompiledProgramDiskCacheStore
         if (!RoslynProgramCompiler.TryCreateRunner(bytes, meta.TypeName, out var runner, out _))
             return false;
 
-        entry = new DiskCacheEntry(runner!, meta.TypeName!, bytes);
+        entry = new DiskCacheEntry(runner!, meta.TypeName!, bytes, meta.UnsupportedStepKeys);
         return true;
     }
 
-    public void Save(string fingerprint, byte[] assemblyBytes, string typeName)
+    public void Save(string fingerprint, byte[] assemblyBytes, string typeName, IReadOnlyList<string>? unsupportedStepKeys = null)
     {
         ArgumentException.ThrowIfNullOrWhiteSpace(fingerprint);
         ArgumentNullException.ThrowIfNull(assemblyBytes);
@@ -156,9 +156,10 @@ public sealed class CompiledProgramDiskCacheStore
         var meta = new CompiledProgramDiskCacheMeta
         {
             FormatVersion = FormatVersion,
-            CodegenVersion = 1,
+            CodegenVersion = CompiledProgramCodegenVersion.Current,
             Fingerprint = fingerprint,
-            TypeName = typeName
+            TypeName = typeName,
+            UnsupportedStepKeys = unsupportedStepKeys?.ToArray() ?? []
         };
         File.WriteAllText(tempMeta, JsonSerializer.Serialize(meta));
 
@@ -181,15 +182,18 @@ public sealed class CompiledProgramDiskCacheStore
         public string Fingerprint { get; init; } = string.Empty;
 
         public string TypeName { get; init; } = string.Empty;
+
+        public string[] UnsupportedStepKeys { get; init; } = [];
     }
 
     public sealed class DiskCacheEntry
     {
-        public DiskCacheEntry(ICompiledProgramRunner runner, string typeName, byte[] assemblyBytes)
+        public DiskCacheEntry(ICompiledProgramRunner runner, string typeName, byte[] assemblyBytes, IReadOnlyList<string>? unsupportedStepKeys = null)
         {
             Runner = runner;
             TypeName = typeName;
             AssemblyBytes = assemblyBytes;
+            UnsupportedStepKeys = unsupportedStepKeys ?? [];
         }
 
         public ICompiledProgramRunner Runner { get; }
@@ -197,5 +201,8 @@ public sealed class CompiledProgramDiskCacheStore
         public string TypeName { get; }
 
         public byte[] AssemblyBytes { get; }
+
+        /// <summary>Step keys the stored program hands back to the interpreter.</summary>
+        public IReadOnlyList<string> UnsupportedStepKeys { get; }
     }
 }

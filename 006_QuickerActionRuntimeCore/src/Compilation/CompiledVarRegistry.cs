@@ -49,13 +49,10 @@ internal sealed class CompiledVarBinding
   /// <summary>Long 且表达式已由 Codegen 产出确定整数链时保持原表达式，供 Z.Expressions 精确 Int64 比较。</summary>
   public string FormatAssignRhsForEmit(string valueExpression)
   {
-    // For Long, text that already calls ctx.Expr.I64 is kept, as is text mentioning neither "ctx."
-    // nor "Convert.". For example, "42" stays "42", while "ctx.GetVar(\"n\")" becomes
-    // "Convert.ToInt64(ctx.GetVar(\"n\"))".
+    // For Long, text that already calls ctx.Expr.I64 is kept; anything else, e.g.
+    // "ctx.GetVar(\"n\")" or "v.a + 1", becomes "Convert.ToInt64(...)".
     if (VarType == ActionVarType.Long &&
-        (valueExpression.Contains("ctx.Expr.I64(", StringComparison.Ordinal) ||
-         (!valueExpression.Contains("ctx.", StringComparison.Ordinal) &&
-          !valueExpression.Contains("Convert.", StringComparison.Ordinal))))
+        valueExpression.Contains("ctx.Expr.I64(", StringComparison.Ordinal))
     {
       return valueExpression;
     }

@@ -54,10 +54,8 @@ internal static class RoslynProgramCompiler
                 references: references,
                 options: new CSharpCompilationOptions(
                     OutputKind.DynamicallyLinkedLibrary,
-                    optimizationLevel: OptimizationLevel.Debug,
-                    platform: Platform.AnyCpu))
-            .WithOptimizationLevel(OptimizationLevel.Release)
-            .WithPlatform(Platform.AnyCpu);
+                    optimizationLevel: OptimizationLevel.Release,
+                    platform: Platform.AnyCpu));
 
         using var assemblyStream = new MemoryStream();
         using var pdbStream = new MemoryStream();
@@ -89,7 +87,17 @@ internal static class RoslynProgramCompiler
             return false;
         }
 
-        var assembly = Assembly.Load(assemblyBytes);
+        Assembly assembly;
+        try
+        {
+            assembly = Assembly.Load(assemblyBytes);
+        }
+        catch (BadImageFormatException ex)
+        {
+            error = ex.Message;
+            return false;
+        }
+
         var type = assembly.GetType(fullTypeName, throwOnError: false);
         if (type == null)
         {

@@ -128,10 +128,14 @@ internal static class StepListCodeEmitter
         }
 
         var result = new StepListEmitResult();
+        // A step that declares locals gets its own block, so two such steps can share a scope.
+        var scoped = statements.Any(stmt => stmt.StartsWith("var ", StringComparison.Ordinal));
+        if (scoped) result.Lines.Add(indent + "{");
         foreach (var stmt in statements)
         {
             result.Lines.Add(indent + stmt);
         }
+        if (scoped) result.Lines.Add(indent + "}");
 
         if (step.DelayMs > 0)
         {
@@ -207,7 +211,7 @@ internal static class StepListCodeEmitter
         var hasStopCondition = step.InputParams.ContainsKey("stopCondition");
         var hasIndexVar = !string.IsNullOrWhiteSpace(StepCodegenHelper.EmitOutputVarKey(step, "count"));
 
-        var loopVar = hasIndexVar ? $"__repeat_idx_{loopDepth}" : "_";
+        var loopVar = $"__repeat_idx_{loopDepth}";
         result.Lines.Add($"{indent}foreach (var {loopVar} in ctx.Flow.Repeat({countExpr}, {startIndexExpr}, (int){repeatDelayMsExpr}))");
         result.Lines.Add($"{indent}{{");
 
@@ -254,7 +258,7 @@ internal static class StepListCodeEmitter
         var itemVar = $"__each_item_{loopDepth}";
         var hasItemVar = !string.IsNullOrWhiteSpace(StepCodegenHelper.EmitOutputVarKey(step, "item"));
         var hasCountVar = !string.IsNullOrWhiteSpace(StepCodegenHelper.EmitOutputVarKey(step, "count"));
-        var countVar = $"__each_count_{loopDepth}";
+        var countVar = $"__each_count_{loopDepth}_{state.NextGroupId++}";
         result.Lines.Add($"{indent}var {countVar} = 0L;");
         result.Lines.Add($"{indent}foreach (var {itemVar} in ctx.Flow.Each({inputValueExpr}))");
         result.Lines.Add($"{indent}{{");
@@ -270,7 +274,8 @@ internal static class StepListCodeEmitter
 
         if (hasCountVar)
         {
-            var loadCountStmt = StepCodegenHelper.EmitSetOutputVarStatement(step, "count", countVar, state.Vars);
+            // Counted here, before the body, so that a continue in the body does not skip it.
+            var loadCountStmt = StepCodegenHelper.EmitSetOutputVarStatement(step, "count", countVar + "++", state.Vars);
             if (loadCountStmt != null)
             {
                 result.Lines.Add($"{indent}    {loadCountStmt}");
@@ -278,7 +283,6 @@ internal static class StepListCodeEmitter
         }
 
         result.Lines.AddRange(nestedBody.Lines);
-        result.Lines.Add($"{indent}    {countVar}++;");
         result.Lines.Add($"{indent}}}");
 
         if (step.DelayMs > 0)
@@ -316,7 +320,7 @@ internal static class StepListCodeEmitter
                 result.FallbackStepKeys.AddRange(body.FallbackStepKeys);
             }
         }
-        else if (!GroupStepAnalyzer.HasEarlyExit(step.IfSteps) && needsFinalize)
+        else if (!GroupStepAnalyzer.HasEarlyExit(step.IfSteps) && needsFinalize && StepCodegenHelper.EmitInputBoolean(step, "skipErr") == "false")
         {
             EmitFinalizeOnlyGroup(step, registry, indent, loopDepth, state, hasBody, result);
         }
@@ -443,6 +447,7 @@ internal static class StepListCodeEmitter
     {
         var result = new StepListEmitResult();
         result.Lines.Add(indent + StepCodegenHelper.EmitCallSubStatement(step, state.Vars));
+        result.Lines.Add($"{indent}if (ctx.IsShouldStopAction()) return;");
 
         if (step.DelayMs > 0)
         {
@@ -455,7 +460,7 @@ internal static class StepListCodeEmitter
     private static StepListEmitResult EmitBreakStep(string indent, StepEmitContext context, bool insideLoop)
     {
         var result = new StepListEmitResult { TerminatesSiblingSteps = true };
-        if (context == StepEmitContext.GroupBody && !insideLoop)
+        if (!insideLoop)
         {
             result.Lines.Add($"{indent}ctx.Flow.Break();");
             result.Lines.Add($"{indent}return;");
@@ -477,7 +482,7 @@ internal static class StepListCodeEmitter
     private static StepListEmitResult EmitContinueStep(string indent, StepEmitContext context, bool insideLoop)
     {
         var result = new StepListEmitResult { TerminatesSiblingSteps = true };
-        if (context == StepEmitContext.GroupBody && !insideLoop)
+        if (!insideLoop)
         {
             result.Lines.Add($"{indent}ctx.Flow.Continue();");
             result.Lines.Add($"{indent}return;");
@@ -500,15 +505,8 @@ internal static class StepListCodeEmitter
     {
         var result = new StepListEmitResult { TerminatesSiblingSteps = true };
         result.Lines.Add(indent + StepCodegenHelper.EmitExitCall(step, state.Vars) + ";");
-
-        if (context == StepEmitContext.LoopBody || (context == StepEmitContext.GroupBody && insideLoop))
-        {
-            result.Lines.Add($"{indent}break;");
-        }
-        else
-        {
-            result.Lines.Add($"{indent}return;");
-        }
+        // A stop ends the whole program, also from inside loops (a group's finally still runs).
+        result.Lines.Add($"{indent}return;");
 
         return result;
     }
@@ -538,6 +536,7 @@ internal static class StepListCodeEmitter
         };
 
         result.Lines.Add(indent + StepCodegenHelper.EmitRunStepCall(step) + ";");
+        result.Lines.Add($"{indent}if (ctx.IsShouldStopAction()) return;");
 
         if (step.DelayMs > 0)
         {

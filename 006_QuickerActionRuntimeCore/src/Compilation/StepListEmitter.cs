@@ -1,6 +1,5 @@
 using System.Text.Encodings.Web;
 using System.Text.Json;
-using Quicker.ActionRuntime.Abstractions.Json;
 using Quicker.ActionRuntime.Abstractions.Models;
 
 namespace Quicker.ActionRuntime.Core.Compilation;

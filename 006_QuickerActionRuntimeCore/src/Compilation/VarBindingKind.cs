@@ -1,5 +1,4 @@
 using Quicker.ActionRuntime.Abstractions.Models;
-using Quicker.ActionRuntime.Abstractions.Operations.Variables;
 using Quicker.ActionRuntime.Core.Operations;
 
 namespace Quicker.ActionRuntime.Core.Compilation;

@@ -29,7 +29,8 @@ public static class DependencyCheckOperations
         if (request.IncludePackagePath && resolved is not null)
             dict["packagePath"] = resolved;
 
-        if (!installed)
+        // A step that reads isInstalled gets "not installed" as a result, not as a failure.
+        if (!installed && !request.IncludeIsInstalled)
             return DependencyCheckResult.Fail("依赖包未找到：" + id);
 
         return DependencyCheckResult.Ok(dict);

@@ -1,6 +1,7 @@
 using System.Net;
 using System.Text;
 using Quicker.ActionRuntime.Abstractions.Operations.Core;
+using HttpRequestOptions = Quicker.ActionRuntime.Abstractions.Operations.Core.HttpRequestOptions;
 
 namespace Quicker.ActionRuntime.Core.Operations;
 

@@ -1,6 +1,6 @@
 using Quicker.ActionRuntime.Abstractions.Operations.Core;
 using System;
-using System.Net.Http;
+using HttpRequestOptions = Quicker.ActionRuntime.Abstractions.Operations.Core.HttpRequestOptions;
 
 namespace Quicker.ActionRuntime.Core.Operations;
 

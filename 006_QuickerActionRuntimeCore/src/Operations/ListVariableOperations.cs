@@ -8,7 +8,6 @@
  * "isEmpty" and "length" flags behave the same for all operations.
  */
 using Quicker.ActionRuntime.Abstractions.Operations.Core;
-using Quicker.ActionRuntime.Operations;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 

@@ -18,7 +18,7 @@ public sealed class NumberProcessStepModule : RuntimeAttributeStepModule<NumberP
         {
             var result = p.Operation.ToLowerInvariant() switch
             {
-                "tostring" => NumOperations.FormatNumber(
+                "tostring" => (object)NumOperations.FormatNumber(
                     StepParamReader.ReadInput(p.Context, p.Step, "srcNumber"),
                     StepParamReader.ReadInputString(p.Context, p.Step, "formatString") ?? "G"),
                 "tointeger" => NumOperations.RoundNumber(

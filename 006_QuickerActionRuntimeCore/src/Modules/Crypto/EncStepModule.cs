@@ -19,7 +19,8 @@ public sealed class EncStepModule : RuntimeAttributeStepModule<EncStepModule.Par
             {
                 "hash" or "hash_md5" or "hash_sha1" or "hash_sha256" => EncOperations.Hash(
                     p.Input,
-                    StepParamReader.ReadInputString(p.Context, p.Step, "hashType") ?? "SHA256"),
+                    StepParamReader.ReadInputString(p.Context, p.Step, "hashType")
+                        ?? (p.Operation.Length > 5 ? p.Operation.Substring(5) : "SHA256")),
                 "hash_hmac" => EncOperations.Hmac(
                     p.Input,
                     StepParamReader.ReadInputString(p.Context, p.Step, "key") ?? string.Empty,

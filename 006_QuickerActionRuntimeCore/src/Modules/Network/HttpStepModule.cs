@@ -8,6 +8,7 @@
  */
 using Quicker.ActionRuntime.Abstractions.Operations.Core;
 using Quicker.ActionRuntime.Abstractions.Models;
+using HttpRequestOptions = Quicker.ActionRuntime.Abstractions.Operations.Core.HttpRequestOptions;
 
 namespace Quicker.ActionRuntime.Core.Modules.Network;
 

@@ -18,12 +18,14 @@ public sealed class DependencyCheckStepModule : RuntimeOperationStepModule<Depen
     protected override StepResult ExecuteInternal(Params p)
     {
         // The input names differ from the request fields: packageName feeds PackageId and
-        // packageVersion feeds MinVersion. IncludePackagePath is true only when "packagePath" is a
-        // declared output.
+        // packageVersion feeds MinVersion. Each Include flag is true only when its output
+        // (isInstalled, version, packagePath) is declared.
         var result = DependencyCheckOperations.Execute(new DependencyCheckRequest
         {
             PackageId = StepParamReader.ReadInputString(p.Context, p.Step, "packageName"),
             MinVersion = StepParamReader.ReadInputString(p.Context, p.Step, "packageVersion"),
+            IncludeIsInstalled = p.Step.OutputParams.ContainsKey("isInstalled"),
+            IncludeVersion = p.Step.OutputParams.ContainsKey("version"),
             IncludePackagePath = p.Step.OutputParams.ContainsKey("packagePath")
         });
         return Complete(p, result, "依赖检查失败。");

@@ -20,9 +20,8 @@ public sealed class StringProcessStepModule : RuntimeAttributeStepModule<StringP
         try
         {
             int start = StepParamReader.ReadInputInt32(p.Context, p.Step, "start", 0);
-            // Length defaults to the whole input via p.Data.Length, which reads the data input
-            // again; for data "hello" a missing length gives 5.
-            int length = StepParamReader.ReadInputInt32(p.Context, p.Step, "length", p.Data.Length);
+            // A missing length is 0, which StringProcessOperations reads as "to the end".
+            int length = StepParamReader.ReadInputInt32(p.Context, p.Step, "length", 0);
             int totalWidth = StepParamReader.ReadInputInt32(p.Context, p.Step, "totalWidth", 0);
             var paddingChar = ReadPaddingChar(p.Context, p.Step);
 
