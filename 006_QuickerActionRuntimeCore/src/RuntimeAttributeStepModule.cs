@@ -33,7 +33,9 @@ public abstract class RuntimeAttributeStepModule<TParams> : IStepModule
             context.Stop(fr, r.Message ?? "步骤失败");
         }
 
-        return r;
+        // With stopIfFail off the failure stays in the isSuccess/errorMessage outputs, and the
+        // engines, which stop on any failed result, go on with the next step.
+        return r.IsSuccess || p.StopIfFail ? r : StepResult.Success;
     }
 
     protected abstract StepResult ExecuteInternal(TParams p);

@@ -351,7 +351,8 @@ internal sealed class RuntimeExpressionEvaluator
 
             if (UseDefinedKeysFastPath(declaredCount, expression))
             {
-                return ReplaceDefinedKeysOnly(runtime, expression, (VariableDictionary)variableDict, actionVariables);
+                // Undeclared tokens such as {quicker_in_param} are left to the regex pass below.
+                expression = ReplaceDefinedKeysOnly(runtime, expression, (VariableDictionary)variableDict, actionVariables);
             }
         }
         else if (UseDefinedKeysFastPath(knownKeys.Count, expression))

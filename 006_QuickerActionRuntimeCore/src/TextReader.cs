@@ -24,7 +24,7 @@ internal sealed class TextReader : ITextReader
             var separators = separator.Split(["\r\n", "\r", "\n"], StringSplitOptions.RemoveEmptyEntries)
                 .Select(item => options.EscapeSeparator ? RuntimeStringHelper.UnescapeString(item) : item)
                 .ToArray();
-            return data.Split(separators, stringSplitOptions);
+            return data.Split(separators, stringSplitOptions).ToList();
         }
 
         if (options.EscapeSeparator)
@@ -32,7 +32,7 @@ internal sealed class TextReader : ITextReader
             separator = RuntimeStringHelper.UnescapeString(separator);
         }
 
-        return data.Split([separator], stringSplitOptions);
+        return data.Split([separator], stringSplitOptions).ToList();
     }
 
     public string Replace(string? input, StringReplaceOptions options)

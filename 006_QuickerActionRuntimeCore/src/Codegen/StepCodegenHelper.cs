@@ -49,7 +49,8 @@ internal static class StepCodegenHelper
             if (IsSimpleVarKey(expr))
                 return EmitVarGet(expr, vars);
 
-            return $"ctx.Expr.Str({CsStringLiteral(raw)})";
+            // Like StepParamReader.ResolveParamValue: the value keeps the type the expression gives.
+            return $"ctx.Expr.Eval({CsStringLiteral(expr)})";
         }
 
         if (raw.StartsWith("$$", StringComparison.Ordinal))
@@ -440,7 +441,13 @@ internal static class StepCodegenHelper
         if (!string.IsNullOrWhiteSpace(param.VarKey)) return EmitVarGet(param.VarKey, vars);
         var raw = param.Value ?? string.Empty;
         if (raw.StartsWith("$=", StringComparison.Ordinal))
-            return $"ctx.Expr.Str({CsStringLiteral(raw)})";
+        {
+            var expr = raw[2..].Trim();
+            return IsSimpleVarKey(expr) ? EmitVarGet(expr, vars) : $"ctx.Expr.Eval({CsStringLiteral(expr)})";
+        }
+
+        if (raw.StartsWith("$$", StringComparison.Ordinal))
+            return $"ctx.Interpolate({CsStringLiteral(raw)})";
         return CsStringLiteral(raw);
     }
 

@@ -28,6 +28,12 @@ public static class CompiledGroupSupport
         {
             body();
         }
+        catch (Exception ex) when (skipErr && ex is not ActionStopException)
+        {
+            // A failing step in compiled code throws; as in the interpreter, it stops with Error,
+            // which skipErr then resets.
+            context.Stop(ActionStopFlag.Error, ex.Message);
+        }
         finally
         {
             Finalize(context, skipErr, isSuccessVar, errorMessageVar);

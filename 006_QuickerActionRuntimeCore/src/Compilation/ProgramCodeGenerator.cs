@@ -14,6 +14,8 @@ namespace Quicker.ActionRuntime.Core.Compilation;
 /// </summary>
 internal static class ProgramCodeGenerator
 {
+    private static readonly object GenerateLock = new();
+
     /// <summary>
     /// 用 <see cref="StepCodeEmitterRegistry"/> 里注册的步骤 emitter 就地生成步骤代码;
     /// 生成期间把变量注册表挂到 <see cref="CompiledVarEmitContext"/> 与 <see cref="VarAssignmentCodegen.SetStatementHook"/> 上,结束后复位。
@@ -23,6 +25,9 @@ internal static class ProgramCodeGenerator
         ArgumentNullException.ThrowIfNull(request);
         ArgumentNullException.ThrowIfNull(registry);
 
+        // The registry hooks below are process-wide, so one program is generated at a time.
+        lock (GenerateLock)
+        {
         var varRegistry = CompiledVarRegistry.Create(request.Variables);
         CompiledVarEmitContext.Current = varRegistry;
         VarAssignmentCodegen.SetStatementHook = varRegistry is null ? null : (key, value) => varRegistry.EmitSetStatement(key, value);
@@ -48,6 +53,7 @@ internal static class ProgramCodeGenerator
         {
             CompiledVarEmitContext.Current = null;
             VarAssignmentCodegen.SetStatementHook = null;
+        }
         }
     }
 

@@ -371,6 +371,16 @@ internal static class StepListCodeEmitter
         if (needsFinalize)
         {
             result.Lines.Add($"{indent}}}");
+            var skipErr = StepCodegenHelper.EmitInputBoolean(step, "skipErr");
+            if (skipErr != "false")
+            {
+                // A failing step throws; with skipErr it becomes an Error stop that the finalize resets.
+                result.Lines.Add($"{indent}catch (Exception __groupError) when ({skipErr} && __groupError is not ActionStopException)");
+                result.Lines.Add($"{indent}{{");
+                result.Lines.Add($"{indent}    ctx.Stop(ActionStopFlag.Error, __groupError.Message);");
+                result.Lines.Add($"{indent}}}");
+            }
+
             result.Lines.Add($"{indent}finally");
             result.Lines.Add($"{indent}{{");
             result.Lines.AddRange(StepCodegenHelper.EmitGroupFinalizeStatements(step, indent + "    ", state.Vars));

@@ -314,10 +314,11 @@ public static class RunOperations
     private static void ApplyOutputEncoding(ProcessStartInfo startInfo, string outputEncoding)
     {
         // "utf8" selects UTF-8 for both streams; anything else uses the OEM code page of the
-        // current culture.
+        // current culture, which .NET provides only through CodePagesEncodingProvider.
+        var oemCodePage = CultureInfo.CurrentCulture.TextInfo.OEMCodePage;
         var encoding = outputEncoding.Equals("utf8", StringComparison.OrdinalIgnoreCase)
             ? Encoding.UTF8
-            : Encoding.GetEncoding(CultureInfo.CurrentCulture.TextInfo.OEMCodePage);
+            : CodePagesEncodingProvider.Instance.GetEncoding(oemCodePage) ?? Encoding.GetEncoding(oemCodePage);
         startInfo.StandardOutputEncoding = encoding;
         startInfo.StandardErrorEncoding = encoding;
     }
@@ -367,10 +368,10 @@ public static class RunOperations
             process.ErrorDataReceived += onError;
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
-            // Waits for exit, then pauses briefly so the last line callbacks can append before the
-            // handlers are removed.
-            process.WaitForExit(ExitWaitTimeoutMs);
-            Thread.Sleep(10);
+            // Waits for exit; after an exit within the limit, the parameterless wait also waits
+            // for the last line callbacks, so they append before the handlers are removed.
+            if (process.WaitForExit(ExitWaitTimeoutMs))
+                process.WaitForExit();
         }
         finally
         {

@@ -1,7 +1,7 @@
 /*
  * Enumerations of the runtime contracts: log levels, the execution strategy of a run, and the
  * buttons, icons, results and levels of host message boxes and notifications. Where callers spell
- * one value two ways (OK/Ok, YES/Yes, Compiled/DynamicCompiled) the second name is an alias.
+ * one value two ways (OK/Ok, YES/Yes) the second name is an alias.
  */
 namespace Quicker.ActionRuntime.Abstractions;
 
@@ -13,13 +13,14 @@ public enum RuntimeLogLevel
 }
 
 /// <summary>
-/// How a run was executed: by interpreting the step graph or by a Roslyn-compiled program.
+/// How a run was executed: by interpreting the step graph, by a given compiled runner, or by a
+/// program that the runtime compiled on the fly.
 /// </summary>
 public enum RuntimeExecutionMode
 {
     AstInterpretive = 0,
     Compiled = 1,
-    DynamicCompiled = Compiled,
+    DynamicCompiled = 2,
 }
 
 public enum HostMessageButton

@@ -1,0 +1,207 @@
+using System.Diagnostics;
+using Newtonsoft.Json;
+using Quicker.ActionRuntime.Abstractions;
+using Quicker.ActionRuntime.Abstractions.Models;
+using Quicker.ActionRuntime.Abstractions.Operations.Core;
+using HttpRequestOptions = Quicker.ActionRuntime.Abstractions.Operations.Core.HttpRequestOptions;
+using static Quicker.ActionRuntime.Tests.Core.CoreTestPrograms;
+using CoreRuntime = Quicker.ActionRuntime.Core.ActionRuntime;
+
+namespace Quicker.ActionRuntime.Tests.Core;
+
+/// <summary>The compiled path (ExecuteAuto) gives the interpreter's (ExecuteModulesOnly) outputs and outcome.</summary>
+[Collection("CompiledCache")]
+public class StepExecutionEquivalenceTests
+{
+    [Theory]
+    [InlineData("loops", 0)]
+    [InlineData("eachBreakContinue", 0)]
+    [InlineData("valuesAndDefaults", 90)]
+    [InlineData("sameStepTwice", 0)]
+    [InlineData("groups", 0)]
+    [InlineData("stopInLoop", 0)]
+    [InlineData("subProgram", 0)]
+    [InlineData("failure", 0)]
+    public void CompiledRunMatchesInterpreter(string family, int minMs)
+    {
+        var elapsedMs = AssertSameAsInterpreter(Program(family), RuntimeExecutionMode.DynamicCompiled);
+        Assert.True(elapsedMs >= minMs, $"{elapsedMs} ms");
+    }
+
+    /// <summary>Runs the program both ways; returns how long ExecuteAuto took (after compiling).</summary>
+    internal static long AssertSameAsInterpreter(XAction program, RuntimeExecutionMode expectedMode)
+    {
+        var runtime = new CoreRuntime();
+        var interpreted = runtime.ExecuteModulesOnly(Package(program));
+        runtime.WarmCompiledProgramCache(program);
+        var watch = Stopwatch.StartNew();
+        var auto = runtime.ExecuteAuto(Package(program));
+        watch.Stop();
+
+        Assert.Equal(expectedMode, auto.ExecutionMode);
+        Assert.Equal(
+            (interpreted.IsSuccess, interpreted.StopFlag, interpreted.ErrorMessage, interpreted.ReturnResult),
+            (auto.IsSuccess, auto.StopFlag, auto.ErrorMessage, auto.ReturnResult));
+        Assert.Equal(Json(interpreted.OutputVars), Json(auto.OutputVars));
+        return watch.ElapsedMilliseconds;
+    }
+
+    private static ActionExecutionPackage Package(XAction program) => new()
+    {
+        Program = program,
+        OperationsBundle = new RuntimeOperationsBundle().Register<IHttpOperations>(new EchoHttp()),
+    };
+
+    private static string Json(IDictionary<string, object?>? vars) =>
+        JsonConvert.SerializeObject(new SortedDictionary<string, object?>(vars!, StringComparer.OrdinalIgnoreCase));
+
+    private static ActionVariable V(string key, ActionVarType type = ActionVarType.Unspecified) => new() { Key = key, Type = type };
+
+    private static ActionStep Assign(string varKey, object value) =>
+        Step("sys:assign", new() { ["input"] = value }, new() { ["output"] = varKey });
+
+    private static ActionStep Append(string varKey, string item) =>
+        Step("sys:formatString", new() { ["formatString"] = "{0}{1}", ["p0"] = Var(varKey), ["p1"] = Var(item) }, new() { ["output"] = varKey });
+
+    private static readonly string TempDir = Path.Combine(Path.GetTempPath(), "equivalence-" + Guid.NewGuid().ToString("N"));
+
+    internal static XAction Program(string family) => family switch
+    {
+        // Nested repeats (index output, typed variables with empty defaults).
+        "loops" => new XAction
+        {
+            Variables = [V("n", ActionVarType.Int), V("i", ActionVarType.Int), V("flag", ActionVarType.Bool), V("d", ActionVarType.Double)],
+            Steps =
+            [
+                Step("sys:repeat", new() { ["count"] = 3 }, new() { ["count"] = "i" },
+                [
+                    Step("sys:repeat", new() { ["count"] = 2 }, null,
+                        [Step("sys:compute", new() { ["expression"] = "{n} + {i}" }, new() { ["output"] = "n" })]),
+                ]),
+            ],
+        },
+        // Two sibling each loops; break leaves the first, continue (inside a group) skips in the second.
+        "eachBreakContinue" => new XAction
+        {
+            Variables = [V("s", ActionVarType.String), V("it", ActionVarType.String), V("c")],
+            Steps =
+            [
+                Step("sys:each", new() { ["input"] = "a,b,c" }, new() { ["item"] = "it" },
+                    [Step("sys:if", new() { ["condition"] = "$={it} == \"b\"" }, null, [Step("sys:break")]), Append("s", "it")]),
+                Step("sys:each", new() { ["input"] = "x,y,z" }, new() { ["item"] = "it", ["count"] = "c" },
+                    [Step("sys:group", null, null, [Step("sys:simpleIf", new() { ["condition"] = "$={it} == \"y\"" }, null, [Step("sys:continue")])]), Append("s", "it")]),
+            ],
+        },
+        // Literal text stays text, compute keeps its result type, expressions see current values, delay defaults to 100 ms.
+        "valuesAndDefaults" => new XAction
+        {
+            Variables = [V("s", ActionVarType.String), V("u"), V("txt", ActionVarType.String), V("len"), V("joined")],
+            Steps =
+            [
+                Assign("s", "007"),
+                Assign("u", "+5"),
+                Assign("txt", "abc"),
+                Step("sys:compute", new() { ["expression"] = "{txt}.Length" }, new() { ["output"] = "len" }),
+                Step("sys:compute", new() { ["expression"] = "$={txt} + \"-\" + {s}" }, new() { ["output"] = "joined" }),
+                Step("sys:evalexpression", new() { ["expression"] = "$={u}.Trim('+')" }, new() { ["output"] = "trimmed" }),
+                Step("sys:delay"),
+            ],
+        },
+        // Steps whose code declares a local, twice in one block.
+        "sameStepTwice" => new XAction
+        {
+            Variables = [V("j"), V("a"), V("b"), V("e1"), V("e2"), V("f1"), V("f2"), V("m1"), V("m2"), V("h1"), V("h2")],
+            Steps =
+            [
+                Assign("j", """{"x":{"y":7},"z":"q"}"""),
+                Step("sys:jsonExtract", new() { ["data"] = Var("j"), ["p0"] = "x.y" }, new() { ["v0"] = "a" }),
+                Step("sys:jsonExtract", new() { ["data"] = Var("j"), ["p0"] = "z" }, new() { ["v0"] = "b" }),
+                Step("sys:checkPathExists", new() { ["path"] = Path.GetTempPath() }, new() { ["isExists"] = "e1" }),
+                Step("sys:checkPathExists", new() { ["path"] = TempDir }, new() { ["isExists"] = "e2" }),
+                Step("sys:fileOperation", new() { ["type"] = "makeDir", ["path"] = TempDir }, new() { ["isSuccess"] = "f1" }),
+                Step("sys:fileOperation", new() { ["type"] = "deleteEmptyFolder", ["path"] = TempDir }, new() { ["isSuccess"] = "f2" }),
+                Step("sys:MsgBox", new() { ["message"] = "one" }, new() { ["result"] = "m1" }),
+                Step("sys:MsgBox", new() { ["message"] = "two" }, new() { ["okOrYes"] = "m2" }),
+                Step("sys:http", new() { ["url"] = "http://127.0.0.1/a" }, new() { ["content"] = "h1" }),
+                Step("sys:http", new() { ["url"] = "http://127.0.0.1/b", ["expireSeconds"] = 5 }, new() { ["content"] = "h2" }),
+            ],
+        },
+        // skipErr groups (at the top and inside a loop) and a group left early by break.
+        "groups" => new XAction
+        {
+            Variables = [V("err", ActionVarType.String), V("err2", ActionVarType.String), V("a"), V("b")],
+            Steps =
+            [
+                Step("sys:group", new() { ["skipErr"] = true }, new() { ["errorMessage"] = "err" },
+                    [Step("sys:readFile", new() { ["path"] = Path.Combine(TempDir, "missing.txt") }, new() { ["txt"] = "a" }), Assign("b", "not reached")]),
+                Step("sys:repeat", new() { ["count"] = 2 }, null,
+                [
+                    Step("sys:group", new() { ["skipErr"] = true }, new() { ["errorMessage"] = "err2" },
+                        [Step("sys:readFile", new() { ["path"] = Path.Combine(TempDir, "missing.txt") }, new() { ["txt"] = "a" })]),
+                ]),
+                Step("sys:group", null, null,
+                    [Assign("a", "1"), Step("sys:simpleIf", new() { ["condition"] = true }, null, [Step("sys:break")]), Assign("b", "2")]),
+                Assign("c", "after"),
+            ],
+        },
+        // A stop inside a group inside nested loops ends the whole action.
+        "stopInLoop" => new XAction
+        {
+            Steps =
+            [
+                Assign("a", "1"),
+                Step("sys:repeat", new() { ["count"] = 3 }, null,
+                [
+                    Step("sys:each", new() { ["input"] = "p,q" }, null,
+                        [Step("sys:group", null, null, [Step("sys:stop", new() { ["return"] = "done" })]), Assign("b", "x")]),
+                    Assign("b", "y"),
+                ]),
+                Assign("c", "z"),
+            ],
+        },
+        "subProgram" => new XAction
+        {
+            Variables = [V("x"), V("total")],
+            Steps =
+            [
+                Assign("x", "$=2"),
+                Step("sys:subprogram", new() { ["subProgram"] = "add", ["var:a"] = "$=x", ["var:b"] = "$=3" }, new() { ["var:sum"] = "total" }),
+            ],
+            SubPrograms =
+            [
+                new SubProgram
+                {
+                    Name = "add",
+                    // The JsonObject variable keeps this sub-program from compiling; its each loop then runs interpreted.
+                    Variables = [V("a"), V("b"), new ActionVariable { Key = "sum", IsOutput = true }, V("obj", ActionVarType.JsonObject)],
+                    Steps =
+                    [
+                        Step("sys:compute", new() { ["expression"] = "{a} + {b}" }, new() { ["output"] = "sum" }),
+                        Step("sys:each", new() { ["input"] = "x,y" }, null, [Step("sys:compute", new() { ["expression"] = "{sum} * 2" }, new() { ["output"] = "sum" })]),
+                    ],
+                },
+            ],
+        },
+        // A failing step ends the run with its message; later steps do not run.
+        "failure" => new XAction
+        {
+            Steps =
+            [
+                Assign("a", "1"),
+                Step("sys:fileOperation", new() { ["type"] = "deleteFile", ["path"] = Path.Combine(TempDir, "missing.txt") }),
+                Assign("b", "2"),
+            ],
+        },
+        _ => throw new ArgumentOutOfRangeException(nameof(family)),
+    };
+
+    /// <summary>Answers every request with its URL and timeout.</summary>
+    private sealed class EchoHttp : IHttpOperations
+    {
+        public HttpResponseResult Execute(HttpRequestOptions options, Action<string>? logWarning = null) =>
+            new() { IsSuccess = true, StatusCode = 200, Content = options.Url + " " + options.ExpireSeconds };
+
+        public Task<HttpResponseResult> ExecuteAsync(HttpRequestOptions options, Action<string>? logWarning = null) =>
+            Task.FromResult(Execute(options, logWarning));
+    }
+}
