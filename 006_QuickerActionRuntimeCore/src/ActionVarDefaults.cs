@@ -2,6 +2,7 @@
  * Gives the starting values for declared action variables and finds a declaration by key, ignoring
  * case.
  */
+using System.Globalization;
 using Quicker.ActionRuntime.Abstractions.Models;
 
 namespace Quicker.ActionRuntime.Core;
@@ -11,11 +12,21 @@ internal static class ActionVarDefaults
     public static object? Resolve(ActionVariable variable)
     {
         ArgumentNullException.ThrowIfNull(variable);
-        // A non-empty default is returned as the raw string with no conversion. An Int variable
-        // with default "5" yields the string "5", while an empty default yields 0L.
-        return string.IsNullOrEmpty(variable.DefaultValue)
-            ? ResolveEmpty(variable.Type)
-            : variable.DefaultValue;
+        // A non-empty default of an Int, Decimal or Bool variable is parsed (invariant culture) the
+        // way the compiled path loads it, so "5" yields 5L; other types keep the raw string.
+        var text = variable.DefaultValue;
+        if (string.IsNullOrEmpty(text))
+        {
+            return ResolveEmpty(variable.Type);
+        }
+
+        return variable.Type switch
+        {
+            ActionVarType.Int when long.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out var l) => l,
+            ActionVarType.Decimal when double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var d) => d,
+            ActionVarType.Bool when bool.TryParse(text, out var b) => b,
+            _ => text
+        };
     }
 
     public static object? ResolveEmpty(ActionVarType type)
