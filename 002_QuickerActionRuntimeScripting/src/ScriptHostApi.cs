@@ -114,6 +114,24 @@ public sealed class ScriptHostApi : IScriptHostApi
     }
 
     /// <inheritdoc />
+    public object? RunStepForResult(
+        string stepKey,
+        IReadOnlyDictionary<string, object?>? parameters = null,
+        params string[] outputKeys)
+    {
+        var outputMappings = ScriptStepResultHelper.BuildOutputMappings(Interlocked.Increment(ref _stepCallCounter), outputKeys);
+        RunStepInternal(stepKey, parameters, outputMappings);
+        return ScriptStepResultHelper.NormalizeOutputs(ScriptStepResultHelper.ReadOutputs(key => _context.GetVar(key), outputMappings));
+    }
+
+    /// <inheritdoc />
+    public void Delay(int milliseconds)
+    {
+        EnsureCanContinue();
+        RuntimeOperations.Delay(milliseconds, _context.IsShouldStopAction);
+    }
+
+    /// <inheritdoc />
     public object? RunSp(string subProgramName, IReadOnlyDictionary<string, object?>? inputs = null)
     {
         ArgumentException.ThrowIfNullOrWhiteSpace(subProgramName);

@@ -1,4 +1,5 @@
 using System;
+using Quicker.ActionRuntime.Abstractions;
 using Quicker.ActionRuntime.Abstractions.Models;
 using Quicker.ActionRuntime.Abstractions.Scripting;
 using Quicker.ActionRuntime.Core;
@@ -68,6 +69,7 @@ public sealed class ScriptStepModule : RuntimeAttributeStepModule<ScriptStepModu
             {
                 TimeoutMs = timeoutMs,
                 RequireMainFunction = requireMain,
+                EntryMode = Enum.TryParse(StepParamReader.ReadInputString(p.Context, p.Step, "mode"), true, out ScriptEntryMode mode) ? mode : default,
             });
 
         if (!result.IsSuccess)

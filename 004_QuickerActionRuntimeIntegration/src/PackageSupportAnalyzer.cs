@@ -220,7 +220,7 @@ public static class PackageSupportAnalyzer
         CollectStepKeys(subProgram.Steps, keys);
         CollectStepKeysFromReferencedSubPrograms(
             subProgram.Steps,
-            subProgram.SubPrograms ?? availablePrograms,
+            subProgram.SubPrograms is { Count: > 0 } ? subProgram.SubPrograms : availablePrograms,
             keys,
             visitedProgramNames);
     }

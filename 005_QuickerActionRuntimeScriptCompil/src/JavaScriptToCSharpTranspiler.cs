@@ -143,8 +143,10 @@ public static partial class JavaScriptToCSharpTranspiler
 
         transformed = transformed.Replace("return {};", "return new { };", StringComparison.Ordinal);
         transformed = transformed.Replace("for (let ", "for (int ", StringComparison.Ordinal);
-        transformed = transformed.Replace("let ", "int ", StringComparison.Ordinal);
-        transformed = transformed.Replace("const ", "var ", StringComparison.Ordinal);
+        if (transformed.StartsWith("let ", StringComparison.Ordinal))
+            transformed = "int " + transformed["let ".Length..];
+        if (transformed.StartsWith("const ", StringComparison.Ordinal))
+            transformed = "var " + transformed["const ".Length..];
 
         if (!transformed.EndsWith(";", StringComparison.Ordinal)
             && !transformed.EndsWith("{", StringComparison.Ordinal)
@@ -349,7 +351,7 @@ public static partial class JavaScriptToCSharpTranspiler
                 continue;
             }
 
-            var useAnonymous = forceAnonymous || CanUseAnonymousInitializer(inner);
+            var useAnonymous = CanUseAnonymousInitializer(inner);
             var initializer = string.IsNullOrWhiteSpace(inner)
                 ? "null"
                 : useAnonymous
@@ -538,7 +540,7 @@ public static partial class JavaScriptToCSharpTranspiler
                 continue;
 
             var value = ConvertJsValueExpression(valuePart);
-            parts.Add($"[\"{key}\"] = {value}");
+            parts.Add($"[{ToCSharpString(key)}] = {value}");
         }
 
         return parts.Count == 0
@@ -940,6 +942,7 @@ public static partial class JavaScriptToCSharpTranspiler
         ("ctx.interpolate(", "ctx.Interpolate("),
         ("ctx.httpGet(", "ctx.HttpGet("),
         ("ctx.coerceItems(", "ctx.CoerceItems("),
+        ("Math.max(", "Math.Max("),
     };
 
     [GeneratedRegex(@"(=\s*)([^?;]+?)\.split\(/\[\\r\\n,\]\+/\)\.filter\(Boolean\)", RegexOptions.CultureInvariant)]

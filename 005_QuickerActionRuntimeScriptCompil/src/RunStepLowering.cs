@@ -42,7 +42,7 @@ internal static class RunStepLowering
         var pairs = step.InputParams
             .OrderBy(pair => pair.Key, StringComparer.OrdinalIgnoreCase)
             .Select(pair =>
-                $"{ToJsIdentifier(pair.Key)}: {StepLoweringRegistry.EmitParamStatic(pair.Value)}");
+                $"{ToJsPropertyKey(pair.Key)}: {StepLoweringRegistry.EmitParamStatic(pair.Value)}");
 
         return "{ " + string.Join(", ", pairs) + " }";
     }
@@ -59,18 +59,18 @@ internal static class RunStepLowering
             .Select(pair =>
             {
                 var escapedValue = pair.Value.Replace("\\", "\\\\").Replace("'", "\\'");
-                return $"{ToJsIdentifier(pair.Key)}: '{escapedValue}'";
+                return $"{ToJsPropertyKey(pair.Key)}: '{escapedValue}'";
             });
 
         return "{ " + string.Join(", ", pairs) + " }";
     }
 
-    /// <summary>把原始名转成合法 JS 标识符（仅替换非字母/数字/下划线的字符为下划线）。</summary>
-    private static string ToJsIdentifier(string name)
+    /// <summary>参数名原样作为对象键：合法标识符直接写，否则写成单引号字符串键（步骤按原名读取参数）。</summary>
+    private static string ToJsPropertyKey(string name)
     {
-        var safe = new string(name
-            .Select(ch => char.IsLetterOrDigit(ch) || ch == '_' ? ch : '_')
-            .ToArray());
-        return string.IsNullOrWhiteSpace(safe) ? "var_" + Guid.NewGuid().ToString("N")[..6] : safe;
+        var isIdentifier = name.Length > 0
+            && (char.IsLetter(name[0]) || name[0] == '_')
+            && name.All(ch => char.IsLetterOrDigit(ch) || ch == '_');
+        return isIdentifier ? name : "'" + name.Replace("\\", "\\\\").Replace("'", "\\'") + "'";
     }
 }

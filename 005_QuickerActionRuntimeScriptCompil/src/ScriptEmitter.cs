@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 
 namespace Quicker.ActionRuntime.ScriptCompiler;
@@ -41,6 +42,11 @@ internal sealed class ScriptEmitter
         foreach (var line in _bodyLines)
         {
             builder.Append("  ").AppendLine(line);
+        }
+
+        if (_exports.Count > 0)
+        {
+            builder.Append("    return { ").Append(string.Join(", ", _exports.Select(pair => pair.Key + ": " + pair.Value))).AppendLine(" };");
         }
 
         builder.Append('}');

@@ -661,7 +661,7 @@ internal sealed class StepLoweringRegistry
         if (ExpressionLowering.IsSimpleVariableReference(raw))
             return "ctx.vars." + ToJsIdentifier(raw["$=".Length..].Trim());
 
-        if (ExpressionLowering.TryFuseComputeExpression(raw, out var fusedExpr))
+        if (!booleanContext && ExpressionLowering.TryFuseComputeExpression(raw, out var fusedExpr))
             return fusedExpr;
 
         if (booleanContext && ExpressionLowering.TryFuseBooleanCondition(raw, out var fusedCond))
@@ -681,11 +681,13 @@ internal sealed class StepLoweringRegistry
             return b ? "true" : "false";
 
         if (!value.Contains(',')
-            && long.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out var l))
+            && long.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out var l)
+            && l.ToString(CultureInfo.InvariantCulture) == value)
             return l.ToString();
 
         if (!value.Contains(',')
-            && double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var d))
+            && double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var d)
+            && d.ToString(CultureInfo.InvariantCulture) == value)
             return d.ToString(CultureInfo.InvariantCulture);
 
         return "'" + EscapeJsSingleQuotedString(value) + "'";
@@ -701,7 +703,7 @@ internal sealed class StepLoweringRegistry
             .Replace("'", "\\'", StringComparison.Ordinal);
     }
 
-    private static string ToJsIdentifier(string name)
+    internal static string ToJsIdentifier(string name)
     {
         var clean = new string(name.Select(ch => char.IsLetterOrDigit(ch) || ch == '_' ? ch : '_').ToArray());
         return string.IsNullOrWhiteSpace(clean) ? "var_" + Guid.NewGuid().ToString("N")[..6] : clean;

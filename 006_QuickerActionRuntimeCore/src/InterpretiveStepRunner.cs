@@ -11,11 +11,9 @@ namespace Quicker.ActionRuntime.Core;
 /// </summary>
 internal static class InterpretiveStepRunner
 {
-    private static readonly Lazy<ExecutionEngine> Engine = new(
-        () => new ExecutionEngine(DefaultModuleRegistry.Create(), CompiledProgramCacheHost.Shared));
-
     internal static void RunChildSteps(RuntimeContext context, IList<ActionStep> steps)
     {
-        Engine.Value.RunChildSteps(context, steps);
+        // The context's own registry, so a runtime's extra modules (e.g. sys:runScript) run here too.
+        new ExecutionEngine(context.ResolveModuleRegistry(), CompiledProgramCacheHost.Shared).RunChildSteps(context, steps);
     }
 }

@@ -172,7 +172,7 @@ public sealed class ScriptFlowApi
     }
 
     /// <summary>Run one action when the condition holds, otherwise the optional else action.</summary>
-    public object? When(bool condition, JsValue thenAction, JsValue elseAction)
+    public object? When(bool condition, JsValue thenAction, JsValue elseAction = null)
     {
         if (condition)
         {

@@ -18,7 +18,7 @@ internal static class JintScriptExecutorCore
     {
         try
         {
-            if (options.EntryMode == ScriptEntryMode.ExecFunction)
+            if (options.EntryMode == ScriptEntryMode.QuickerExec)
             {
                 var execValue = cachedExec ?? engine.GetValue("exec");
                 if (execValue.IsUndefined())
@@ -102,7 +102,7 @@ internal static class JintScriptExecutorCore
         {
             var values = ScriptValueConverter.FromJsObject(returnValue.AsObject());
             hostApi.ImportVariables(values);
-            return ScriptExecutionResult.Succeeded(outputs: values);
+            return ScriptExecutionResult.Succeeded(returnValues: values);
         }
         return ScriptExecutionResult.Succeeded();
     }

@@ -21,7 +21,8 @@ internal sealed class JintScriptRuntimeCache : IDisposable
         var slot = _slots.GetOrAdd(key, _ => CreateSlot(options));
         lock (slot.Gate)
         {
-            if (slot.TimeoutMs != options.TimeoutMs)
+            // A script without main re-runs its top-level code each time, so it gets a fresh engine (let/const cannot be redeclared).
+            if (slot.TimeoutMs != options.TimeoutMs || (slot.HasExecutedDefinition && !slot.HasMainFunction))
             {
                 slot.DisposeEngine();
                 slot.Engine = CreateEngine(options);
@@ -68,7 +69,7 @@ internal sealed class JintScriptRuntimeCache : IDisposable
         var ctxObject = Jint.Native.JsValue.FromObject(engine, contextFacade);
         engine.SetValue("ctx", ctxObject);
 
-        if (options.EntryMode == ScriptEntryMode.ExecFunction)
+        if (options.EntryMode == ScriptEntryMode.QuickerExec)
         {
             QuickerJsGlobals.Register(engine, contextFacade, hostApi);
         }

@@ -30,7 +30,7 @@ internal static class ScriptReturnValueMapper
         if (values != null && values.Count > 0)
         {
             hostApi.ImportVariables(values);
-            return ScriptExecutionResult.Succeeded(outputs: values);
+            return ScriptExecutionResult.Succeeded(returnValues: values);
         }
         return ScriptExecutionResult.Succeeded();
     }

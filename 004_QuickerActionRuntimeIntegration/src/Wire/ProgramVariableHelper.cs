@@ -54,13 +54,13 @@ public static class ProgramVariableHelper
         foreach (var variable in program.Variables)
         {
             if (string.IsNullOrWhiteSpace(variable.Key)
-                || variable.Type != ActionVarType.String
+                || variable.Type is not (ActionVarType.String or ActionVarType.Unspecified)
                 || !string.IsNullOrEmpty(variable.DefaultValue))
             {
                 continue;
             }
 
-            // Only a variable named "total" in any case, typed String and with an empty default,
+            // Only a variable named "total" in any case, typed String (or not typed) and with an empty default,
             // becomes Int with default "0".
             if (variable.Key.Equals("total", StringComparison.OrdinalIgnoreCase))
             {

@@ -53,7 +53,7 @@ public static class WireActionJsonFormatter
                 return FormatProgram(package.Program!);
             }
         }
-        catch (JsonException)
+        catch (Exception ex) when (ex is JsonException or InvalidOperationException)
         {
             // Fall through to generic wire trim for wrapped/partial payloads.
         }

@@ -89,6 +89,13 @@ public static class WireVariableCollector
                 continue;
             }
 
+            // Compact wire form: "name": ["varKey"].
+            if (property.Value is JArray compact)
+            {
+                AddKey(keys, ReadString(compact.FirstOrDefault()));
+                continue;
+            }
+
             if (property.Value is JObject meta)
             {
                 string? metaVarKey = ReadString(meta["varKey"] ?? meta["VarKey"]);

@@ -1,0 +1,7 @@
+namespace Quicker.ActionRuntime.Benchmarks.Models;
+
+public enum BenchmarkExecutionMode
+{
+    JsonSteps,
+    CompiledScript,
+}
