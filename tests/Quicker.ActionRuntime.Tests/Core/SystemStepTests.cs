@@ -115,6 +115,22 @@ public class SystemStepTests
         Assert.Equal("yes", Convert.ToString(((IDictionary<string, object>)vars["headers"])["X-Test"]));
     }
 
+    [Fact]
+    public void HttpErrorStatusIsReportedThroughIsSuccess()
+    {
+        var port = FreePort();
+        using var listener = new HttpListener();
+        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        listener.Start();
+        var served = Task.Run(async () => { var c = await listener.GetContextAsync(); c.Response.StatusCode = 404; c.Response.Close(); });
+
+        var result = Run(Step("sys:http", new() { ["url"] = $"http://127.0.0.1:{port}/" }, new() { ["isSuccess"] = "ok" }));
+
+        served.Wait(TimeSpan.FromSeconds(10));
+        Assert.True(result.IsSuccess, result.ErrorMessage);
+        Assert.Equal(false, result.OutputVars!["ok"]);
+    }
+
     private static int FreePort()
     {
         using var socket = new TcpListener(IPAddress.Loopback, 0);

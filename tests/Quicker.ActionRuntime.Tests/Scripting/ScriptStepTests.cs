@@ -5,6 +5,8 @@ using static Quicker.ActionRuntime.Tests.Core.CoreTestPrograms;
 
 namespace Quicker.ActionRuntime.Tests.Scripting;
 
+// Script runs compile into the shared program cache, which CompiledProgramCacheTests counts.
+[Collection("CompiledCache")]
 public class ScriptStepTests
 {
     private static ActionStep Script(string code, Dictionary<string, object>? inputs = null, Dictionary<string, string>? outputs = null)
@@ -102,14 +104,14 @@ public class ScriptStepTests
     }
 
     [Theory]
-    [InlineData("function main(ctx) { throw new Error('boom'); }", false, "boom")]
-    [InlineData("function main(ctx) { while (true) {} }", false, "timed out")]
-    [InlineData("ctx.vars.x = 1;", true, "must define function main")]
-    public void ScriptFailsTheStepWithItsMessage(string code, bool requireMain, string message)
+    [InlineData("function main(ctx) { throw new Error('boom'); }", 30000, false, "boom")]
+    [InlineData("function main(ctx) { while (true) {} }", 200, false, "timed out")]
+    [InlineData("ctx.vars.x = 1;", 30000, true, "must define function main")]
+    public void ScriptFailsTheStepWithItsMessage(string code, int timeoutMs, bool requireMain, string message)
     {
         var result = RunScripting(new XAction
         {
-            Steps = [Script(code, new() { ["timeoutMs"] = 200, ["requireMain"] = requireMain })],
+            Steps = [Script(code, new() { ["timeoutMs"] = timeoutMs, ["requireMain"] = requireMain })],
         });
 
         Assert.False(result.IsSuccess);

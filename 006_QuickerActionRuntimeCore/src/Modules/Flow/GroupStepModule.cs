@@ -49,6 +49,12 @@ public sealed class GroupStepModule : RuntimeAttributeStepModule<GroupStepModule
         {
         }
 
+        // The step writes isSuccess itself; the standard outputs only report a failed step.
+        public override void ApplyStandardOutputs(StepResult result)
+        {
+            if (!result.IsSuccess) base.ApplyStandardOutputs(result);
+        }
+
         public bool SkipError => StepParamReader.ReadInputBoolean(Context, Step, "skipErr");
         public bool UseMultiThread => StepParamReader.ReadInputBoolean(Context, Step, "useMultiThread");
         public IList<ActionStep> ChildSteps => Step.IfSteps ?? new List<ActionStep>();

@@ -89,6 +89,12 @@ public sealed class HttpStepModule : RuntimeAttributeStepModule<HttpStepModule.P
         {
         }
 
+        // The step writes isSuccess itself; the standard outputs only report a failed step.
+        public override void ApplyStandardOutputs(StepResult result)
+        {
+            if (!result.IsSuccess) base.ApplyStandardOutputs(result);
+        }
+
         /// <summary>
         /// Each property reads its input again on every access, with no caching; Url, Method and
         /// the rest are read once here when the options are built.
