@@ -1,8 +1,9 @@
 /*
  * Request and result shapes of the network steps. HttpRequestOptions and HttpRequestResult are what
  * ctx.Http.Request takes and returns, and HttpOutputCatalog names the result property each HTTP step
- * output copies. The other requests carry the inputs of the AI, cloud, download, HTTP server, OCR,
- * SMTP, translation and WebSocket services; their results keep outputs in OperationResultBase.
+ * output copies. The other requests and results, of the AI, cloud, download, HTTP server, OCR,
+ * SMTP, translation and WebSocket services, are only named by those services' interfaces, so they
+ * carry no members of their own; the results keep outputs in OperationResultBase.
  */
 using System;
 using System.Collections.Generic;
@@ -152,191 +153,57 @@ public static class HttpOutputCatalog
     };
 }
 
-public sealed class HttpServerRequest
-{
-    public required HttpServerOperationKind Operation { get; init; }
+public sealed class HttpServerRequest { }
 
-    public string? OperationKey { get; init; }
-
-    /// <summary>
-    /// 监听前缀，如 http://127.0.0.1:8080/。
-    /// </summary>
-    public string? Prefix { get; init; }
-}
-
-public sealed class HttpServerResult : OperationResultBase
-{
-    public static HttpServerResult Ok(Dictionary<string, object> outputs = null) => Ok<HttpServerResult>(outputs);
-    public static HttpServerResult Fail(string message) => Fail<HttpServerResult>(message);
-}
+public sealed class HttpServerResult : OperationResultBase { }
 
 // ========== Ai ==========
 
-public sealed class AiInvokeRequest
-{
-    public required string Prompt { get; init; }
+public sealed class AiInvokeRequest { }
 
-    public string? SystemPrompt { get; init; }
-
-    public string? Model { get; init; }
-}
-
-public sealed class AiInvokeResult : OperationResultBase
-{
-    public static AiInvokeResult Ok(Dictionary<string, object> outputs = null) => Ok<AiInvokeResult>(outputs);
-    public static AiInvokeResult Fail(string message) => Fail<AiInvokeResult>(message);
-}
+public sealed class AiInvokeResult : OperationResultBase { }
 
 // ========== Cloud ==========
 
-public sealed class CloudDataRequest
-{
-    public required CloudDataOperationKind Operation { get; init; }
+public sealed class CloudDataRequest { }
 
-    public string? OperationKey { get; init; }
+public sealed class CloudObjectRequest { }
 
-    public string? Key { get; init; }
-
-    public object? Value { get; init; }
-}
-
-public sealed class CloudObjectRequest
-{
-    public required CloudObjectOperationKind Operation { get; init; }
-
-    public string? OperationKey { get; init; }
-
-    public string? ObjectKey { get; init; }
-
-    /// <summary>
-    /// 上传的源文件或下载的目标文件。
-    /// </summary>
-    public string? FilePath { get; init; }
-}
-
-public sealed class TempCloudStoreRequest
-{
-    public required TempCloudStoreOperationKind Operation { get; init; }
-
-    public string? OperationKey { get; init; }
-
-    public string? Key { get; init; }
-
-    public object? Value { get; init; }
-}
+public sealed class TempCloudStoreRequest { }
 
 /// <summary>
 /// 云数据、云对象与临时云存储共用的结果。
 /// </summary>
-public sealed class CloudResult : OperationResultBase
-{
-    public static CloudResult Ok(Dictionary<string, object> outputs = null) => Ok<CloudResult>(outputs);
-    public static CloudResult Fail(string message) => Fail<CloudResult>(message);
-}
+public sealed class CloudResult : OperationResultBase { }
 
 // ========== Download ==========
 
-public sealed class DownloadRequest
-{
-    public required string Url { get; init; }
+public sealed class DownloadRequest { }
 
-    public string? SavePath { get; init; }
-
-    public bool Overwrite { get; init; }
-}
-
-public sealed class DownloadResult : OperationResultBase
-{
-    public static DownloadResult Ok(Dictionary<string, object> outputs = null) => Ok<DownloadResult>(outputs);
-    public static DownloadResult Fail(string message) => Fail<DownloadResult>(message);
-}
+public sealed class DownloadResult : OperationResultBase { }
 
 // ========== Ocr ==========
 
-public sealed class OcrRequest
-{
-    /// <summary>
-    /// 图片：文件路径、Base64 文本或图片对象。
-    /// </summary>
-    public object? Image { get; init; }
+public sealed class OcrRequest { }
 
-    public string? Language { get; init; }
-}
+public sealed class MathOcrRequest { }
 
-public sealed class MathOcrRequest
-{
-    public object? Image { get; init; }
-}
-
-public sealed class OcrResult : OperationResultBase
-{
-    public static OcrResult Ok(Dictionary<string, object> outputs = null) => Ok<OcrResult>(outputs);
-    public static OcrResult Fail(string message) => Fail<OcrResult>(message);
-}
+public sealed class OcrResult : OperationResultBase { }
 
 // ========== Smtp ==========
 
-public sealed class SmtpRequest
-{
-    public required string Server { get; init; }
+public sealed class SmtpRequest { }
 
-    public int Port { get; init; } = 25;
-
-    public bool EnableSsl { get; init; }
-
-    public string? UserName { get; init; }
-
-    public string? Password { get; init; }
-
-    public string? From { get; init; }
-
-    public string? To { get; init; }
-
-    public string? Subject { get; init; }
-
-    public string? Body { get; init; }
-}
-
-public sealed class SmtpResult : OperationResultBase
-{
-    public static SmtpResult Ok(Dictionary<string, object> outputs = null) => Ok<SmtpResult>(outputs);
-    public static SmtpResult Fail(string message) => Fail<SmtpResult>(message);
-}
+public sealed class SmtpResult : OperationResultBase { }
 
 // ========== Translation ==========
 
-public sealed class TranslationRequest
-{
-    public required string Text { get; init; }
+public sealed class TranslationRequest { }
 
-    public string? From { get; init; }
-
-    public string? To { get; init; }
-}
-
-public sealed class TranslationResult : OperationResultBase
-{
-    public static TranslationResult Ok(Dictionary<string, object> outputs = null) => Ok<TranslationResult>(outputs);
-    public static TranslationResult Fail(string message) => Fail<TranslationResult>(message);
-}
+public sealed class TranslationResult : OperationResultBase { }
 
 // ========== WebSocket ==========
 
-public sealed class WebSocketRequest
-{
-    public required WebSocketOperationKind Operation { get; init; }
+public sealed class WebSocketRequest { }
 
-    public string? OperationKey { get; init; }
-
-    public string? Url { get; init; }
-
-    public string? Message { get; init; }
-
-    public int TimeoutMs { get; init; } = 5000;
-}
-
-public sealed class WebSocketResult : OperationResultBase
-{
-    public static WebSocketResult Ok(Dictionary<string, object> outputs = null) => Ok<WebSocketResult>(outputs);
-    public static WebSocketResult Fail(string message) => Fail<WebSocketResult>(message);
-}
+public sealed class WebSocketResult : OperationResultBase { }

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Quicker.ActionRuntime.Abstractions.Compilation;
 using Quicker.ActionRuntime.Abstractions.Models;
+using static Quicker.ActionRuntime.Abstractions.Operations.Text.JsonExtractOutputCatalog;
 
 namespace Quicker.ActionRuntime.Abstractions.Operations.Text;
 
@@ -93,54 +94,5 @@ public static class RegexExtractOutputCatalog
         {
             statements.Add(VarAssignmentCodegen.Emit(varKey, valueExpression));
         }
-    }
-
-    private static string EmitStepInputExpression(ActionStep step, string inputKey)
-    {
-        if (!step.InputParams.TryGetValue(inputKey, out var param) || param is null)
-        {
-            return "null";
-        }
-
-        if (!string.IsNullOrWhiteSpace(param.VarKey))
-        {
-            return $"ctx.GetVar({CsStringLiteral(param.VarKey)})";
-        }
-
-        var value = param.Value ?? string.Empty;
-        if (value.StartsWith("$=", StringComparison.Ordinal))
-        {
-            return $"ctx.GetVar({CsStringLiteral(value[2..].Trim())})";
-        }
-
-        if (value.StartsWith("$$", StringComparison.Ordinal))
-        {
-            return $"ctx.Interpolate({CsStringLiteral(value)})";
-        }
-
-        return CsStringLiteral(value);
-    }
-
-    /// <summary>
-    /// Only the literal Value is parsed with bool.TryParse; a missing input or other text gives
-    /// false.
-    /// </summary>
-    private static string EmitStepInputBoolean(ActionStep step, string inputKey)
-    {
-        if (!step.InputParams.TryGetValue(inputKey, out var param) || param is null || !bool.TryParse(param.Value, out var value))
-        {
-            return "false";
-        }
-
-        return value ? "true" : "false";
-    }
-
-    /// <summary>
-    /// Line breaks are escaped too, since a pattern may span lines.
-    /// </summary>
-    private static string CsStringLiteral(string value)
-    {
-        return "\"" + value.Replace("\\", "\\\\").Replace("\"", "\\\"")
-            .Replace("\r", "\\r").Replace("\n", "\\n") + "\"";
     }
 }

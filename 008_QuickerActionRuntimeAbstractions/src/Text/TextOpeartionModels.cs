@@ -138,7 +138,7 @@ public static class JsonExtractOutputCatalog
         return statements;
     }
 
-    private static string EmitStepInputExpression(Models.ActionStep step, string inputKey)
+    internal static string EmitStepInputExpression(Models.ActionStep step, string inputKey)
     {
         // A missing or null input becomes the literal null in the generated code.
         if (!step.InputParams.TryGetValue(inputKey, out var param) || param is null)
@@ -169,7 +169,7 @@ public static class JsonExtractOutputCatalog
         return CsStringLiteral(value);
     }
 
-    private static string EmitStepInputBoolean(Models.ActionStep step, string inputKey)
+    internal static string EmitStepInputBoolean(Models.ActionStep step, string inputKey)
     {
         if (!step.InputParams.TryGetValue(inputKey, out var param) || param is null)
         {
@@ -186,7 +186,7 @@ public static class JsonExtractOutputCatalog
         return value ? "true" : "false";
     }
 
-    private static string CsStringLiteral(string value)
+    internal static string CsStringLiteral(string value)
     {
         // Backslashes are escaped first so the backslashes added for quotes and line breaks are
         // not doubled; for example, a"b\c becomes "a\"b\\c".
