@@ -68,8 +68,10 @@ internal static class StepParamReader
             return ConvertToBoolean(evaluated ?? false);
         }
 
-        var resolved = ResolveParamValue(context, param);
-        return ConvertToBoolean(resolved ?? false);
+        // Text other than true/false is a condition expression, as the compiled path reads it.
+        return bool.TryParse(raw, out var literal)
+            ? literal
+            : ConvertToBoolean(context.EvalExpression(raw, useVariables: true) ?? false);
     }
 
     public static long ReadInputInt64(IRuntimeContext context, ActionStep step, string key, long defaultValue = 0)

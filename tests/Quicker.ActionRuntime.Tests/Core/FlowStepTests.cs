@@ -19,6 +19,7 @@ public class FlowStepTests
                 Step("sys:if", new() { ["condition"] = Var("no") }, null, [Assign("b", "then")], [Assign("b", "else")]),
                 Step("sys:simpleIf", new() { ["condition"] = "$={n} < 3" }, null, [Assign("c", "yes")]),
                 Step("sys:simpleIf", new() { ["condition"] = "true" }, null, [Assign("d", "yes")]),
+                Step("sys:simpleIf", new() { ["condition"] = "{n} > 9" }, null, [Assign("e", "yes")]),
             ],
         }, new() { ["n"] = 5L, ["no"] = false });
 
@@ -27,6 +28,7 @@ public class FlowStepTests
         Assert.Equal("else", result.OutputVars["b"]);
         Assert.False(result.OutputVars.ContainsKey("c"));
         Assert.Equal("yes", result.OutputVars["d"]);
+        Assert.False(result.OutputVars.ContainsKey("e"));
     }
 
     [Fact]
