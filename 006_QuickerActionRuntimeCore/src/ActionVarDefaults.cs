@@ -12,15 +12,16 @@ internal static class ActionVarDefaults
     public static object? Resolve(ActionVariable variable)
     {
         ArgumentNullException.ThrowIfNull(variable);
-        // A non-empty default of an Int, Decimal or Bool variable is parsed (invariant culture) the
-        // way the compiled path loads it, so "5" yields 5L; other types keep the raw string.
+        // A non-empty default of an Int, Decimal or Bool variable, declared or inferred from the
+        // default as the compiled path infers it, is parsed (invariant culture) the way the compiled
+        // path loads it, so "5" yields 5L; other types keep the raw string.
         var text = variable.DefaultValue;
         if (string.IsNullOrEmpty(text))
         {
             return ResolveEmpty(variable.Type);
         }
 
-        return variable.Type switch
+        return Compilation.CompiledVarTypeMapper.Resolve(variable) switch
         {
             ActionVarType.Int when long.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out var l) => l,
             ActionVarType.Decimal when double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var d) => d,

@@ -95,7 +95,8 @@ public class StepExecutionEquivalenceTests
         // Literal text stays text, compute keeps its result type, expressions see current values, delay defaults to 100 ms.
         "valuesAndDefaults" => new XAction
         {
-            Variables = [V("s", ActionVarType.String), V("u"), V("txt", ActionVarType.String), V("len"), V("joined")],
+            Variables = [V("s", ActionVarType.String), V("u"), V("txt", ActionVarType.String), V("len"), V("joined"),
+                new() { Key = "n", DefaultValue = "4" }, new() { Key = "k", Type = ActionVarType.Int, DefaultValue = "5" }, V("sum")],
             Steps =
             [
                 Assign("s", "007"),
@@ -104,6 +105,7 @@ public class StepExecutionEquivalenceTests
                 Step("sys:compute", new() { ["expression"] = "{txt}.Length" }, new() { ["output"] = "len" }),
                 Step("sys:compute", new() { ["expression"] = "$={txt} + \"-\" + {s}" }, new() { ["output"] = "joined" }),
                 Step("sys:evalexpression", new() { ["expression"] = "$={u}.Trim('+')" }, new() { ["output"] = "trimmed" }),
+                Step("sys:compute", new() { ["expression"] = "{n} + {k}" }, new() { ["output"] = "sum" }),
                 Step("sys:delay"),
             ],
         },
