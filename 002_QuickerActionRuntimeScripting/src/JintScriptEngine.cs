@@ -5,7 +5,7 @@ using Quicker.ActionRuntime.Scripting.Internal;
 namespace Quicker.ActionRuntime.Scripting;
 
 /// <summary>
-/// 基于 Jint 的 JS 脚本引擎：按脚本文本缓存预解析结果与引擎实例，每次执行绑定新的 <c>ctx</c>。
+/// 基于 Jint 的 JS 脚本引擎：按脚本文本缓存预解析结果与引擎实例（没有 main 的脚本每次换新引擎），每次执行绑定新的 <c>ctx</c>。
 /// 语法错误、顶层代码异常与超时都转为失败结果。
 /// </summary>
 public sealed class JintScriptEngine : IScriptEngine, IDisposable

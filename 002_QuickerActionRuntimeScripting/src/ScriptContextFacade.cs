@@ -11,7 +11,7 @@ namespace Quicker.ActionRuntime.Scripting;
 /// <summary>
 /// 脚本中的 <c>ctx</c> 对象（JS 与生成的 C# 脚本共用）。
 /// 变量读写落在本地 <see cref="ScriptVarsBag"/>；调用步骤、子程序、表达式前先把脏变量写回宿主，
-/// 调用后按宿主最新变量重置，脚本结束时由 <see cref="SyncVariablesBack"/> 全量写回。
+/// 步骤与子程序调用后按宿主最新变量重置，脚本结束时由 <see cref="SyncVariablesBack"/> 全量写回。
 /// </summary>
 public sealed class ScriptContextFacade
 {

@@ -47,7 +47,7 @@ internal static class StepParamReader
     }
 
     /// <summary>
-    /// 条件步骤 `if` 的判定：变量引用（VarKey）按 Bool 求值；`$=` 按表达式求值；其它字面量用通用转换。
+    /// 条件步骤 `if` 的判定：变量引用（VarKey）按 Bool 求值；`$=` 按表达式求值；其它字面量 true/false 取其值，其余按条件表达式求值。
     /// </summary>
     public static bool ReadConditionBoolean(IRuntimeContext context, ActionStep step, string key, bool defaultValue = false)
     {

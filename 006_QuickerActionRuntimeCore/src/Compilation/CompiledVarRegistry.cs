@@ -46,7 +46,7 @@ internal sealed class CompiledVarBinding
     return CompiledVarTypeMapper.FormatAssignRhs(valueExpression, VarType);
   }
 
-  /// <summary>Long 且表达式已由 Codegen 产出确定整数链时保持原表达式，供 Z.Expressions 精确 Int64 比较。</summary>
+  /// <summary>Long 且表达式已调用 ctx.Expr.I64 时保持原表达式，供 Z.Expressions 精确 Int64 比较。</summary>
   public string FormatAssignRhsForEmit(string valueExpression)
   {
     // For Long, text that already calls ctx.Expr.I64 is kept; anything else, e.g.

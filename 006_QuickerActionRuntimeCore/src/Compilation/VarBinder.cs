@@ -67,7 +67,7 @@ internal sealed class VarBindingEntry
     public object? LoadFrom(IRuntimeContext ctx)
     {
         var raw = CompiledRuntimeVarStore.GetBacking(ctx, Key) ?? ctx.GetVarDefault(Key);
-        // An empty default is stored as "", which a typed field reads as its type's zero value.
+        // A stored "" is read by a typed field as its type's zero value.
         if (raw is "" && Kind is not (VarBindingKind.Text or VarBindingKind.Object)) raw = null;
         return Kind switch
         {

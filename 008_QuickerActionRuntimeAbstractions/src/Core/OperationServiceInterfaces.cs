@@ -1,7 +1,8 @@
 /*
  * Service interfaces of the core operations. A host registers an implementation in the runtime
- * services; each static operations facade in Core then hands the whole request to it instead of
- * running its built-in path. The *Service classes in Core implement them over those built-in paths.
+ * services; a static operations facade in Core that looks there then hands the whole request to it
+ * instead of running its built-in path. The *Service classes in Core implement them over those
+ * built-in paths.
  */
 using System;
 using System.Collections.Generic;

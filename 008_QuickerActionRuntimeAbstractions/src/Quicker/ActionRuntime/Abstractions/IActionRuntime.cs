@@ -14,6 +14,6 @@ public interface IActionRuntime
 
     RuntimeExecutionResult Execute(ActionExecutionPackage package);
 
-    /// <summary>Runs compiled when the program compiles, else interpreted.</summary>
+    /// <summary>Runs compiled when every step of the program compiles, else interpreted.</summary>
     RuntimeExecutionResult ExecuteAuto(ActionExecutionPackage package);
 }

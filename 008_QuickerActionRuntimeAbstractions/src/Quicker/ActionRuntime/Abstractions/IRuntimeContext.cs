@@ -72,7 +72,7 @@ public interface IRuntimeContext
 
     object? GetVar(string key);
 
-    /// <summary>The empty value of the declared variable's type.</summary>
+    /// <summary>The starting value of the declared variable (its default, else its type's empty value); null when undeclared.</summary>
     object? GetVarDefault(string key);
 
     void SetVar(string key, object? value);
