@@ -206,7 +206,7 @@ internal static class StepCodegenHelper
             return defaultValue ? "true" : "false";
 
         if (!string.IsNullOrWhiteSpace(param.VarKey))
-            return $"Convert.ToBoolean({EmitVarGet(param.VarKey, vars)})";
+            return $"ToBool({EmitVarGet(param.VarKey, vars)}, {(defaultValue ? "true" : "false")})";
 
         var raw = param.Value ?? string.Empty;
         if (raw.StartsWith("$=", StringComparison.Ordinal))

@@ -36,4 +36,8 @@ public abstract class CompiledProgramBase
     /// </summary>
     protected TVars Bind<TVars>(IRuntimeContext ctx) where TVars : CompiledProgramVars, new()
         => (TVars)ctx.BindCompiledVars(new TVars());
+
+    /// <summary>Reads a Bool input's value by the interpreter's rules (StepParamReader.ReadInputBoolean).</summary>
+    protected static bool ToBool(object? value, bool defaultValue = false)
+        => value is null ? defaultValue : StepParamReader.ConvertToBoolean(value);
 }

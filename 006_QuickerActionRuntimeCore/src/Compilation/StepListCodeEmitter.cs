@@ -116,7 +116,7 @@ internal static class StepListCodeEmitter
             return EmitCommentStep(step, indent);
         }
 
-        if (!registry.CanEmit(step.StepRunnerKey))
+        if (!registry.CanEmit(step.StepRunnerKey) || KeepsFailure(step))
         {
             return EmitInterpretiveFallback(step, indent);
         }
@@ -458,6 +458,11 @@ internal static class StepListCodeEmitter
         var result = new StepListEmitResult();
         result.Lines.Add(indent + StepCodegenHelper.EmitCallSubStatement(step, state.Vars));
         result.Lines.Add($"{indent}if (ctx.IsShouldStopAction()) return;");
+        // A call that did not stop the run succeeded; the interpreter then writes isSuccess true.
+        if (StepCodegenHelper.EmitSetOutputVarStatement(step, "isSuccess", "true", state.Vars) is { } isSuccess)
+        {
+            result.Lines.Add(indent + isSuccess);
+        }
 
         if (step.DelayMs > 0)
         {
@@ -520,6 +525,15 @@ internal static class StepListCodeEmitter
 
         return result;
     }
+
+    /// <summary>
+    /// A step whose failure does not simply stop the run (stopIfFail off, isSuccess or errorMessage
+    /// bound) runs through its module, which writes those outputs as the interpreter does.
+    /// </summary>
+    private static bool KeepsFailure(ActionStep step)
+        => StepCodegenHelper.EmitInputBoolean(step, "stopIfFail", true) != "true"
+           || !string.IsNullOrEmpty(StepCodegenHelper.EmitOutputVarKey(step, "isSuccess"))
+           || !string.IsNullOrEmpty(StepCodegenHelper.EmitOutputVarKey(step, "errorMessage"));
 
     private static bool IsBreakStep(string stepRunnerKey) => string.Equals(stepRunnerKey, "sys:break", StringComparison.OrdinalIgnoreCase);
     private static bool IsContinueStep(string stepRunnerKey) => string.Equals(stepRunnerKey, "sys:continue", StringComparison.OrdinalIgnoreCase);

@@ -132,7 +132,7 @@ public static class JsonExtractOutputCatalog
                 .First(item => string.Equals(item.key, connected.ValueOutputKey, StringComparison.OrdinalIgnoreCase)).i;
             statements.Add(EmitSetVarFromResult(
                 connected.VarKey,
-                "__jsonExtract.Values[" + CsStringLiteral(ValueOutputKeys[index]) + "]"));
+                "__jsonExtract.Values.GetValueOrDefault(" + CsStringLiteral(ValueOutputKeys[index]) + ")"));
         }
 
         return statements;
@@ -154,10 +154,13 @@ public static class JsonExtractOutputCatalog
 
         var value = param.Value ?? string.Empty;
         // For example, "$= count " becomes ctx.GetVar("count"), with the name trimmed after the
-        // two-character prefix.
+        // two-character prefix; any other expression, such as "$={pat}", is evaluated.
         if (value.StartsWith("$=", StringComparison.Ordinal))
         {
-            return "ctx.GetVar(" + CsStringLiteral(value[2..].Trim()) + ")";
+            var expression = value[2..].Trim();
+            return expression.Length > 0 && (char.IsLetter(expression[0]) || expression[0] == '_') && expression.All(ch => char.IsLetterOrDigit(ch) || ch == '_')
+                ? "ctx.GetVar(" + CsStringLiteral(expression) + ")"
+                : "ctx.Expr.Eval(" + CsStringLiteral(expression) + ")";
         }
 
         // The whole text, prefix included, is handed to ctx.Interpolate at run time.
@@ -174,6 +177,13 @@ public static class JsonExtractOutputCatalog
         if (!step.InputParams.TryGetValue(inputKey, out var param) || param is null)
         {
             return "false";
+        }
+
+        // A bound variable or a $= expression is read at run time by the interpreter's rules
+        // (CompiledProgramBase.ToBool).
+        if (!string.IsNullOrWhiteSpace(param.VarKey) || param.Value?.StartsWith("$=", StringComparison.Ordinal) == true)
+        {
+            return "ToBool(" + EmitStepInputExpression(step, inputKey) + ")";
         }
 
         // Anything bool.TryParse rejects, including null or "yes", yields false; "TRUE" parses to

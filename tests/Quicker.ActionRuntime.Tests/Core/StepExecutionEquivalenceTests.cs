@@ -22,27 +22,37 @@ public class StepExecutionEquivalenceTests
     [InlineData("stopInLoop", 0)]
     [InlineData("subProgram", 0)]
     [InlineData("failure", 0)]
-    public void CompiledRunMatchesInterpreter(string family, int minMs)
+    [InlineData("boolInputs", 0)]
+    [InlineData("expressionInputs", 0)]
+    [InlineData("keptFailure", 0, RuntimeExecutionMode.AstInterpretive)]
+    public void CompiledRunMatchesInterpreter(string family, int minMs, RuntimeExecutionMode mode = RuntimeExecutionMode.DynamicCompiled)
     {
-        var elapsedMs = AssertSameAsInterpreter(Program(family), RuntimeExecutionMode.DynamicCompiled);
+        var elapsedMs = AssertSameAsInterpreter(Program(family), mode);
         Assert.True(elapsedMs >= minMs, $"{elapsedMs} ms");
     }
 
-    /// <summary>Runs the program both ways; returns how long ExecuteAuto took (after compiling).</summary>
+    /// <summary>Runs the program the three ways; returns how long ExecuteAuto took (after compiling).</summary>
     internal static long AssertSameAsInterpreter(XAction program, RuntimeExecutionMode expectedMode)
     {
         var runtime = new CoreRuntime();
+        var cacheBefore = runtime.GetCompiledProgramCacheStats();
         var interpreted = runtime.ExecuteModulesOnly(Package(program));
+        // Modules-only never touches the compile cache, also not for a sub-program.
+        Assert.Equivalent(cacheBefore, runtime.GetCompiledProgramCacheStats());
         runtime.WarmCompiledProgramCache(program);
         var watch = Stopwatch.StartNew();
         var auto = runtime.ExecuteAuto(Package(program));
         watch.Stop();
 
         Assert.Equal(expectedMode, auto.ExecutionMode);
-        Assert.Equal(
-            (interpreted.IsSuccess, interpreted.StopFlag, interpreted.ErrorMessage, interpreted.ReturnResult),
-            (auto.IsSuccess, auto.StopFlag, auto.ErrorMessage, auto.ReturnResult));
-        Assert.Equal(Json(interpreted.OutputVars), Json(auto.OutputVars));
+        foreach (var compiled in new[] { auto, runtime.Execute(Package(program)) })
+        {
+            Assert.Equal(
+                (interpreted.IsSuccess, interpreted.StopFlag, interpreted.ErrorMessage, interpreted.ReturnResult),
+                (compiled.IsSuccess, compiled.StopFlag, compiled.ErrorMessage, compiled.ReturnResult));
+            Assert.Equal(Json(interpreted.OutputVars), Json(compiled.OutputVars));
+        }
+
         return watch.ElapsedMilliseconds;
     }
 
@@ -112,7 +122,7 @@ public class StepExecutionEquivalenceTests
         // Steps whose code declares a local, twice in one block.
         "sameStepTwice" => new XAction
         {
-            Variables = [V("j"), V("a"), V("b"), V("e1"), V("e2"), V("f1"), V("f2"), V("m1"), V("m2"), V("h1"), V("h2")],
+            Variables = [V("j"), V("a"), V("b"), V("e1"), V("e2"), V("m1"), V("m2"), V("h1"), V("h2")],
             Steps =
             [
                 Assign("j", """{"x":{"y":7},"z":"q"}"""),
@@ -120,8 +130,8 @@ public class StepExecutionEquivalenceTests
                 Step("sys:jsonExtract", new() { ["data"] = Var("j"), ["p0"] = "z" }, new() { ["v0"] = "b" }),
                 Step("sys:checkPathExists", new() { ["path"] = Path.GetTempPath() }, new() { ["isExists"] = "e1" }),
                 Step("sys:checkPathExists", new() { ["path"] = TempDir }, new() { ["isExists"] = "e2" }),
-                Step("sys:fileOperation", new() { ["type"] = "makeDir", ["path"] = TempDir }, new() { ["isSuccess"] = "f1" }),
-                Step("sys:fileOperation", new() { ["type"] = "deleteEmptyFolder", ["path"] = TempDir }, new() { ["isSuccess"] = "f2" }),
+                Step("sys:fileOperation", new() { ["type"] = "makeDir", ["path"] = TempDir }),
+                Step("sys:fileOperation", new() { ["type"] = "deleteEmptyFolder", ["path"] = TempDir }),
                 Step("sys:MsgBox", new() { ["message"] = "one" }, new() { ["result"] = "m1" }),
                 Step("sys:MsgBox", new() { ["message"] = "two" }, new() { ["okOrYes"] = "m2" }),
                 Step("sys:http", new() { ["url"] = "http://127.0.0.1/a" }, new() { ["content"] = "h1" }),
@@ -167,7 +177,8 @@ public class StepExecutionEquivalenceTests
             Steps =
             [
                 Assign("x", "$=2"),
-                Step("sys:subprogram", new() { ["subProgram"] = "add", ["var:a"] = "$=x", ["var:b"] = "$=3" }, new() { ["var:sum"] = "total" }),
+                Step("sys:subprogram", new() { ["subProgram"] = "add", ["var:a"] = "$=x", ["var:b"] = "$=3" }, new() { ["var:sum"] = "total", ["isSuccess"] = "ok" }),
+                Step("sys:subprogram", new() { ["subProgram"] = "check" }, new() { ["var:e"] = "exists" }),
             ],
             SubPrograms =
             [
@@ -182,6 +193,12 @@ public class StepExecutionEquivalenceTests
                         Step("sys:each", new() { ["input"] = "x,y" }, null, [Step("sys:compute", new() { ["expression"] = "{sum} * 2" }, new() { ["output"] = "sum" })]),
                     ],
                 },
+                new SubProgram
+                {
+                    Name = "check",
+                    Variables = [new ActionVariable { Key = "e", IsOutput = true }],
+                    Steps = [Step("sys:checkPathExists", new() { ["path"] = $"$=@\"{Path.GetTempPath()}\"" }, new() { ["isExists"] = "e" })],
+                },
             ],
         },
         // A failing step ends the run with its message; later steps do not run.
@@ -192,6 +209,41 @@ public class StepExecutionEquivalenceTests
                 Assign("a", "1"),
                 Step("sys:fileOperation", new() { ["type"] = "deleteFile", ["path"] = Path.Combine(TempDir, "missing.txt") }),
                 Assign("b", "2"),
+            ],
+        },
+        // If on an empty text and on a Bool, regex flags bound to a variable.
+        "boolInputs" => new XAction
+        {
+            Variables = [V("s", ActionVarType.String), new() { Key = "b", Type = ActionVarType.Bool, DefaultValue = "true" }, V("r1"), V("r2"), V("m")],
+            Steps =
+            [
+                Step("sys:if", new() { ["condition"] = Var("s") }, null, [Assign("r1", "then")], [Assign("r1", "else")]),
+                Step("sys:if", new() { ["condition"] = Var("b") }, null, [Assign("r2", "then")], [Assign("r2", "else")]),
+                Step("sys:regexExtract", new() { ["data"] = "12ab", ["pattern"] = "[A-Z]+", ["ignoreCase"] = Var("b") }, new() { ["match1"] = "m" }),
+            ],
+        },
+        // Inputs from a variable or a $= expression; a JSON path that matches nothing.
+        "expressionInputs" => new XAction
+        {
+            Variables = [new() { Key = "pat", Type = ActionVarType.String, DefaultValue = @"\d+" }, new() { Key = "expr", Type = ActionVarType.String, DefaultValue = "{a} + 1" },
+                new() { Key = "a", Type = ActionVarType.Int, DefaultValue = "4" }, V("m1"), V("m2"), V("e"), V("j"), V("sum")],
+            Steps =
+            [
+                Step("sys:regexExtract", new() { ["data"] = "ab12", ["pattern"] = Var("pat") }, new() { ["match1"] = "m1" }),
+                Step("sys:regexExtract", new() { ["data"] = "ab34", ["pattern"] = "$={pat}" }, new() { ["match1"] = "m2" }),
+                Step("sys:checkPathExists", new() { ["path"] = $"$=@\"{Path.GetTempPath()}\"" }, new() { ["isExists"] = "e" }),
+                Step("sys:jsonExtract", new() { ["data"] = """{"x":1}""", ["p0"] = "" }, new() { ["v0"] = "j" }),
+                Step("sys:evalexpression", new() { ["expression"] = Var("expr") }, new() { ["output"] = "sum" }),
+            ],
+        },
+        // A failing step that keeps its failure in its outputs; the next step runs.
+        "keptFailure" => new XAction
+        {
+            Variables = [V("txt"), V("ok"), V("err"), V("after")],
+            Steps =
+            [
+                Step("sys:readFile", new() { ["path"] = Path.Combine(TempDir, "missing.txt"), ["stopIfFail"] = false }, new() { ["txt"] = "txt", ["isSuccess"] = "ok", ["errorMessage"] = "err" }),
+                Assign("after", "done"),
             ],
         },
         _ => throw new ArgumentOutOfRangeException(nameof(family)),

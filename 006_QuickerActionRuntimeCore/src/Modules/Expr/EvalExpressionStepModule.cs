@@ -41,7 +41,9 @@ public sealed class EvalExpressionStepModule : RuntimeAttributeStepModule<EvalEx
     {
         public Params(ActionStep step, IRuntimeContext context) : base(step, context) { }
 
-        public string Expression => StepParamReader.ReadLiteralInputString(Step, "expression");
+        public string? Expression => Step.InputParams.TryGetValue("expression", out var param) && !string.IsNullOrWhiteSpace(param?.VarKey)
+            ? Convert.ToString(Context.GetVar(param.VarKey))
+            : StepParamReader.ReadLiteralInputString(Step, "expression");
 
         public bool OnUiThread => StepParamReader.ReadInputBoolean(Context, Step, "onUiThread", false);
 
