@@ -137,6 +137,6 @@ public static class SysOperations
         var result = min + System.Random.Shared.NextDouble() * (max - min);
         // Math.Round uses banker's rounding by default, so 2.5 becomes 2 and 3.5 becomes 4. The
         // upper bound itself can be returned after rounding: 99.7 becomes 100.
-        return request.IsInt ? (long)Math.Round(result) : result;
+        return request.IsInt ? (long)Math.Round(result) : (object)result;
     }
 }

@@ -49,7 +49,7 @@ public class ValueStepTests
         Assert.Equal("3.14", vars["fmt"]);
         Assert.Equal(3L, vars["rounded"]);
         Assert.Equal("11111111", vars["bin"]);
-        Assert.InRange(Convert.ToInt64(vars["rnd"]), 5, 6);
+        Assert.InRange(Assert.IsType<long>(vars["rnd"]), 5, 6);
         Assert.Matches("^[0-9a-f]{32}$", (string)vars["guid"]);
         Assert.Equal(true, vars["ge"]);
         Assert.Equal(true, vars["starts"]);
