@@ -6,6 +6,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Serialization;
 using Quicker.ActionRuntime.Abstractions;
+using Quicker.ActionRuntime.Abstractions.Operations.Info;
 using Quicker.ActionRuntime.Integration;
 using Quicker.ActionRuntime.Integration.Verify;
 
@@ -63,6 +64,7 @@ public static partial class Program
         var runtime = ActionRuntimeBootstrap.CreateScriptingRuntime();
         var host = new ConsoleHostServices();
         package.HostServices = host;
+        package.OperationsBundle = new RuntimeOperationsBundle().Register<ISystemInfoServices>(new MachineSystemInfoServices());
         var executor = new ActionRuntimeExecutor(runtime, host);
         var result = mode switch
         {

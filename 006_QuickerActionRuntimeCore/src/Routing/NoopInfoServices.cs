@@ -1,8 +1,9 @@
 /*
  * Info services RuntimeContext falls back to when RuntimeServices holds none. They touch no host:
  * text answers are empty, flags false and numbers zero, except for the facts the runtime context
- * itself holds (action id, debugging flag, input parameter). No action can be found, so the
- * action-info lookups return null and sys:getActionInfo fails with InvalidParameter.
+ * itself holds (action id and title, debugging flag, input parameter). The current action is the
+ * context's when it has an id or a title; no action is found by id, so that lookup returns null
+ * and sys:getActionInfo fails with InvalidParameter.
  */
 using Quicker.ActionRuntime.Abstractions;
 using Quicker.ActionRuntime.Abstractions.Operations.Info;
@@ -60,7 +61,7 @@ public sealed class NoopQuickerInfoServices : IQuickerInfoServices
 
     public string GetActionId(IRuntimeContext context) => context.ActionId ?? string.Empty;
 
-    public string GetActionName(IRuntimeContext context) => string.Empty;
+    public string GetActionName(IRuntimeContext context) => context.ActionTitle ?? string.Empty;
 
     public string GetSharedActionId(IRuntimeContext context) => string.Empty;
 
@@ -88,13 +89,14 @@ public sealed class NoopQuickerInfoServices : IQuickerInfoServices
 }
 
 /// <summary>
-/// 未注册宿主时的动作信息服务：找不到任何动作。
+/// 未注册宿主时的动作信息服务：当前动作取自上下文，按 ID 找不到任何动作。
 /// </summary>
 public sealed class NoopActionInfoServices : IActionInfoServices
 {
     public static NoopActionInfoServices Instance { get; } = new();
 
-    public ActionInfoSnapshot TryGetCurrent(IRuntimeContext context) => null;
+    public ActionInfoSnapshot TryGetCurrent(IRuntimeContext context) =>
+        string.IsNullOrEmpty(context.ActionId) && string.IsNullOrEmpty(context.ActionTitle) ? null : new() { Id = context.ActionId, Title = context.ActionTitle };
 
     public ActionInfoSnapshot TryGetById(string actionId, bool includeDefinitionJson) => null;
 }

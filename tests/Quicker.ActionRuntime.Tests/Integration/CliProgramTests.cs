@@ -65,6 +65,28 @@ public class CliProgramTests
     }
 
     [Fact]
+    public void Run_answers_system_info_from_this_machine_and_the_current_action_from_the_package()
+    {
+        var path = Path.Combine(Path.GetTempPath(), $"cli-info-{Guid.NewGuid():N}.json");
+        File.WriteAllText(path, """
+            { "actionId": "act-1", "actionTitle": "Title 1", "program": { "steps": [
+                { "stepRunnerKey": "sys:getSysInfo", "outputParams": { "MachineName": "machine", "userName": "user", "actionName": "name" } },
+                { "stepRunnerKey": "sys:getActionInfo", "inputParams": { "target": { "value": "current" } },
+                  "outputParams": { "actionId": "id", "actionTitle": "title" } } ] } }
+            """);
+        try
+        {
+            var (exit, output, _) = Main("run", path);
+            var outputs = JObject.Parse(output[output.IndexOf('{')..output.IndexOf("logs:")]);
+
+            Assert.True(exit == 0, output);
+            Assert.Equal((Environment.MachineName, Environment.UserName, "Title 1", "act-1", "Title 1"),
+                ((string)outputs["machine"]!, (string)outputs["user"]!, (string)outputs["name"]!, (string)outputs["id"]!, (string)outputs["title"]!));
+        }
+        finally { File.Delete(path); }
+    }
+
+    [Fact]
     public void Analyze_prints_supported_and_unsupported_keys_with_tier()
     {
         var path = Path.Combine(Path.GetTempPath(), $"cli-analyze-{Guid.NewGuid():N}.json");
