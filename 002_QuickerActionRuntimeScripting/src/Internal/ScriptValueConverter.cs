@@ -19,6 +19,7 @@ internal static class ScriptValueConverter
         return value switch
         {
             JsValue jsValue => FromScriptValue(jsValue.ToObject()),
+            DateTime { Kind: DateTimeKind.Utc } utc => utc.ToLocalTime(),
             ExpandoObject expando => expando.ToDictionary(
                 pair => pair.Key,
                 pair => FromScriptValue(pair.Value),

@@ -164,12 +164,14 @@ public static class TimeOperations
     /// 将任意值转换为时间：DateTime、DateTimeOffset、Unix 时间戳（秒）或时间文本。
     /// </summary>
     /// <param name="request">转换请求。</param>
-    /// <returns>转换后的时间；时间戳按本地时间返回。</returns>
+    /// <returns>转换后的时间；UTC 时间与时间戳按本地时间返回。</returns>
     /// <exception cref="FormatException">值为空或无法识别时抛出。</exception>
     public static DateTime CoerceDateTime(TimeCoerceRequest request)
     {
         switch (request.Value)
         {
+            case DateTime { Kind: DateTimeKind.Utc } utc:
+                return utc.ToLocalTime();
             case DateTime dateTime:
                 return dateTime;
             case DateTimeOffset offset:

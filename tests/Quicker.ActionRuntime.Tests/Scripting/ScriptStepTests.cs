@@ -85,6 +85,27 @@ public class ScriptStepTests
     }
 
     [Fact]
+    public void ScriptDatesComeBackAsLocalTime()
+    {
+        var result = RunScripting(new XAction
+        {
+            Steps =
+            [
+                Script("""
+                    function main(ctx) {
+                      ctx.vars.t = ctx.time.parse('2024-05-06 07:08:09');
+                      ctx.vars.seconds = ctx.time.diff(new Date(2024, 0, 1), '2024-01-01 00:01:00');
+                    }
+                    """),
+            ],
+        });
+
+        Assert.True(result.IsSuccess, result.ErrorMessage);
+        var t = Assert.IsType<DateTime>(result.OutputVars!["t"]);
+        Assert.Equal(("07:08:09", DateTimeKind.Local, 60.0), (t.ToString("HH:mm:ss"), t.Kind, Convert.ToDouble(result.OutputVars["seconds"])));
+    }
+
+    [Fact]
     public void NonJavaScriptTypeRunsAsAShellScriptAndFailsOnANonZeroExitCode()
     {
         var (type, echo, fail) = OperatingSystem.IsWindows() ? ("cmd", "@echo hi", "@exit /b 3") : ("bash", "echo hi", "exit 3");
