@@ -112,12 +112,22 @@ public static partial class Program
             return BadArguments();
         }
 
-        var report = CompilerVerifyRunner.Run(new CompilerVerifyOptions
+        CompilerVerifyReport report;
+        try
         {
-            Tier = options.GetValueOrDefault("--tier"),
-            SamplesPath = options.GetValueOrDefault("--samples"),
-            TestsProjectPath = options.GetValueOrDefault("--tests-project"),
-        });
+            report = CompilerVerifyRunner.Run(new CompilerVerifyOptions
+            {
+                Tier = options.GetValueOrDefault("--tier"),
+                SamplesPath = options.GetValueOrDefault("--samples"),
+                TestsProjectPath = options.GetValueOrDefault("--tests-project"),
+            });
+        }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or InvalidOperationException or JsonException or ArgumentException)
+        {
+            Console.Error.WriteLine(ex.Message);
+            return 2;
+        }
+
         Console.WriteLine(JsonConvert.SerializeObject(report, JsonSettings));
         return report.Passed ? 0 : 1;
     }

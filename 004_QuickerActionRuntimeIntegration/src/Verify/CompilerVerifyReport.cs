@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
 namespace Quicker.ActionRuntime.Integration.Verify;
 
@@ -40,5 +41,6 @@ public sealed class CompilerSampleEntry
     public required string Id { get; init; }
 
     /// <summary>Path relative to manifest file, or absolute path.</summary>
+    [JsonProperty(Required = Required.Always)]
     public required string File { get; init; }
 }

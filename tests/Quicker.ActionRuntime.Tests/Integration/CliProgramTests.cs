@@ -50,6 +50,22 @@ public class CliProgramTests
         Assert.Contains(message, error);
     }
 
+    [Theory]
+    [InlineData("not json", "Unexpected character", "compile-verify", "--tier", "P2", "--samples")]
+    [InlineData("""{ "Samples": [ { "Id": "x" } ] }""", "Required property 'File'", "compile-verify", "--tier", "P2", "--samples")]
+    public void An_unreadable_input_file_exits_2_with_the_message(string content, string message, params string[] args)
+    {
+        var path = Path.Combine(Path.GetTempPath(), $"cli-input-{Guid.NewGuid():N}.json");
+        File.WriteAllText(path, content);
+        try
+        {
+            var (exit, _, error) = Main([.. args, path]);
+            Assert.Equal(2, exit);
+            Assert.Contains(message, error);
+        }
+        finally { File.Delete(path); }
+    }
+
     [Fact]
     public void Run_of_a_failing_program_exits_1()
     {
