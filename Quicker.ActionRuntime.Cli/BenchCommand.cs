@@ -42,6 +42,8 @@ public static partial class Program
         {
             var runner = new BenchmarkRunner();
             report = all ? runner.Run() : runner.RunProgramReport(BenchmarkProgramLoader.ResolveFromEnvironment());
+            BenchmarkReportWriter.WriteJson(report, Path.Combine(outDir, "benchmark.json"));
+            BenchmarkReportWriter.WriteMarkdown(report, Path.Combine(outDir, "benchmark.md"));
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or InvalidOperationException or JsonException or ArgumentException)
         {
@@ -49,8 +51,6 @@ public static partial class Program
             return 2;
         }
 
-        BenchmarkReportWriter.WriteJson(report, Path.Combine(outDir, "benchmark.json"));
-        BenchmarkReportWriter.WriteMarkdown(report, Path.Combine(outDir, "benchmark.md"));
         Console.WriteLine($"passed: {report.PassedScenarioCount}, failed: {report.FailedScenarioCount}");
         Console.WriteLine("report: " + Path.GetFullPath(Path.Combine(outDir, "benchmark.md")));
         return report.FailedScenarioCount == 0 ? 0 : 1;

@@ -53,7 +53,8 @@ public class CliProgramTests
     [Theory]
     [InlineData("not json", "Unexpected character", "compile-verify", "--tier", "P2", "--samples")]
     [InlineData("""{ "Samples": [ { "Id": "x" } ] }""", "Required property 'File'", "compile-verify", "--tier", "P2", "--samples")]
-    public void An_unreadable_input_file_exits_2_with_the_message(string content, string message, params string[] args)
+    [InlineData("x", "already exists", "bench", "--out")]
+    public void Bad_manifests_and_a_file_as_bench_out_exit_2_with_the_message(string content, string message, params string[] args)
     {
         var path = Path.Combine(Path.GetTempPath(), $"cli-input-{Guid.NewGuid():N}.json");
         File.WriteAllText(path, content);
