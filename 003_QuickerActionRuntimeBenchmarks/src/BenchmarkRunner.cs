@@ -141,7 +141,7 @@ public sealed class BenchmarkRunner
             GC.Collect();
         }
 
-        var scriptSamples = MeasureScript(compiledScript, csharpScript, config.MeasurementIterations);
+        var scriptSamples = MeasureScript(scenario.Program, compiledScript, csharpScript, config.MeasurementIterations);
 
         return new BenchmarkScenarioResult
         {
@@ -211,7 +211,7 @@ public sealed class BenchmarkRunner
         string? csharpScript)
     {
         var jsonResult = _jsonExecutor.Execute(CreateJsonPackage(scenario.Program, _context));
-        var scriptResult = _scriptExecutor.Execute(CreateScriptRequest(compiledScript, csharpScript, _context));
+        var scriptResult = _scriptExecutor.Execute(CreateScriptRequest(scenario.Program, compiledScript, csharpScript, _context));
 
         if (!jsonResult.IsSuccess)
         {
@@ -247,7 +247,7 @@ public sealed class BenchmarkRunner
         for (var i = 0; i < iterations; i++)
         {
             _jsonExecutor.Execute(CreateJsonPackage(program, _context));
-            _scriptExecutor.Execute(CreateScriptRequest(compiledScript, csharpScript, _context));
+            _scriptExecutor.Execute(CreateScriptRequest(program, compiledScript, csharpScript, _context));
         }
     }
 
@@ -264,13 +264,13 @@ public sealed class BenchmarkRunner
         return samples;
     }
 
-    private List<double> MeasureScript(string compiledScript, string? csharpScript, int iterations)
+    private List<double> MeasureScript(XAction program, string compiledScript, string? csharpScript, int iterations)
     {
         var samples = new List<double>(iterations);
         for (var i = 0; i < iterations; i++)
         {
             var start = Stopwatch.GetTimestamp();
-            _scriptExecutor.Execute(CreateScriptRequest(compiledScript, csharpScript, _context));
+            _scriptExecutor.Execute(CreateScriptRequest(program, compiledScript, csharpScript, _context));
             samples.Add(TimestampToMs(Stopwatch.GetTimestamp() - start));
         }
 
@@ -278,6 +278,7 @@ public sealed class BenchmarkRunner
     }
 
     private static ScriptExecutionRequest CreateScriptRequest(
+        XAction program,
         string compiledScript,
         string? csharpScript,
         BenchmarkExecutionContext context)
@@ -286,7 +287,7 @@ public sealed class BenchmarkRunner
         {
             Script = compiledScript,
             CSharpScript = csharpScript,
-            Package = CreateScriptPackage(context),
+            Package = CreateScriptPackage(program, context),
         };
     }
 
@@ -313,12 +314,12 @@ public sealed class BenchmarkRunner
         };
     }
 
-    private static ActionExecutionPackage CreateScriptPackage(BenchmarkExecutionContext context)
+    private static ActionExecutionPackage CreateScriptPackage(XAction program, BenchmarkExecutionContext context)
     {
         return new ActionExecutionPackage
         {
             ExecutionId = Guid.NewGuid().ToString("N"),
-            Program = new XAction(),
+            Program = new XAction { SubPrograms = program.SubPrograms },
             HostServices = context.HostServices,
             InitialVars = CopyInitialVars(context.InitialVars),
         };

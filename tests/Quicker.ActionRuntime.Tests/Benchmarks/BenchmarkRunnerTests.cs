@@ -37,13 +37,15 @@ public class BenchmarkRunnerTests
     }
 
     [Fact]
-    public void ResolveFromEnvironment_UsesThePackageFileAndActionIdFromTheEnvironment()
+    public void ResolveFromEnvironment_UsesThePackageFileAndActionIdFromTheEnvironment_AndItsSubPrograms()
     {
         var path = Path.Combine(Path.GetTempPath(), "bench-" + Guid.NewGuid().ToString("N") + ".json");
         File.WriteAllText(path, """
             { "actionId": "pkg-id", "actionTitle": "Greeting", "program": {
                 "variables": [ { "key": "greeting", "isOutput": true } ],
-                "steps": [ { "stepRunnerKey": "sys:assign", "inputParams": { "input": { "value": "hi" } }, "outputParams": { "output": "greeting" } } ] } }
+                "steps": [ { "stepRunnerKey": "sys:subprogram", "inputParams": { "subProgram": { "value": "greet" } }, "outputParams": { "var:text": "greeting" } } ],
+                "subPrograms": [ { "name": "greet", "variables": [ { "key": "text", "isOutput": true } ],
+                  "steps": [ { "stepRunnerKey": "sys:assign", "inputParams": { "input": { "value": "hi" } }, "outputParams": { "output": "text" } } ] } ] } }
             """);
         var oldPackage = Environment.GetEnvironmentVariable(BenchmarkProgramLoader.PackageEnvVar);
         var oldActionId = Environment.GetEnvironmentVariable(BenchmarkProgramLoader.ActionIdEnvVar);
