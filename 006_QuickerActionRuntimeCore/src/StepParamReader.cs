@@ -35,6 +35,17 @@ internal static class StepParamReader
         return param.Value;
     }
 
+    /// <summary>
+    /// An expression's text: the literal value, or for a variable-bound input the variable's text, as
+    /// on the compiled path.
+    /// </summary>
+    public static string? ReadExpressionText(IRuntimeContext context, ActionStep step, string key)
+    {
+        return step.InputParams.TryGetValue(key, out var param) && !string.IsNullOrWhiteSpace(param?.VarKey)
+            ? Convert.ToString(context.GetVar(param.VarKey))
+            : ReadLiteralInputString(step, key);
+    }
+
     public static bool ReadInputBoolean(IRuntimeContext context, ActionStep step, string key, bool defaultValue = false)
     {
         var value = ReadInput(context, step, key);

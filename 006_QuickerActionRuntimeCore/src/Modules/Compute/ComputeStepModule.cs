@@ -32,8 +32,6 @@ public sealed class ComputeStepModule : RuntimeAttributeStepModule<ComputeStepMo
         {
         }
 
-        public string? Expression => Step.InputParams.TryGetValue("expression", out var param) && !string.IsNullOrWhiteSpace(param?.VarKey)
-            ? Convert.ToString(Context.GetVar(param.VarKey))
-            : StepParamReader.ReadLiteralInputString(Step, "expression");
+        public string? Expression => StepParamReader.ReadExpressionText(Context, Step, "expression");
     }
 }

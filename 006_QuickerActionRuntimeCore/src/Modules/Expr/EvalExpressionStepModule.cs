@@ -41,9 +41,7 @@ public sealed class EvalExpressionStepModule : RuntimeAttributeStepModule<EvalEx
     {
         public Params(ActionStep step, IRuntimeContext context) : base(step, context) { }
 
-        public string? Expression => Step.InputParams.TryGetValue("expression", out var param) && !string.IsNullOrWhiteSpace(param?.VarKey)
-            ? Convert.ToString(Context.GetVar(param.VarKey))
-            : StepParamReader.ReadLiteralInputString(Step, "expression");
+        public string? Expression => StepParamReader.ReadExpressionText(Context, Step, "expression");
 
         public bool OnUiThread => StepParamReader.ReadInputBoolean(Context, Step, "onUiThread", false);
 
