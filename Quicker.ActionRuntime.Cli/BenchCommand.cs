@@ -45,7 +45,7 @@ public static partial class Program
             BenchmarkReportWriter.WriteJson(report, Path.Combine(outDir, "benchmark.json"));
             BenchmarkReportWriter.WriteMarkdown(report, Path.Combine(outDir, "benchmark.md"));
         }
-        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or InvalidOperationException or JsonException or ArgumentException)
+        catch (Exception ex) when (IsUnreadableInput(ex))
         {
             Console.Error.WriteLine(ex.Message);
             return 2;

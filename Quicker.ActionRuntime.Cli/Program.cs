@@ -122,7 +122,7 @@ public static partial class Program
                 TestsProjectPath = options.GetValueOrDefault("--tests-project"),
             });
         }
-        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or InvalidOperationException or JsonException or ArgumentException)
+        catch (Exception ex) when (IsUnreadableInput(ex))
         {
             Console.Error.WriteLine(ex.Message);
             return 2;
@@ -155,12 +155,16 @@ public static partial class Program
         {
             return ActionExecutionPackageLoader.LoadFromFile(path);
         }
-        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or InvalidOperationException or JsonException or ArgumentException)
+        catch (Exception ex) when (IsUnreadableInput(ex))
         {
             Console.Error.WriteLine(ex.Message);
             return null;
         }
     }
+
+    /// <summary>The failures of a file or argument that cannot be read, which end a command with exit code 2.</summary>
+    private static bool IsUnreadableInput(Exception ex)
+        => ex is IOException or UnauthorizedAccessException or InvalidOperationException or JsonException or ArgumentException;
 
     private static int BadArguments()
     {
