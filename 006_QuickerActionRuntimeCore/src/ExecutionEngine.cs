@@ -40,7 +40,6 @@ internal sealed class ExecutionEngine
         using var context = RuntimeContext.Create(package);
         context.BindRunner((child, steps) => RunChildSteps(child, steps));
         context.BindModuleRegistry(_registry);
-        context.UsesCompileCache = _compileCache != null;
 
         if (package.Program.Steps == null || package.Program.Steps.Count == 0)
         {

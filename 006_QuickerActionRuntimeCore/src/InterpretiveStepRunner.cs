@@ -14,6 +14,6 @@ internal static class InterpretiveStepRunner
     internal static void RunChildSteps(RuntimeContext context, IList<ActionStep> steps)
     {
         // The context's own registry, so a runtime's extra modules (e.g. sys:runScript) run here too.
-        new ExecutionEngine(context.ResolveModuleRegistry(), context.UsesCompileCache ? CompiledProgramCacheHost.Shared : null).RunChildSteps(context, steps);
+        new ExecutionEngine(context.ResolveModuleRegistry(), CompiledProgramCacheHost.Shared).RunChildSteps(context, steps);
     }
 }

@@ -102,7 +102,6 @@ internal sealed class RuntimeContext : IRuntimeContext, IDisposable
         _file = parent._file;
         _http = parent._http;
         _runChildSteps = parent._runChildSteps;
-        UsesCompileCache = parent.UsesCompileCache;
         _moduleRegistry = parent._moduleRegistry;
         _programStack = parent._programStack;
         _programStack.Push(program);
@@ -146,9 +145,6 @@ internal sealed class RuntimeContext : IRuntimeContext, IDisposable
     public IHostServices HostServices { get; }
 
     internal RuntimeExecutionOptions ExecutionOptions { get; }
-
-    /// <summary>False in a modules-only run, whose sub-programs are interpreted too.</summary>
-    internal bool UsesCompileCache { get; set; } = true;
 
     internal RuntimeLogger InternalLogger => _logger;
     internal string? StopReason => _stopReason;

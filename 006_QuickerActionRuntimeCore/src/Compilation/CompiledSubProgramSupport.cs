@@ -176,9 +176,9 @@ public static class CompiledSubProgramSupport
     }
 
     // The cache is keyed on the step list and variable declarations. A result without a runner
-    // (still compiling, failed or disabled), or a modules-only run, falls through to interpretation.
-    var compiled = child.UsesCompileCache ? CompiledProgramCacheHost.Shared.GetOrCompile(steps, variables) : null;
-    if (compiled is { IsSuccess: true, Runner: not null })
+    // (still compiling, failed or disabled) falls through to interpretation.
+    var compiled = CompiledProgramCacheHost.Shared.GetOrCompile(steps, variables);
+    if (compiled.IsSuccess && compiled.Runner is not null)
     {
       compiled.Runner.Execute(child);
       return;

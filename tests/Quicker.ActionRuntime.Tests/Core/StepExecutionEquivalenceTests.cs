@@ -35,10 +35,7 @@ public class StepExecutionEquivalenceTests
     internal static long AssertSameAsInterpreter(XAction program, RuntimeExecutionMode expectedMode)
     {
         var runtime = new CoreRuntime();
-        var cacheBefore = runtime.GetCompiledProgramCacheStats();
         var interpreted = runtime.ExecuteModulesOnly(Package(program));
-        // Modules-only never touches the compile cache, also not for a sub-program.
-        Assert.Equivalent(cacheBefore, runtime.GetCompiledProgramCacheStats());
         runtime.WarmCompiledProgramCache(program);
         var watch = Stopwatch.StartNew();
         var auto = runtime.ExecuteAuto(Package(program));
@@ -173,12 +170,14 @@ public class StepExecutionEquivalenceTests
         },
         "subProgram" => new XAction
         {
-            Variables = [V("x"), V("total")],
+            Variables = [V("x"), V("total"), V("doubled")],
             Steps =
             [
                 Assign("x", "$=2"),
                 Step("sys:subprogram", new() { ["subProgram"] = "add", ["var:a"] = "$=x", ["var:b"] = "$=3" }, new() { ["var:sum"] = "total", ["isSuccess"] = "ok" }),
                 Step("sys:subprogram", new() { ["subProgram"] = "check" }, new() { ["var:e"] = "exists" }),
+                // A text value for an Int input: the sub-program computes with the declared type.
+                Step("sys:subprogram", new() { ["subProgram"] = "double", ["var:x"] = "21" }, new() { ["var:y"] = "doubled" }),
             ],
             SubPrograms =
             [
@@ -198,6 +197,12 @@ public class StepExecutionEquivalenceTests
                     Name = "check",
                     Variables = [new ActionVariable { Key = "e", IsOutput = true }],
                     Steps = [Step("sys:checkPathExists", new() { ["path"] = $"$=@\"{Path.GetTempPath()}\"" }, new() { ["isExists"] = "e" })],
+                },
+                new SubProgram
+                {
+                    Name = "double",
+                    Variables = [V("x", ActionVarType.Int), new ActionVariable { Key = "y", IsOutput = true }],
+                    Steps = [Step("sys:compute", new() { ["expression"] = "{x} * 2" }, new() { ["output"] = "y" })],
                 },
             ],
         },
