@@ -60,7 +60,7 @@ public sealed class ScriptContextFacade
         FlushVars();
         _hostApi.RunStep(
             stepKey,
-            ScriptValueConverter.ToParameterDictionary(inputs),
+            ScriptValueConverter.ToRuntimeParameters(inputs),
             ScriptValueConverter.ToParameterDictionary(outputs)?.ToDictionary(
                 pair => pair.Key,
                 pair => pair.Value?.ToString() ?? string.Empty,
@@ -72,7 +72,7 @@ public sealed class ScriptContextFacade
     public dynamic RunSp(string subProgramName, object? inputs = null)
     {
         FlushVars();
-        var result = _hostApi.RunSp(subProgramName, ScriptValueConverter.ToParameterDictionary(inputs));
+        var result = _hostApi.RunSp(subProgramName, ScriptValueConverter.ToRuntimeParameters(inputs));
         Bag.ResetFromHost(_hostApi);
         return result;
     }

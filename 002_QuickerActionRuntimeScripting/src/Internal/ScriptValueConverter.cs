@@ -35,10 +35,16 @@ internal static class ScriptValueConverter
         return ScriptReturnValueNormalizer.TryNormalize(value is JsValue jsValue ? jsValue.ToObject() : value);
     }
 
+    /// <summary>把步骤/子程序的参数对象转为字典，各值按 <see cref="FromScriptValue"/> 转换；无法展开时返回 null。</summary>
+    internal static Dictionary<string, object?>? ToRuntimeParameters(object? value)
+    {
+        return ToParameterDictionary(value)?
+            .ToDictionary(pair => pair.Key, pair => FromScriptValue(pair.Value), StringComparer.OrdinalIgnoreCase);
+    }
+
     /// <summary>把脚本返回的 JS 对象的属性转为变量字典。</summary>
     internal static Dictionary<string, object?> FromJsObject(ObjectInstance value)
     {
-        return (ToParameterDictionary(value) ?? new Dictionary<string, object?>())
-            .ToDictionary(pair => pair.Key, pair => FromScriptValue(pair.Value), StringComparer.OrdinalIgnoreCase);
+        return ToRuntimeParameters(value) ?? new Dictionary<string, object?>();
     }
 }

@@ -95,14 +95,25 @@ public class ScriptStepTests
                     function main(ctx) {
                       ctx.vars.t = ctx.time.parse('2024-05-06 07:08:09');
                       ctx.vars.seconds = ctx.time.diff(new Date(2024, 0, 1), '2024-01-01 00:01:00');
+                      ctx.vars.shown = ctx.runSp('show', { when: ctx.time.parse('2024-05-06 07:08:09') });
                     }
                     """),
+            ],
+            SubPrograms =
+            [
+                new SubProgram
+                {
+                    Name = "show",
+                    Variables = [new ActionVariable { Key = "when" }, new ActionVariable { Key = "at", IsOutput = true }],
+                    Steps = [Step("sys:compute", new() { ["expression"] = "$={when}.ToString(\"HH:mm:ss\") + \" \" + {when}.Kind" }, new() { ["output"] = "at" })],
+                },
             ],
         });
 
         Assert.True(result.IsSuccess, result.ErrorMessage);
         var t = Assert.IsType<DateTime>(result.OutputVars!["t"]);
         Assert.Equal(("07:08:09", DateTimeKind.Local, 60.0), (t.ToString("HH:mm:ss"), t.Kind, Convert.ToDouble(result.OutputVars["seconds"])));
+        Assert.Equal("07:08:09 Local", result.OutputVars["shown"]);
     }
 
     [Fact]
