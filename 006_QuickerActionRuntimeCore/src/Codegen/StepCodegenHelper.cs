@@ -3,6 +3,7 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using Quicker.ActionRuntime.Core.Compilation;
 using Quicker.ActionRuntime.Core.Modules.Flow;
+using Quicker.ActionRuntime.Abstractions.Compilation;
 using Quicker.ActionRuntime.Abstractions.Models;
 
 namespace Quicker.ActionRuntime.Core.Codegen;
@@ -46,7 +47,7 @@ internal static class StepCodegenHelper
         if (raw.StartsWith("$=", StringComparison.Ordinal))
         {
             var expr = raw[2..].Trim();
-            if (IsSimpleVarKey(expr))
+            if (VarAssignmentCodegen.IsSimpleVarKey(expr))
                 return EmitVarGet(expr, vars);
 
             // Like StepParamReader.ResolveParamValue: the value keeps the type the expression gives.
@@ -99,9 +100,6 @@ internal static class StepCodegenHelper
         var raw = param.Value ?? string.Empty;
         return CsStringLiteral(raw);
     }
-
-    private static bool IsSimpleVarKey(string value)
-        => !string.IsNullOrEmpty(value) && (char.IsLetter(value[0]) || value[0] == '_') && value.All(ch => char.IsLetterOrDigit(ch) || ch == '_');
 
     public static string EmitOutputVarKey(ActionStep step, string outputKey)
     {
@@ -443,7 +441,7 @@ internal static class StepCodegenHelper
         if (raw.StartsWith("$=", StringComparison.Ordinal))
         {
             var expr = raw[2..].Trim();
-            return IsSimpleVarKey(expr) ? EmitVarGet(expr, vars) : $"ctx.Expr.Eval({CsStringLiteral(expr)})";
+            return VarAssignmentCodegen.IsSimpleVarKey(expr) ? EmitVarGet(expr, vars) : $"ctx.Expr.Eval({CsStringLiteral(expr)})";
         }
 
         if (raw.StartsWith("$$", StringComparison.Ordinal))
