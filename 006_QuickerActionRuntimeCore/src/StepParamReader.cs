@@ -1,6 +1,5 @@
 using System.Globalization;
 using Quicker.ActionRuntime.Abstractions;
-using Quicker.ActionRuntime.Abstractions.Compilation;
 using Quicker.ActionRuntime.Abstractions.Models;
 namespace Quicker.ActionRuntime.Core;
 
@@ -123,7 +122,7 @@ internal static class StepParamReader
         if (raw.StartsWith("$=", StringComparison.Ordinal))
         {
             var expression = raw.Substring(2).Trim();
-            if (VarAssignmentCodegen.IsSimpleVarKey(expression))
+            if (IsSimpleIdentifier(expression))
             {
                 return context.GetVar(expression);
             }
@@ -151,6 +150,30 @@ internal static class StepParamReader
             double number => Math.Abs(number) > double.Epsilon,
             _ => !string.IsNullOrEmpty(value.ToString()),
         };
+    }
+
+    private static bool IsSimpleIdentifier(string text)
+    {
+        if (string.IsNullOrWhiteSpace(text))
+        {
+            return false;
+        }
+
+        if (!char.IsLetter(text[0]) && text[0] != '_')
+        {
+            return false;
+        }
+
+        for (var i = 1; i < text.Length; i++)
+        {
+            var ch = text[i];
+            if (!char.IsLetterOrDigit(ch) && ch != '_')
+            {
+                return false;
+            }
+        }
+
+        return true;
     }
 
     public static long ConvertToInt64(object value, long defaultValue = 0)

@@ -3,7 +3,6 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using Quicker.ActionRuntime.Core.Compilation;
 using Quicker.ActionRuntime.Core.Modules.Flow;
-using Quicker.ActionRuntime.Abstractions.Compilation;
 using Quicker.ActionRuntime.Abstractions.Models;
 
 namespace Quicker.ActionRuntime.Core.Codegen;
@@ -47,7 +46,7 @@ internal static class StepCodegenHelper
         if (raw.StartsWith("$=", StringComparison.Ordinal))
         {
             var expr = raw[2..].Trim();
-            if (VarAssignmentCodegen.IsSimpleVarKey(expr))
+            if (IsSimpleVarKey(expr))
                 return EmitVarGet(expr, vars);
 
             // Like StepParamReader.ResolveParamValue: the value keeps the type the expression gives.
@@ -100,6 +99,9 @@ internal static class StepCodegenHelper
         var raw = param.Value ?? string.Empty;
         return CsStringLiteral(raw);
     }
+
+    private static bool IsSimpleVarKey(string value)
+        => !string.IsNullOrEmpty(value) && (char.IsLetter(value[0]) || value[0] == '_') && value.All(ch => char.IsLetterOrDigit(ch) || ch == '_');
 
     public static string EmitOutputVarKey(ActionStep step, string outputKey)
     {
@@ -441,7 +443,7 @@ internal static class StepCodegenHelper
         if (raw.StartsWith("$=", StringComparison.Ordinal))
         {
             var expr = raw[2..].Trim();
-            return VarAssignmentCodegen.IsSimpleVarKey(expr) ? EmitVarGet(expr, vars) : $"ctx.Expr.Eval({CsStringLiteral(expr)})";
+            return IsSimpleVarKey(expr) ? EmitVarGet(expr, vars) : $"ctx.Expr.Eval({CsStringLiteral(expr)})";
         }
 
         if (raw.StartsWith("$$", StringComparison.Ordinal))

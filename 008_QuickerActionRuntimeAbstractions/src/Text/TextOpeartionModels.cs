@@ -158,7 +158,7 @@ public static class JsonExtractOutputCatalog
         if (value.StartsWith("$=", StringComparison.Ordinal))
         {
             var expression = value[2..].Trim();
-            return Compilation.VarAssignmentCodegen.IsSimpleVarKey(expression)
+            return expression.Length > 0 && (char.IsLetter(expression[0]) || expression[0] == '_') && expression.All(ch => char.IsLetterOrDigit(ch) || ch == '_')
                 ? "ctx.GetVar(" + CsStringLiteral(expression) + ")"
                 : "ctx.Expr.Eval(" + CsStringLiteral(expression) + ")";
         }
