@@ -101,9 +101,50 @@ public static class CheckPathOutputCatalog
         return statements;
     }
 
+    /// <summary>
+    /// Precedence, in order: a missing or null input gives the literal null; a non-blank VarKey
+    /// reads that variable; a value starting with $= reads the variable named by the rest, trimmed,
+    /// so "$= p " gives ctx.GetVar("p"); a value starting with $$ is interpolated whole, prefix
+    /// included; anything else becomes a string literal.
+    /// </summary>
+    private static string EmitStepInputExpression(ActionStep step, string inputKey)
+    {
+        if (!step.InputParams.TryGetValue(inputKey, out var param) || param is null)
+        {
+            return "null";
+        }
+
+        if (!string.IsNullOrWhiteSpace(param.VarKey))
+        {
+            return $"ctx.GetVar({CsStringLiteral(param.VarKey)})";
+        }
+
+        var value = param.Value ?? string.Empty;
+        if (value.StartsWith("$=", StringComparison.Ordinal))
+        {
+            return $"ctx.GetVar({CsStringLiteral(value[2..].Trim())})";
+        }
+
+        if (value.StartsWith("$$", StringComparison.Ordinal))
+        {
+            return $"ctx.Interpolate({CsStringLiteral(value)})";
+        }
+
+        return CsStringLiteral(value);
+    }
+
     private static CheckPathOutputBinding Bind(string stepOutputKey, string resultProperty) => new()
     {
         StepOutputKey = stepOutputKey,
         ResultProperty = resultProperty,
     };
+
+    /// <summary>
+    /// Escapes only backslash and double quote. The backslash is escaped first so the backslashes
+    /// added for quotes are not doubled again, e.g. C:\a"b becomes "C:\\a\"b".
+    /// </summary>
+    private static string CsStringLiteral(string value)
+    {
+        return "\"" + value.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
+    }
 }
