@@ -61,8 +61,8 @@ public static class FileOperationOutputCatalog
         var typeExpr = EmitStepInputExpression(step, "type");
         var pathExpr = EmitStepInputExpression(step, "path");
         var dstPathExpr = EmitStepInputExpression(step, "dstPath");
-        // The boolean inputs are fixed as true or false text when the code is generated, so their
-        // values are not read at run time.
+        // A literal boolean input is fixed as true or false text when the code is generated; a bound
+        // variable or a $= expression is read at run time.
         var overwriteExpr = EmitStepInputBoolean(step, "overwrite");
         var searchPatternExpr = EmitStepInputExpression(step, "searchPattern");
         var isAllExpr = EmitStepInputBoolean(step, "isAll");
@@ -118,13 +118,24 @@ public static class FileOperationOutputCatalog
     }
 
     /// <summary>
-    /// Only the literal Value is parsed, with bool.TryParse, so True or false in any letter case
-    /// work, and a VarKey binding is not consulted. A missing input, a null input or unparsable
-    /// text such as yes all give false.
+    /// A VarKey binding or a $= expression is read at run time by the interpreter's rules
+    /// (CompiledProgramBase.ToBool). Otherwise the literal Value is parsed, with bool.TryParse, so
+    /// True or false in any letter case work. A missing input, a null input or unparsable text such
+    /// as yes all give false.
     /// </summary>
     private static string EmitStepInputBoolean(ActionStep step, string inputKey)
     {
-        if (!step.InputParams.TryGetValue(inputKey, out var param) || param is null || !bool.TryParse(param.Value, out var value))
+        if (!step.InputParams.TryGetValue(inputKey, out var param) || param is null)
+        {
+            return "false";
+        }
+
+        if (!string.IsNullOrWhiteSpace(param.VarKey) || param.Value?.StartsWith("$=", StringComparison.Ordinal) == true)
+        {
+            return $"ToBool({EmitStepInputExpression(step, inputKey)})";
+        }
+
+        if (!bool.TryParse(param.Value, out var value))
         {
             return "false";
         }
@@ -134,7 +145,8 @@ public static class FileOperationOutputCatalog
 
     private static string CsStringLiteral(string value)
     {
-        return "\"" + value.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
+        return "\"" + value.Replace("\\", "\\\\").Replace("\"", "\\\"")
+            .Replace("\r", "\\r").Replace("\n", "\\n") + "\"";
     }
 }
 
