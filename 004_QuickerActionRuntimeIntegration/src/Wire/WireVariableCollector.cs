@@ -99,7 +99,7 @@ public static class WireVariableCollector
             if (property.Value is JObject meta)
             {
                 string? metaVarKey = ReadString(meta["varKey"] ?? meta["VarKey"]);
-                if (metaVarKey != null)
+                if (!string.IsNullOrWhiteSpace(metaVarKey))
                 {
                     keys.Add(metaVarKey);
                     continue;

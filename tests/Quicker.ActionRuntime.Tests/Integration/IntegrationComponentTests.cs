@@ -88,14 +88,14 @@ public class IntegrationComponentTests
 
         ProgramVariableHelper.EnsureVariablesDeclared(program);
         var wire = WireVariableCollector.CollectMinimalProgramVariables(JObject.Parse("""
-            { "inputParams": { "list": ["parts"], "x": { "varKey": "a" }, "y": "{b} and more", "z:var": "c", "f:file": "{notAVar}" },
+            { "inputParams": { "list": ["parts"], "x": { "varKey": "a" }, "y": "{b} and more", "z:var": "c", "f:file": "{notAVar}", "e": { "varKey": null, "value": "{e}" } },
               "outputParams": { "output": "joined" },
               "ifSteps": [ { "inputParams": { "v": "{joined}" }, "outputParams": { "output": "d" } } ] }
             """));
 
         Assert.Equal(["res:String::False", "limit:Unspecified::False", "src:Unspecified::False", "total:Int:0:True"],
             program.Variables.Select(v => $"{v.Key}:{v.Type}:{v.DefaultValue}:{v.IsOutput}"));
-        Assert.Equal(["a", "b", "c", "parts", "d*", "joined*"], wire.Select(v => v.Key + (v.IsOutput ? "*" : "")));
+        Assert.Equal(["a", "b", "c", "e", "parts", "d*", "joined*"], wire.Select(v => v.Key + (v.IsOutput ? "*" : "")));
     }
 
     [Fact]
