@@ -51,7 +51,7 @@ public sealed class ConsoleHostServices : IHostServices
     public HostMessageResult ShowMessageBox(string message, string title, HostMessageButton buttons = HostMessageButton.OK, HostMessageIcon icon = HostMessageIcon.None)
     {
         OutputWriter.WriteLine($"[msgbox:{icon}:{buttons}] {title}: {message}");
-        return HostMessageResult.YES;
+        return buttons is HostMessageButton.YesNo or HostMessageButton.YesNoCancel ? HostMessageResult.YES : HostMessageResult.Ok;
     }
 
     /// <summary>
