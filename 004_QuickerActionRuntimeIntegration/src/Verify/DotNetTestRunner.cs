@@ -57,14 +57,20 @@ public static class DotNetTestRunner
         {
             if (eventArgs.Data != null)
             {
-                outputBuilder.AppendLine(eventArgs.Data);
+                lock (outputBuilder)
+                {
+                    outputBuilder.AppendLine(eventArgs.Data);
+                }
             }
         };
         process.ErrorDataReceived += (_, eventArgs) =>
         {
             if (eventArgs.Data != null)
             {
-                outputBuilder.AppendLine(eventArgs.Data);
+                lock (outputBuilder)
+                {
+                    outputBuilder.AppendLine(eventArgs.Data);
+                }
             }
         };
 
