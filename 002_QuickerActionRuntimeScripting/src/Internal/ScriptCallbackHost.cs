@@ -33,7 +33,7 @@ internal sealed class ScriptCallbackHost
             true => true,
             false => false,
             null => false,
-            _ => Convert.ToBoolean(value),
+            _ => Jint.Runtime.TypeConverter.ToBoolean(JsValue.FromObject(_engine, value)),
         };
     }
 

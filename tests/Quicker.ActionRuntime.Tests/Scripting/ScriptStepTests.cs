@@ -33,7 +33,8 @@ public class ScriptStepTests
                 sum: ctx.num.eval('$=1+2'),
                 md5: ctx.crypto.hash('abc', 'MD5'),
                 ext: ctx.path.parse('/tmp/a.txt').extension,
-                seconds: ctx.time.diff('2024-01-01 00:00:00', '2024-01-01 00:01:00')
+                seconds: ctx.time.diff('2024-01-01 00:00:00', '2024-01-01 00:01:00'),
+                kept: ctx.list.filter(['a', '', 'b'], function (x) { return x && { v: x }; }).join('')
               };
             }
             """, outputs: new() { ["isSuccess"] = "ok" });
@@ -45,7 +46,7 @@ public class ScriptStepTests
         var vars = result.OutputVars!;
         Assert.Equal(("BOB", "a-b-c", 3.0, "900150983cd24fb0d6963f7d28e17f72", ".txt"),
             (vars["greeting"], vars["sorted"], Convert.ToDouble(vars["sum"]), vars["md5"], vars["ext"]));
-        Assert.Equal(60.0, Convert.ToDouble(vars["seconds"]));
+        Assert.Equal((60.0, "ab"), (Convert.ToDouble(vars["seconds"]), vars["kept"]));
         Assert.Equal((true, 42.0), (vars["ok"], Convert.ToDouble(vars["next"])));
         Assert.Contains(result.Logs, log => log.Message == "script ran");
         File.Delete(file);
