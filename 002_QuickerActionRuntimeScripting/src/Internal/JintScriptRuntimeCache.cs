@@ -21,7 +21,7 @@ internal sealed class JintScriptRuntimeCache : IDisposable
         var slot = _slots.GetOrAdd(key, _ => CreateSlot(options));
         lock (slot.Gate)
         {
-            // A script without main re-runs its top-level code each time, so it gets a fresh engine (let/const cannot be redeclared).
+            // A script without main (or whose top-level code failed) re-runs its top-level code each time, so it gets a fresh engine (let/const cannot be redeclared).
             if (slot.TimeoutMs != options.TimeoutMs || (slot.HasExecutedDefinition && !slot.HasMainFunction))
             {
                 slot.DisposeEngine();
@@ -76,8 +76,8 @@ internal sealed class JintScriptRuntimeCache : IDisposable
 
         if (!slot.HasExecutedDefinition)
         {
-            engine.Execute(prepared);
             slot.HasExecutedDefinition = true;
+            engine.Execute(prepared);
             var mainValue = engine.GetValue("main");
             slot.HasMainFunction = !mainValue.IsUndefined();
             slot.CachedMain = slot.HasMainFunction ? mainValue : null;

@@ -136,6 +136,20 @@ public class ScriptStepTests
         Assert.Contains("exit code 3", result.ErrorMessage);
     }
 
+    [Fact]
+    public void ScriptWithoutMainRunsAgainAfterItsTopLevelCodeFailed()
+    {
+        var runtime = ScriptingRuntimeFactory.CreateRuntime(enableScriptingSteps: true);
+        var program = new XAction { Steps = [Script("const n = ctx.vars.s.length; ctx.vars.n = n;")] };
+
+        var failed = runtime.Execute(new ActionExecutionPackage { Program = program });
+        var result = runtime.Execute(new ActionExecutionPackage { Program = program, InitialVars = new() { ["s"] = "abc" } });
+
+        Assert.False(failed.IsSuccess);
+        Assert.True(result.IsSuccess, result.ErrorMessage);
+        Assert.Equal(3.0, Convert.ToDouble(result.OutputVars!["n"]));
+    }
+
     [Theory]
     [InlineData("function main(ctx) { throw new Error('boom'); }", 30000, false, "boom")]
     [InlineData("function main(ctx) { while (true) {} }", 200, false, "timed out")]
