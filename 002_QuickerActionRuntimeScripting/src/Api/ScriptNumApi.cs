@@ -96,6 +96,9 @@ public sealed class ScriptNumApi
             case int i:
                 number = i;
                 return true;
+            case decimal or short or ushort or uint or ulong or byte or sbyte:
+                number = Convert.ToDouble(value, CultureInfo.InvariantCulture);
+                return true;
             case string s when double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out var parsed):
                 number = parsed;
                 return true;

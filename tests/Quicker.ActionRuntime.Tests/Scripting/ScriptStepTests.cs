@@ -1,6 +1,7 @@
 using Quicker.ActionRuntime.Abstractions;
 using Quicker.ActionRuntime.Abstractions.Models;
 using Quicker.ActionRuntime.Scripting;
+using Quicker.ActionRuntime.ScriptCompiler;
 using static Quicker.ActionRuntime.Tests.Core.CoreTestPrograms;
 
 namespace Quicker.ActionRuntime.Tests.Scripting;
@@ -148,6 +149,20 @@ public class ScriptStepTests
         Assert.False(failed.IsSuccess);
         Assert.True(result.IsSuccess, result.ErrorMessage);
         Assert.Equal(3.0, Convert.ToDouble(result.OutputVars!["n"]));
+    }
+
+    [Fact]
+    public void CSharpScriptComparesDecimalVariablesAsNumbers()
+    {
+        var run = new ScriptExecutor(null, null).Execute(new ScriptExecutionRequest
+        {
+            Script = string.Empty,
+            CSharpScript = CSharpScriptRunnerBuilder.WrapBody("ctx.vars.gt = ctx.Num.Compare(ctx.vars.ten, ctx.vars.nine, \">\");"),
+            Package = new ActionExecutionPackage { Program = new XAction(), InitialVars = new() { ["ten"] = 10m, ["nine"] = 9m } },
+        });
+
+        Assert.True(run.Result.IsSuccess, run.Result.ErrorMessage);
+        Assert.Equal(true, run.OutputVars!["gt"]);
     }
 
     [Theory]
