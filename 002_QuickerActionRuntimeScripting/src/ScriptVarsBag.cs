@@ -59,7 +59,7 @@ public sealed class ScriptVarsBag : IDictionary<string, object?>, IReadOnlyDicti
     }
 
     /// <summary>
-    /// 把脏集合里累计的变量一次性写回宿主。
+    /// 把脏集合里累计的变量一次性写回宿主，已删除的变量写回 null。
     /// 写回走 <see cref="ScriptHostApi.ImportScriptVariable"/> 内部 API，由它排除受保护前缀。
     /// </summary>
     internal void SyncDirtyTo(ScriptHostApi hostApi)
@@ -71,10 +71,8 @@ public sealed class ScriptVarsBag : IDictionary<string, object?>, IReadOnlyDicti
 
         foreach (var key in _dirty)
         {
-            if (_values.TryGetValue(key, out var value))
-            {
-                hostApi.ImportScriptVariable(key, value);
-            }
+            _values.TryGetValue(key, out var value);
+            hostApi.ImportScriptVariable(key, value);
         }
 
         _dirty.Clear();
@@ -83,10 +81,18 @@ public sealed class ScriptVarsBag : IDictionary<string, object?>, IReadOnlyDicti
     /// <summary>
     /// 把本地字典内容全量写回宿主。
     /// 典型用于脚本执行收尾，确保没被节流 flush 覆盖到的尾段改动也能传递出去。
-    /// 走 <see cref="ScriptHostApi.ImportScriptVariable"/> 直通。
+    /// 走 <see cref="ScriptHostApi.ImportScriptVariable"/> 直通；脏集合里已删除的变量写回 null。
     /// </summary>
     internal void SyncAllTo(ScriptHostApi hostApi)
     {
+        foreach (var key in _dirty)
+        {
+            if (!_values.ContainsKey(key))
+            {
+                hostApi.ImportScriptVariable(key, null);
+            }
+        }
+
         foreach (var (key, value) in _values)
         {
             hostApi.ImportScriptVariable(key, value);
