@@ -1,6 +1,7 @@
 using Quicker.ActionRuntime.Abstractions;
 using Quicker.ActionRuntime.Abstractions.Models;
 using Quicker.ActionRuntime.Scripting;
+using Quicker.ActionRuntime.ScriptCompiler;
 using static Quicker.ActionRuntime.Tests.Core.CoreTestPrograms;
 
 namespace Quicker.ActionRuntime.Tests.Scripting;
@@ -33,7 +34,8 @@ public class ScriptStepTests
                 sum: ctx.num.eval('$=1+2'),
                 md5: ctx.crypto.hash('abc', 'MD5'),
                 ext: ctx.path.parse('/tmp/a.txt').extension,
-                seconds: ctx.time.diff('2024-01-01 00:00:00', '2024-01-01 00:01:00')
+                seconds: ctx.time.diff('2024-01-01 00:00:00', '2024-01-01 00:01:00'),
+                kept: ctx.list.filter(['a', '', 'b'], function (x) { return x && { v: x }; }).join('')
               };
             }
             """, outputs: new() { ["isSuccess"] = "ok" });
@@ -45,7 +47,7 @@ public class ScriptStepTests
         var vars = result.OutputVars!;
         Assert.Equal(("BOB", "a-b-c", 3.0, "900150983cd24fb0d6963f7d28e17f72", ".txt"),
             (vars["greeting"], vars["sorted"], Convert.ToDouble(vars["sum"]), vars["md5"], vars["ext"]));
-        Assert.Equal(60.0, Convert.ToDouble(vars["seconds"]));
+        Assert.Equal((60.0, "ab"), (Convert.ToDouble(vars["seconds"]), vars["kept"]));
         Assert.Equal((true, 42.0), (vars["ok"], Convert.ToDouble(vars["next"])));
         Assert.Contains(result.Logs, log => log.Message == "script ran");
         File.Delete(file);
@@ -133,6 +135,34 @@ public class ScriptStepTests
         Assert.Equal(("hi", 0), (((string)result.OutputVars!["out"]).Trim(), result.OutputVars["code"]));
         Assert.False(result.IsSuccess);
         Assert.Contains("exit code 3", result.ErrorMessage);
+    }
+
+    [Fact]
+    public void ScriptWithoutMainRunsAgainAfterItsTopLevelCodeFailed()
+    {
+        var runtime = ScriptingRuntimeFactory.CreateRuntime(enableScriptingSteps: true);
+        var program = new XAction { Steps = [Script("const n = ctx.vars.s.length; ctx.vars.n = n;")] };
+
+        var failed = runtime.Execute(new ActionExecutionPackage { Program = program });
+        var result = runtime.Execute(new ActionExecutionPackage { Program = program, InitialVars = new() { ["s"] = "abc" } });
+
+        Assert.False(failed.IsSuccess);
+        Assert.True(result.IsSuccess, result.ErrorMessage);
+        Assert.Equal(3.0, Convert.ToDouble(result.OutputVars!["n"]));
+    }
+
+    [Fact]
+    public void CSharpScriptComparesDecimalVariablesAsNumbers()
+    {
+        var run = new ScriptExecutor(null, null).Execute(new ScriptExecutionRequest
+        {
+            Script = string.Empty,
+            CSharpScript = CSharpScriptRunnerBuilder.WrapBody("ctx.vars.gt = ctx.Num.Compare(ctx.vars.ten, ctx.vars.nine, \">\");"),
+            Package = new ActionExecutionPackage { Program = new XAction(), InitialVars = new() { ["ten"] = 10m, ["nine"] = 9m } },
+        });
+
+        Assert.True(run.Result.IsSuccess, run.Result.ErrorMessage);
+        Assert.Equal(true, run.OutputVars!["gt"]);
     }
 
     [Theory]
