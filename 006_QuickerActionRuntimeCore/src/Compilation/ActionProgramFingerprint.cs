@@ -73,6 +73,8 @@ public static class ActionProgramFingerprint
         }
 
         AppendSteps(builder, step.IfSteps);
+        builder.Append("else|");
         AppendSteps(builder, step.ElseSteps);
+        builder.Append("end|");
     }
 }

@@ -78,6 +78,8 @@ internal static class ProgramCompileFingerprint
         }
 
         AppendSteps(builder, step.IfSteps);
+        builder.Append("else|");
         AppendSteps(builder, step.ElseSteps);
+        builder.Append("end|");
     }
 }

@@ -32,6 +32,19 @@ public class CompiledProgramCacheTests
     }
 
     [Fact]
+    public void AStepInTheElseBranchOrAfterTheIfIsAnotherProgramThanOneInTheIfBranch()
+    {
+        var cache = new CompiledProgramCache();
+        var child = UniqueSteps()[0];
+        var after = UniqueSteps()[0];
+        ActionStep If(List<ActionStep>? then, List<ActionStep>? otherwise) => Step("sys:if", new() { ["condition"] = true }, null, then, otherwise);
+        List<ActionStep>[] programs = [[If([child], null)], [If(null, [child])], [If([child], null), after], [If([child, after], null)], [If(null, [child]), after], [If(null, [child, after])]];
+
+        Assert.All(programs, steps => Assert.True(cache.GetOrCompile(steps).IsSuccess));
+        Assert.Equal(programs.Length, cache.CompileCount);
+    }
+
+    [Fact]
     public void WarmCompiledProgramCacheCompilesMainAndSubProgramsOnce()
     {
         var program = new XAction
