@@ -137,7 +137,14 @@ public sealed class CompiledProgramCache
                 result.AssemblyBytes is { Length: > 0 })
             {
                 var persistedTypeName = result.CompiledTypeName ?? compileTypeName;
-                _diskStore.Save(fingerprint, result.AssemblyBytes, persistedTypeName, result.UnsupportedStepKeys);
+                try
+                {
+                    _diskStore.Save(fingerprint, result.AssemblyBytes, persistedTypeName, result.UnsupportedStepKeys);
+                }
+                catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+                {
+                    // The program compiled; a disk cache that cannot be written only loses the stored copy.
+                }
             }
         }
         else

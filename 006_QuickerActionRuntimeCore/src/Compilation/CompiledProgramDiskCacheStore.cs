@@ -148,8 +148,9 @@ public sealed class CompiledProgramDiskCacheStore
 
         var dllPath = GetDllPath(fingerprint);
         var metaPath = GetMetaPath(fingerprint);
-        var tempDll = dllPath + ".tmp";
-        var tempMeta = metaPath + ".tmp";
+        var tempSuffix = "." + Guid.NewGuid().ToString("N") + ".tmp";
+        var tempDll = dllPath + tempSuffix;
+        var tempMeta = metaPath + tempSuffix;
 
         File.WriteAllBytes(tempDll, assemblyBytes);
 

@@ -28,6 +28,20 @@ public sealed class CompiledProgramDiskCacheTests : IDisposable
     }
 
     [Fact]
+    public void AFolderThatCannotBeWrittenStillGivesTheCompiledProgram()
+    {
+        var root = Path.Combine(_dir, "cache");
+        var store = new CompiledProgramDiskCacheStore(root);
+        Directory.Delete(root);
+        File.WriteAllText(root, "a file where the folder was");
+
+        var compiled = new CompiledProgramCache(diskStore: store).GetOrCompile(CompiledProgramCacheTests.UniqueSteps());
+
+        Assert.True(compiled.IsSuccess);
+        Assert.NotNull(compiled.Runner);
+    }
+
+    [Fact]
     public void PurgeRemovesStaleEntriesAndKeepsValidOnes()
     {
         var store = new CompiledProgramDiskCacheStore(_dir);
