@@ -198,7 +198,7 @@ internal static class NativeExprCodegen
                 var op = _current.Kind == TokenKind.Plus ? "+" : "-";
                 Advance();
                 var right = ParseMul();
-                left = new Expr($"{Wrap(left, PrecAdd)} {op} {Wrap(right, PrecAdd)}", PrecAdd);
+                left = new Expr($"{Wrap(left, PrecAdd)} {op} {Wrap(right, PrecAdd + 1)}", PrecAdd);
             }
 
             return left;
@@ -218,7 +218,7 @@ internal static class NativeExprCodegen
                 };
                 Advance();
                 var right = ParseUnary();
-                left = new Expr($"{Wrap(left, PrecMul)} {op} {Wrap(right, PrecMul)}", PrecMul);
+                left = new Expr($"{Wrap(left, PrecMul)} {op} {Wrap(right, PrecMul + 1)}", PrecMul);
             }
 
             return left;
@@ -229,7 +229,7 @@ internal static class NativeExprCodegen
             if (Match(TokenKind.Minus))
             {
                 var operand = ParseUnary();
-                return new Expr("-" + Wrap(operand, PrecUnary), PrecUnary);
+                return new Expr("-" + Wrap(operand, PrecUnary + 1), PrecUnary);
             }
 
             return ParsePrimary();
@@ -376,6 +376,12 @@ internal static class NativeExprCodegen
 
                 if (c == quote)
                 {
+                    // More than one character in single quotes is no C# char literal; the evaluator takes it.
+                    if (quote == '\'' && _pos - start > 2)
+                    {
+                        throw new ParseRejectException();
+                    }
+
                     var text = _text.Substring(start, _pos + 1 - start);
                     _pos++;
                     return new Token(TokenKind.String, text);
