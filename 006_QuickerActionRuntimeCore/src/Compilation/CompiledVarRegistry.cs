@@ -8,6 +8,7 @@
  * Bindings are enumerated in key order, so the emitted source is stable across runs.
  */
 using System.Text;
+using Microsoft.CodeAnalysis.CSharp;
 using Quicker.ActionRuntime.Abstractions.Models;
 using Quicker.ActionRuntime.Core.Codegen;
 
@@ -232,7 +233,8 @@ internal sealed class CompiledVarRegistry
 
   private static bool IsKeyword(string name)
   {
-    return name is "class" or "public" or "private" or "internal" or "static" or "void" or "return"
+    return SyntaxFacts.GetKeywordKind(name) != SyntaxKind.None
+      || name is "class" or "public" or "private" or "internal" or "static" or "void" or "return"
       or "int" or "long" or "double" or "float" or "short" or "byte" or "bool" or "string" or "object" or "var" or "null" or "true" or "false"
       or "if" or "else" or "for" or "foreach" or "while" or "do" or "switch" or "case" or "break" or "continue"
       or "key" or "value" or "new";

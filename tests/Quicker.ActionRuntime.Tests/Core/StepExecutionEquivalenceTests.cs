@@ -24,6 +24,7 @@ public class StepExecutionEquivalenceTests
     [InlineData("failure", 0)]
     [InlineData("boolInputs", 0)]
     [InlineData("expressionInputs", 0)]
+    [InlineData("nativeExpressions", 0)]
     [InlineData("keptFailure", 0, RuntimeExecutionMode.AstInterpretive)]
     public void CompiledRunMatchesInterpreter(string family, int minMs, RuntimeExecutionMode mode = RuntimeExecutionMode.DynamicCompiled)
     {
@@ -239,6 +240,20 @@ public class StepExecutionEquivalenceTests
                 Step("sys:checkPathExists", new() { ["path"] = $"$=@\"{Path.GetTempPath()}\"" }, new() { ["isExists"] = "e" }),
                 Step("sys:jsonExtract", new() { ["data"] = """{"x":1}""", ["p0"] = "" }, new() { ["v0"] = "j" }),
                 Step("sys:evalexpression", new() { ["expression"] = Var("expr") }, new() { ["output"] = "sum" }),
+            ],
+        },
+        // Expressions emitted as C# (a bracketed right operand of - and /, text in single quotes); a variable named like a C# keyword.
+        "nativeExpressions" => new XAction
+        {
+            Variables = [new() { Key = "a", Type = ActionVarType.Int, DefaultValue = "10" }, new() { Key = "b", Type = ActionVarType.Int, DefaultValue = "5" },
+                new() { Key = "c", Type = ActionVarType.Int, DefaultValue = "3" }, V("d", ActionVarType.Int), V("e", ActionVarType.Int), V("r"), V("event", ActionVarType.String)],
+            Steps =
+            [
+                Step("sys:compute", new() { ["expression"] = "{a} - ({b} - {c})" }, new() { ["output"] = "d" }),
+                Step("sys:compute", new() { ["expression"] = "{a} / ({b} / {c})" }, new() { ["output"] = "e" }),
+                Step("sys:if", new() { ["condition"] = "$={a} - ({b} - {c}) == 8" }, null, [Assign("r", "then")], [Assign("r", "else")]),
+                Assign("event", "abc"),
+                Step("sys:if", new() { ["condition"] = "$={event} == 'abc'" }, null, [Assign("r", "quoted")]),
             ],
         },
         // A failing step that keeps its failure in its outputs; the next step runs.
