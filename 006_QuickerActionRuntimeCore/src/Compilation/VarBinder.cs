@@ -82,7 +82,7 @@ internal sealed class VarBindingEntry
 
     public void SaveTo(IRuntimeContext ctx, object? value)
     {
-        CompiledRuntimeVarStore.SetBacking(ctx, Key, Getter());
+        CompiledRuntimeVarStore.SetBacking(ctx, Key, value);
     }
 
     public void ReloadFrom(IRuntimeContext ctx)
