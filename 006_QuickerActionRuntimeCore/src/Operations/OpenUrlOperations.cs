@@ -7,6 +7,7 @@
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Text.RegularExpressions;
 using Quicker.ActionRuntime.Abstractions;
 using Quicker.ActionRuntime.Abstractions.Operations.Core;
 
@@ -143,11 +144,19 @@ public static class OpenUrlOperations
             var path = exePath!;
             if (path.Contains("%URL%", StringComparison.Ordinal))
             {
-                var commandLine = path.Replace("%URL%", url, StringComparison.Ordinal);
-                Process.Start(new ProcessStartInfo("cmd.exe", "/c " + commandLine)
+                // The template is split into the program and its arguments at spaces outside double
+                // quotes, environment variables in it are expanded, and the address takes the place
+                // of the placeholder inside its argument; no shell reads the address.
+                var startInfo = new ProcessStartInfo { UseShellExecute = false };
+                foreach (Match part in Regex.Matches(path, "(?:\"[^\"]*\"|[^\\s\"])+"))
                 {
-                    UseShellExecute = false
-                });
+                    var argument = string.Join(url, part.Value.Replace("\"", string.Empty).Split("%URL%").Select(Environment.ExpandEnvironmentVariables));
+                    if (startInfo.FileName.Length == 0)
+                        startInfo.FileName = argument;
+                    else
+                        startInfo.ArgumentList.Add(argument);
+                }
+                Process.Start(startInfo);
                 return;
             }
 
