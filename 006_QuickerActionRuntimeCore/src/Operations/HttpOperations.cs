@@ -125,7 +125,7 @@ public static class HttpOperations
             var value = line.Length > index + 1 ? line[(index + 1)..] : string.Empty;
             if (!request.Headers.TryAddWithoutValidation(name, value))
             {
-                request.Content ??= new StringContent(string.Empty);
+                request.Content ??= new ByteArrayContent([]);
                 request.Content.Headers.TryAddWithoutValidation(name, value);
             }
         }
@@ -162,6 +162,10 @@ public static class HttpOperations
         if (method is "GET" or "HEAD" or "OPTIONS" || string.IsNullOrEmpty(body))
             return;
 
+        // Content headers from the header text sit on a placeholder content until the body
+        // replaces it; they are carried over and take the place of the body's own.
+        var headerContent = request.Content;
+
         if (bodyType!.Equals("FORM", StringComparison.OrdinalIgnoreCase))
         {
             var parts = body.Split(['\r', '\n', '&'], StringSplitOptions.RemoveEmptyEntries);
@@ -172,6 +176,7 @@ public static class HttpOperations
                 pairs.Add(new KeyValuePair<string?, string?>(Uri.UnescapeDataString(sep[0]), sep.Length > 1 ? Uri.UnescapeDataString(sep[1]) : string.Empty));
             }
             request.Content = new FormUrlEncodedContent(pairs);
+            CopyContentHeaders(headerContent, request.Content);
             return;
         }
 
@@ -179,6 +184,19 @@ public static class HttpOperations
             ? contentType ?? "application/json"
             : contentType ?? "text/plain";
         request.Content = new StringContent(body, Encoding.UTF8, resolvedContentType);
+        CopyContentHeaders(headerContent, request.Content);
+    }
+
+    private static void CopyContentHeaders(HttpContent? from, HttpContent to)
+    {
+        if (from is null)
+            return;
+
+        foreach (var header in from.Headers.NonValidated)
+        {
+            to.Headers.Remove(header.Key);
+            to.Headers.TryAddWithoutValidation(header.Key, header.Value);
+        }
     }
 
     private static Dictionary<string, object?> BuildHeaderDictionary(System.Net.Http.Headers.HttpResponseHeaders responseHeaders, System.Net.Http.Headers.HttpContentHeaders? contentHeaders)

@@ -21,6 +21,21 @@ public class SystemStepTests
     }
 
     [Fact]
+    public void OpenUrlStartsACustomBrowserWithTheWholeAddressAsOneArgument()
+    {
+        // mkdir stands in for the browser; it is a program of its own only outside Windows.
+        if (OperatingSystem.IsWindows())
+            return;
+
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        var result = Run(Step("sys:openUrl", new() { ["url"] = "https://example.com/a?b=1&c=2", ["browser"] = "custom", ["exePath"] = $"mkdir -p \"{dir}/%URL%\"" }));
+
+        Assert.True(result.IsSuccess, result.ErrorMessage);
+        Assert.True(SpinWait.SpinUntil(() => Directory.Exists(Path.Combine(dir, "https:", "example.com", "a?b=1&c=2")), TimeSpan.FromSeconds(10)));
+        Directory.Delete(dir, true);
+    }
+
+    [Fact]
     public void StateStorageSavesReadsAndDeletesWithNullMarker()
     {
         var key = Guid.NewGuid().ToString("N");
@@ -98,20 +113,20 @@ public class SystemStepTests
         {
             var context = await listener.GetContextAsync();
             var body = await new StreamReader(context.Request.InputStream).ReadToEndAsync();
-            var reply = Encoding.UTF8.GetBytes($"{context.Request.HttpMethod} {context.Request.Url!.AbsolutePath} {body}");
+            var reply = Encoding.UTF8.GetBytes($"{context.Request.HttpMethod} {context.Request.Url!.AbsolutePath} {context.Request.ContentType} {body}");
             context.Response.StatusCode = 201;
             context.Response.Headers["X-Test"] = "yes";
             await context.Response.OutputStream.WriteAsync(reply);
             context.Response.Close();
         });
 
-        var result = Run(Step("sys:http", new() { ["url"] = $"http://127.0.0.1:{port}/echo", ["method"] = "POST", ["body"] = """{"a":1}""" },
+        var result = Run(Step("sys:http", new() { ["url"] = $"http://127.0.0.1:{port}/echo", ["method"] = "POST", ["body"] = """{"a":1}""", ["header"] = "Content-Type: application/vnd.test+json" },
             new() { ["statusCode"] = "status", ["content"] = "content", ["respHeaders"] = "headers", ["isSuccess"] = "ok" }));
 
         served.Wait(TimeSpan.FromSeconds(10));
         Assert.True(result.IsSuccess, result.ErrorMessage);
         var vars = result.OutputVars!;
-        Assert.Equal((201, "POST /echo {\"a\":1}", true), (vars["status"], vars["content"], vars["ok"]));
+        Assert.Equal((201, "POST /echo application/vnd.test+json {\"a\":1}", true), (vars["status"], vars["content"], vars["ok"]));
         Assert.Equal("yes", Convert.ToString(((IDictionary<string, object>)vars["headers"])["X-Test"]));
     }
 
