@@ -284,19 +284,12 @@ public static class ListVariableOperations
     }
 
     /// <summary>
-    /// Execute has already shifted negative positions, so the second branch runs only for a
-    /// position that stays negative there, and RemoveAt then throws.
+    /// Execute has already shifted negative positions, so a position that stays negative there
+    /// makes RemoveAt throw.
     /// </summary>
     private static ListOperationResult ExecuteRemoveAt(List<string> list, int pos, ListOperationRequest request)
     {
-        if (pos >= 0)
-        {
-            list.RemoveAt(pos);
-        }
-        else
-        {
-            list.RemoveAt(list.Count + pos);
-        }
+        list.RemoveAt(pos);
 
         return BuildTailOutputs(list, request);
     }

@@ -11,13 +11,15 @@ public class CollectionStepTests
             Step("sys:splitString", new() { ["data"] = "b,a,c" }, new() { ["output"] = "list" }),
             Step("sys:listOperations", new() { ["type"] = "append", ["list"] = Var("list"), ["item"] = "d" }, new() { ["length"] = "count" }),
             Step("sys:listOperations", new() { ["type"] = "getAt", ["list"] = Var("list"), ["pos"] = -1 }, new() { ["value"] = "last" }),
-            Step("sys:listOperations", new() { ["type"] = "sortDesc", ["list"] = Var("list") }, new() { ["value"] = "sorted" }));
+            Step("sys:listOperations", new() { ["type"] = "sortDesc", ["list"] = Var("list") }, new() { ["value"] = "sorted" }),
+            Step("sys:listOperations", new() { ["type"] = "removeAt", ["list"] = Var("list"), ["pos"] = -7, ["stopIfFail"] = false }, new() { ["errorMessage"] = "error" }));
 
         Assert.True(result.IsSuccess, result.ErrorMessage);
         var vars = result.OutputVars!;
         Assert.Equal((4, "d"), (vars["count"], vars["last"]));
         Assert.Equal(["b", "a", "c", "d"], (IEnumerable<string>)vars["list"]);
         Assert.Equal(["d", "c", "b", "a"], (IEnumerable<string>)vars["sorted"]);
+        Assert.False(string.IsNullOrEmpty((string)vars["error"]));
     }
 
     [Fact]
