@@ -46,16 +46,16 @@ public static class NumOperations
     public static string FormatNumber(NumFormatRequest request)
         => ToDouble(request.Number).ToString(request.Format, CultureInfo.InvariantCulture);
 
-    public static long RoundNumber(object number, int decimals = 0, string method = "Round")
+    public static object RoundNumber(object number, int decimals = 0, string method = "Round")
         => RoundNumber(new NumRoundRequest { Number = number, Decimals = decimals, Method = method });
 
     /// <summary>
     /// Ceiling, floor and truncate scale by 10^decimals, e.g. "floor" with 2.347 and 2 decimals
     /// gives floor(234.7)/100 = 2.34. Any other method name, "Round" included, rounds halves away
-    /// from zero. The conversion to long then rounds off the remaining fraction, ties to even, so
-    /// 2.34 becomes 2.
+    /// from zero. With decimals the result stays a double; without, it is already whole and comes
+    /// back as a long.
     /// </summary>
-    public static long RoundNumber(NumRoundRequest request)
+    public static object RoundNumber(NumRoundRequest request)
     {
         var value = ToDouble(request.Number);
         double result = request.Method.ToLowerInvariant() switch
@@ -65,7 +65,7 @@ public static class NumOperations
             "floor" => Math.Floor(value * Math.Pow(10, request.Decimals)) / Math.Pow(10, request.Decimals),
             _ => Math.Round(value, request.Decimals, MidpointRounding.AwayFromZero)
         };
-        return Convert.ToInt64(result);
+        return request.Decimals > 0 ? result : (object)Convert.ToInt64(result);
     }
 
     private static double Truncate(double number, int decimals)

@@ -76,7 +76,7 @@ public interface INumOperations
 
     string FormatNumber(NumFormatRequest request);
 
-    long RoundNumber(NumRoundRequest request);
+    object RoundNumber(NumRoundRequest request);
 }
 
 /// <summary>

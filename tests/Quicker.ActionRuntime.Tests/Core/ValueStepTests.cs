@@ -37,6 +37,7 @@ public class ValueStepTests
         var result = Run(
             Step("sys:numberprocess", new() { ["operation"] = "toString", ["srcNumber"] = "3.14159", ["formatString"] = "F2" }, new() { ["output"] = "fmt" }),
             Step("sys:numberprocess", new() { ["operation"] = "toInteger", ["srcNumber"] = "2.5" }, new() { ["output"] = "rounded" }),
+            Step("sys:numberprocess", new() { ["operation"] = "toInteger", ["srcNumber"] = "3.55", ["decimals"] = 1, ["roundingMethod"] = "floor" }, new() { ["output"] = "floored" }),
             Step("sys:numberprocess", new() { ["operation"] = "baseConversion", ["srcNumberStr"] = "ff", ["srcBase"] = 16, ["dstBase"] = 2 }, new() { ["output"] = "bin" }),
             Step("sys:randomNum", new() { ["min"] = 5, ["max"] = 6 }, new() { ["output"] = "rnd" }),
             Step("sys:newGuid", new() { ["format"] = "N" }, new() { ["output"] = "guid" }),
@@ -48,6 +49,7 @@ public class ValueStepTests
         var vars = result.OutputVars!;
         Assert.Equal("3.14", vars["fmt"]);
         Assert.Equal(3L, vars["rounded"]);
+        Assert.Equal(3.5, vars["floored"]);
         Assert.Equal("11111111", vars["bin"]);
         Assert.InRange(Assert.IsType<long>(vars["rnd"]), 5, 6);
         Assert.Matches("^[0-9a-f]{32}$", (string)vars["guid"]);

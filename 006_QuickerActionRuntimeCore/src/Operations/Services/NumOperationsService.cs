@@ -26,10 +26,9 @@ public sealed class NumOperationsService :
     }
 
     /// <summary>
-    /// Returns long, so the rounded value comes back as an integer type, while Compute and Eval
-    /// return object.
+    /// Returns a long when no decimals are kept and a double otherwise.
     /// </summary>
-    public long RoundNumber(
+    public object RoundNumber(
         Quicker.ActionRuntime.Abstractions.Operations.Core.NumRoundRequest request)
     {
         return NumOperations.RoundNumber(request);
