@@ -10,12 +10,15 @@ internal static class RuntimeStringHelper
             return value;
         }
 
-        return value
-            .Replace("\\r\\n", "\r\n", StringComparison.Ordinal)
-            .Replace("\\n", "\n", StringComparison.Ordinal)
-            .Replace("\\r", "\r", StringComparison.Ordinal)
-            .Replace("\\t", "\t", StringComparison.Ordinal)
-            .Replace("\\\\", "\\", StringComparison.Ordinal);
+        // One pass from left to right, so an escaped backslash is never read again as the start of
+        // another escape.
+        return System.Text.RegularExpressions.Regex.Replace(value, @"\\([rnt\\])", match => match.Groups[1].Value switch
+        {
+            "r" => "\r",
+            "n" => "\n",
+            "t" => "\t",
+            _ => "\\",
+        });
     }
 
     internal static string ReplaceIgnoreCase(string input, string oldValue, string newValue)

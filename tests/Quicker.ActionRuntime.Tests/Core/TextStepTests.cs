@@ -11,6 +11,7 @@ public class TextStepTests
         var result = Run(
             Step("sys:splitString", new() { ["data"] = "a,,b;c", ["separator"] = ",\n;", ["multiSeparator"] = true }, new() { ["output"] = "parts" }),
             Step("sys:joinList", new() { ["list"] = Var("parts"), ["separator"] = "\\t", ["escapeSeparator"] = true }, new() { ["output"] = "joined" }),
+            Step("sys:joinList", new() { ["list"] = Var("parts"), ["separator"] = @"\\n", ["escapeSeparator"] = true }, new() { ["output"] = "joinedBackslash" }),
             Step("sys:strReplace", new() { ["input"] = "Hello World", ["old"] = "world", ["new"] = "There", ["ignoreCase"] = true }, new() { ["output"] = "single" }),
             Step("sys:strReplace", new() { ["input"] = "a-b-c", ["type"] = "batch", ["batchReplaceData"] = "a|1\nb|||2" }, new() { ["output"] = "batch" }),
             Step("sys:strReplace", new() { ["input"] = "x12y345", ["old"] = @"\d+", ["new"] = "#", ["useRegex"] = true }, new() { ["output"] = "regex" }),
@@ -20,6 +21,7 @@ public class TextStepTests
         var vars = result.OutputVars!;
         Assert.Equal(["a", "b", "c"], (IEnumerable<string>)vars["parts"]);
         Assert.Equal("a\tb\tc", vars["joined"]);
+        Assert.Equal(@"a\nb\nc", vars["joinedBackslash"]);
         Assert.Equal("Hello There", vars["single"]);
         Assert.Equal("1-2-c", vars["batch"]);
         Assert.Equal("x#y#", vars["regex"]);
