@@ -187,11 +187,11 @@ public static class StateStorageOperations
                 requiresHost = true;
                 return true;
             default:
-                // Any other key falls back to the plain operation names with the "default" scope.
-                // For example, "clear" gives Clear and returns true, while an unrecognized key
-                // returns false.
+                // Any other key falls back to the plain operation names with no fixed scope, so the
+                // request's own scope is kept. For example, "clear" gives Clear and returns true,
+                // while an unrecognized key returns false.
                 operation = ParseOperation(typeKey);
-                scope = "default";
+                scope = null;
                 requiresHost = false;
                 return operation != StateStorageKind.Unknown;
         }
