@@ -30,6 +30,7 @@ internal static class RuntimeJsonHelper
                 return token.Children().Select(ConvertToken).ToList();
             case JTokenType.Object:
                 return token.Children<JProperty>()
+                    .DistinctBy(property => property.Name, StringComparer.OrdinalIgnoreCase)
                     .ToDictionary(
                         property => property.Name,
                         property => ConvertToken(property.Value),

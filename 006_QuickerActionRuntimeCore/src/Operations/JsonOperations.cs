@@ -100,7 +100,7 @@ public static class JsonOperations
             JTokenType.Date => token.ToObject<DateTime>(),
             JTokenType.TimeSpan => token.ToObject<TimeSpan>(),
             JTokenType.Array => token.Children().Select(ConvertToken).ToList(),
-            JTokenType.Object => token.Children<JProperty>().ToDictionary(property => property.Name, property => ConvertToken(property.Value), StringComparer.OrdinalIgnoreCase),
+            JTokenType.Object => token.Children<JProperty>().DistinctBy(property => property.Name, StringComparer.OrdinalIgnoreCase).ToDictionary(property => property.Name, property => ConvertToken(property.Value), StringComparer.OrdinalIgnoreCase),
             _ => token.ToString(Formatting.None)
         };
     }

@@ -239,6 +239,7 @@ public static class RunOperations
             }
             catch (Exception ex)
             {
+                process.Dispose();
                 throw new InvalidOperationException("等待启动完成出错，该进程可能不支持此操作。" + ex.Message);
             }
         }

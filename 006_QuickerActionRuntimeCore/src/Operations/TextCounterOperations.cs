@@ -6,6 +6,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Text;
 using Quicker.ActionRuntime.Abstractions.Operations.Core;
 
 namespace Quicker.ActionRuntime.Core.Operations;
@@ -53,23 +54,23 @@ public static class TextCounterOperations
         var charCnt = 0;
         var visableCharCnt = 0;
         var cnCnt = 0;
-        foreach (var ch in content!)
+        foreach (var ch in content!.EnumerateRunes())
         {
             charCnt++;
-            if (ch == '\n') line++;
+            if (ch.Value == '\n') line++;
             // 排除控制字符、空白字符与零宽字符。
-            if (!char.IsControl(ch) && !char.IsWhiteSpace(ch) && !IsZeroWidthChar(ch))
+            if (!Rune.IsControl(ch) && !Rune.IsWhiteSpace(ch) && !IsZeroWidthChar(ch.Value))
             {
                 visableCharCnt++;
             }
 
-            if (IsChineseCharacter(ch)) cnCnt++;
+            if (IsChineseCharacter(ch.Value)) cnCnt++;
         }
 
         return (line, charCnt, visableCharCnt, cnCnt);
     }
 
-    private static bool IsChineseCharacter(char ch)
+    private static bool IsChineseCharacter(int ch)
     {
         var unicode = ch;
         // Each row is an inclusive [start, end] pair, and the check stops at the first range that
@@ -83,7 +84,7 @@ public static class TextCounterOperations
         return false;
     }
 
-    private static bool IsZeroWidthChar(char ch)
+    private static bool IsZeroWidthChar(int ch)
     {
         // The ranges are inclusive; a character inside them is left out of the visible count, in
         // the same way as control and whitespace characters.
