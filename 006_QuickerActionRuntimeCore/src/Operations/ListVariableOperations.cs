@@ -284,12 +284,19 @@ public static class ListVariableOperations
     }
 
     /// <summary>
-    /// Execute has already shifted negative positions, so a position that stays negative there
-    /// makes RemoveAt throw.
+    /// Execute has already shifted negative positions, so the second branch runs only for a
+    /// position that stays negative there, and RemoveAt then throws.
     /// </summary>
     private static ListOperationResult ExecuteRemoveAt(List<string> list, int pos, ListOperationRequest request)
     {
-        list.RemoveAt(pos);
+        if (pos >= 0)
+        {
+            list.RemoveAt(pos);
+        }
+        else
+        {
+            list.RemoveAt(pos);
+        }
 
         return BuildTailOutputs(list, request);
     }
