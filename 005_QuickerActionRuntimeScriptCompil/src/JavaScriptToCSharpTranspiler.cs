@@ -254,6 +254,7 @@ public static partial class JavaScriptToCSharpTranspiler
         transformed = transformed.Replace("Number(", "Convert.ToDouble(", StringComparison.Ordinal);
         transformed = transformed.Replace("typeof ", string.Empty, StringComparison.Ordinal);
         transformed = transformed.Replace(" === 'string'", " is string", StringComparison.Ordinal);
+        transformed = StrictEqualityPattern().Replace(transformed, match => match.Groups[1].Success ? match.Groups[1].Value : match.Value);
         transformed = transformed.Replace("?? []", "?? Array.Empty<object>()", StringComparison.Ordinal);
 
         transformed = CoerceItemsIsStringTernaryPattern().Replace(
@@ -628,7 +629,10 @@ public static partial class JavaScriptToCSharpTranspiler
     private static bool TryConvertWholeSingleQuotedJsLiteral(string expression, out string csharpLiteral)
     {
         csharpLiteral = string.Empty;
-        if (expression.Length < 2 || expression[0] != '\'' || !ClosesStringLiteral(expression, expression.Length - 1, '\''))
+        var close = 1;
+        while (close < expression.Length && !ClosesStringLiteral(expression, close, '\''))
+            close++;
+        if (expression.Length < 2 || expression[0] != '\'' || close != expression.Length - 1)
             return false;
 
         csharpLiteral = ToCSharpString(expression);
@@ -878,10 +882,28 @@ public static partial class JavaScriptToCSharpTranspiler
     {
         var depth = 1;
         var index = startIndex;
+        var inString = false;
+        var stringQuote = '\0';
         while (index < source.Length && depth > 0)
         {
             var ch = source[index];
-            if (ch == '{')
+            if (inString)
+            {
+                if (ClosesStringLiteral(source, index, stringQuote))
+                    inString = false;
+            }
+            else if (ch == '"' || ch == '\'')
+            {
+                inString = true;
+                stringQuote = ch;
+            }
+            else if (ch == '/' && index + 1 < source.Length && source[index + 1] == '/')
+            {
+                var lineEnd = source.IndexOf('\n', index);
+                index = lineEnd < 0 ? source.Length : lineEnd;
+                continue;
+            }
+            else if (ch == '{')
                 depth++;
             else if (ch == '}')
             {
@@ -919,6 +941,10 @@ public static partial class JavaScriptToCSharpTranspiler
 
     [GeneratedRegex(@"'(?:\\.|[^'\\])*'", RegexOptions.CultureInvariant)]
     private static partial Regex SingleQuotedStringPattern();
+
+    /// <summary>JS <c>===</c> / <c>!==</c> outside string literals; group 1 is the C# operator.</summary>
+    [GeneratedRegex(@"'(?:\\.|[^'\\])*'|""(?:\\.|[^""\\])*""|([!=]=)=", RegexOptions.CultureInvariant)]
+    private static partial Regex StrictEqualityPattern();
 
     private static readonly (string Js, string CSharp)[] DirectApiMappings =
     {

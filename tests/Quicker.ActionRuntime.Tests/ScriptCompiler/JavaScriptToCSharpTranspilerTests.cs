@@ -14,6 +14,10 @@ public class JavaScriptToCSharpTranspilerTests
     [InlineData("ctx.runStep('k', {});", "ctx.RunStep(\"k\");")]
     [InlineData("for (const __item_1 of ctx.coerceItems(ctx.vars.p)) {\n    }", "foreach (var __item_1 in ctx.CoerceItems(ctx.vars.p)) {")]
     [InlineData("return { a: ctx.vars.a };", "return new { a = ctx.vars.a };")]
+    [InlineData("ctx.runStep('k', { data: 'a' + ctx.vars.x + 'b' });", "ctx.RunStep(\"k\", new { data = \"a\" + ctx.vars.x + \"b\" });")]
+    [InlineData("ctx.vars.a = '}';\n    ctx.vars.b = 'c';", "ctx.vars.b = \"c\";")]
+    [InlineData("// don't close } here\n    ctx.vars.b = 'c';", "ctx.vars.b = \"c\";")]
+    [InlineData("ctx.vars.same = ctx.vars.a === ctx.vars.b && ctx.vars.c !== '===';", "ctx.vars.same = ctx.vars.a == ctx.vars.b && ctx.vars.c != \"===\";")]
     public void TranspilesCompilerLine(string javaScript, string expected)
     {
         Assert.True(JavaScriptToCSharpTranspiler.TryTranspile("function main(ctx) {\n    " + javaScript + "\n}", out var csharp));
