@@ -42,7 +42,8 @@ public sealed class ActionToScriptCompiler
             if (!string.IsNullOrWhiteSpace(variable.Key) && !string.IsNullOrEmpty(variable.DefaultValue))
             {
                 var current = "ctx.vars." + StepLoweringRegistry.ToJsIdentifier(variable.Key);
-                context.Assign(variable.Key, $"{current} ?? {StepLoweringRegistry.ToJsLiteral(variable.DefaultValue)}");
+                var numeric = variable.Type is not (ActionVarType.String or ActionVarType.MultilineString);
+                context.Assign(variable.Key, $"{current} ?? {StepLoweringRegistry.ToJsLiteral(variable.DefaultValue, numeric)}");
             }
         }
 

@@ -34,7 +34,7 @@ internal static class FlowControlLowering
         }
 
         outputVar = output;
-        literalJs = StepLoweringRegistry.ToJsLiteral(input.Value);
+        literalJs = StepLoweringRegistry.ToJsLiteral(input.Value, numeric: true);
         return true;
     }
 
@@ -189,7 +189,7 @@ internal static class FlowControlLowering
             return false;
         }
 
-        var delayJs = StepLoweringRegistry.EmitInputStatic(body, "delayMs", "100");
+        var delayJs = StepLoweringRegistry.EmitInputStatic(body, "delayMs", "100", numeric: true);
         context.Emit($"ctx.flow.timesDelay({countLiteral}, {delayJs});");
         WriteRepeatCountOutput(step, context, countLiteral);
         return true;
@@ -301,7 +301,7 @@ internal static class FlowControlLowering
             return;
         }
 
-        var startJs = StepLoweringRegistry.EmitInputStatic(step, "startIndex", "0");
+        var startJs = StepLoweringRegistry.EmitInputStatic(step, "startIndex", "0", numeric: true);
         context.Assign(countOutput, $"Math.max(0, Number({countLiteral}) - 1) + Number({startJs})");
     }
 

@@ -85,7 +85,7 @@ internal sealed class StepLoweringRegistry
             return false;
         }
 
-        var valueExpression = EmitInput(step, "input");
+        var valueExpression = EmitInput(step, "input", numeric: true);
         string? literalValue = null;
         if (step.InputParams.TryGetValue("input", out var input) && string.IsNullOrWhiteSpace(input.VarKey) && !string.IsNullOrWhiteSpace(input.Value) && !input.Value.StartsWith("$=", StringComparison.Ordinal) && !input.Value.StartsWith("$$", StringComparison.Ordinal))
             literalValue = valueExpression;
@@ -228,8 +228,8 @@ internal sealed class StepLoweringRegistry
         if (!TryGetOutputVar(step, "output", out var outputVar))
             return false;
 
-        var min = EmitInput(step, "min", "0");
-        var max = EmitInput(step, "max", "100");
+        var min = EmitInput(step, "min", "0", numeric: true);
+        var max = EmitInput(step, "max", "100", numeric: true);
         var isInt = EmitInput(step, "isInt", "true");
         context.Assign(outputVar, $"ctx.sys.random({min}, {max}, {isInt})");
         return true;
@@ -395,9 +395,9 @@ internal sealed class StepLoweringRegistry
 
     private static bool LowerRepeat(ActionStep step, CompileContext context, CompileChildrenHandler compileChildren)
     {
-        var count = EmitInput(step, "count", "1");
-        var startIndex = EmitInput(step, "startIndex", "0");
-        var loopDelay = EmitInput(step, "repeatDelayMs", "0");
+        var count = EmitInput(step, "count", "1", numeric: true);
+        var startIndex = EmitInput(step, "startIndex", "0", numeric: true);
+        var loopDelay = EmitInput(step, "repeatDelayMs", "0", numeric: true);
 
         if (FlowControlLowering.TryLowerRepeatAsNative(step, context, count, loopDelay))
             return true;
@@ -437,7 +437,7 @@ internal sealed class StepLoweringRegistry
 
     private static bool LowerDelay(ActionStep step, CompileContext context, CompileChildrenHandler _)
     {
-        var delayValue = EmitInput(step, "delayMs", "100");
+        var delayValue = EmitInput(step, "delayMs", "100", numeric: true);
         context.Emit("ctx.delay(" + delayValue + ");");
         return true;
     }
@@ -597,9 +597,9 @@ internal sealed class StepLoweringRegistry
                && jsExpression[^1] == '\'';
     }
 
-    internal static string EmitInputStatic(ActionStep step, string key, string? defaultLiteral = null)
+    internal static string EmitInputStatic(ActionStep step, string key, string? defaultLiteral = null, bool numeric = false)
     {
-        return EmitInput(step, key, defaultLiteral);
+        return EmitInput(step, key, defaultLiteral, numeric);
     }
 
     internal static string EmitBooleanInputStatic(ActionStep step, string key, string defaultLiteral = "false")
@@ -628,12 +628,12 @@ internal sealed class StepLoweringRegistry
         return defaultLiteral;
     }
 
-    private static string EmitInput(ActionStep step, string key, string? defaultLiteral = null)
+    private static string EmitInput(ActionStep step, string key, string? defaultLiteral = null, bool numeric = false)
     {
         if (!step.InputParams.TryGetValue(key, out var param) || param is null)
             return defaultLiteral ?? "null";
 
-        return EmitParam(param);
+        return EmitParam(param, numeric);
     }
 
     internal static string EmitParamStatic(ActionStepParam param)
@@ -641,7 +641,7 @@ internal sealed class StepLoweringRegistry
         return EmitParam(param);
     }
 
-    private static string EmitParam(ActionStepParam param)
+    private static string EmitParam(ActionStepParam param, bool numeric = false)
     {
         if (!string.IsNullOrWhiteSpace(param.VarKey))
             return "ctx.vars." + ToJsIdentifier(param.VarKey);
@@ -653,7 +653,7 @@ internal sealed class StepLoweringRegistry
         if (raw.StartsWith("$$", StringComparison.Ordinal))
             return "ctx.interpolate(" + ToJsLiteral(raw) + ")";
 
-        return ToJsLiteral(raw);
+        return ToJsLiteral(raw, numeric);
     }
 
     private static string EmitDollarEqualsExpression(string raw, bool booleanContext = false)
@@ -672,7 +672,12 @@ internal sealed class StepLoweringRegistry
             : "ctx.eval(" + ToJsLiteral(raw) + ")";
     }
 
-    internal static string ToJsLiteral(string? value)
+    /// <summary>
+    /// A JS literal for a step's literal text, kept as text as the interpreter reads it. Where <paramref name="numeric"/>
+    /// is set (a count, delay or bound, or an assigned value that later steps may read as a number), a canonical
+    /// number that a JS number holds exactly is written as a number.
+    /// </summary>
+    internal static string ToJsLiteral(string? value, bool numeric = false)
     {
         if (value is null)
             return "null";
@@ -680,12 +685,15 @@ internal sealed class StepLoweringRegistry
         if (bool.TryParse(value, out var b))
             return b ? "true" : "false";
 
-        if (!value.Contains(',')
+        if (numeric
+            && !value.Contains(',')
             && long.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out var l)
-            && l.ToString(CultureInfo.InvariantCulture) == value)
-            return l.ToString();
+            && l.ToString(CultureInfo.InvariantCulture) == value
+            && l is >= -9007199254740991 and <= 9007199254740991)
+            return l.ToString(CultureInfo.InvariantCulture);
 
-        if (!value.Contains(',')
+        if (numeric
+            && !value.Contains(',')
             && double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var d)
             && d.ToString(CultureInfo.InvariantCulture) == value)
             return d.ToString(CultureInfo.InvariantCulture);

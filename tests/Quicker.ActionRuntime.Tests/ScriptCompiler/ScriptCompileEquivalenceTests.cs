@@ -15,6 +15,7 @@ public class ScriptCompileEquivalenceTests
     [InlineData("text")]
     [InlineData("extract")]
     [InlineData("flow")]
+    [InlineData("literal")]
     public void CompiledScriptMatchesRuntime(string family)
     {
         var program = Program(family);
@@ -61,6 +62,15 @@ public class ScriptCompileEquivalenceTests
                 Step("sys:jsonExtract", new() { ["data"] = Var("json"), ["p0"] = "a.b" }, new() { ["v0"] = "b" }),
                 Step("sys:regexExtract", new() { ["data"] = "id=42;id=7", ["pattern"] = @"id=(\d+)", ["getGroup"] = "1" }, new() { ["match1"] = "id" }),
                 Step("sys:textCounter", new() { ["content"] = Var("json") }, new() { ["char"] = "chars" }),
+            ],
+        },
+        // Literal texts that look numeric: more digits than a JS number holds, and digits replaced in a text.
+        "literal" => new XAction
+        {
+            Steps =
+            [
+                Step("sys:assign", new() { ["input"] = "9007199254740993" }, new() { ["output"] = "big" }),
+                Step("sys:strReplace", new() { ["input"] = "since 2023", ["old"] = "2023", ["new"] = "2024" }, new() { ["output"] = "year" }),
             ],
         },
         // Declared defaults, repeat with a count output, a boolean $= condition, if/else and each.
