@@ -123,7 +123,7 @@ internal sealed class StepLoweringRegistry
         var format = EmitInput(step, "formatString", "'{0}'");
         var args = Enumerable.Range(0, 5)
             .Select(index => EmitInput(step, $"p{index}"))
-            .Where(arg => arg != "null")
+            .Reverse().SkipWhile(arg => arg == "null").Reverse()
             .ToArray();
         var expression = args.Length == 0
             ? $"ctx.text.format({format})"
