@@ -244,8 +244,8 @@ public static partial class JavaScriptToCSharpTranspiler
         foreach (var (jsPrefix, csPrefix) in DirectApiMappings)
             transformed = transformed.Replace(jsPrefix, csPrefix, StringComparison.Ordinal);
 
-        transformed = VarsAssignPattern().Replace(transformed, match => "ctx.vars." + match.Groups[1].Value + " =");
-        transformed = VarsReadPattern().Replace(transformed, match => "ctx.vars." + match.Groups[1].Value);
+        transformed = VarsAssignPattern().Replace(transformed, match => "ctx.vars." + FormatAnonymousMemberName(match.Groups[1].Value) + " =");
+        transformed = VarsReadPattern().Replace(transformed, match => "ctx.vars." + FormatAnonymousMemberName(match.Groups[1].Value));
         transformed = TempDictionaryAccessPattern()
             .Replace(transformed, match => match.Groups[1].Value + "[\"" + match.Groups[2].Value + "\"]");
         transformed = ApiMethodPattern().Replace(transformed, match =>
@@ -991,5 +991,10 @@ public static partial class JavaScriptToCSharpTranspiler
         "char", "bool", "byte", "sbyte", "short", "ushort", "int", "uint", "long", "ulong",
         "float", "double", "decimal", "string", "object", "void", "return", "case", "switch",
         "break", "default", "class", "struct", "enum", "new",
+        "abstract", "as", "base", "catch", "checked", "const", "continue", "delegate", "do", "else", "event",
+        "explicit", "extern", "false", "finally", "fixed", "for", "foreach", "goto", "if", "implicit", "in",
+        "interface", "internal", "is", "lock", "namespace", "null", "operator", "out", "override", "params",
+        "private", "protected", "public", "readonly", "ref", "sealed", "sizeof", "stackalloc", "static", "this",
+        "throw", "true", "try", "typeof", "unchecked", "unsafe", "using", "virtual", "volatile", "while",
     };
 }

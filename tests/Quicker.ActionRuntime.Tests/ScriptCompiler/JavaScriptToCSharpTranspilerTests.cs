@@ -14,6 +14,7 @@ public class JavaScriptToCSharpTranspilerTests
     [InlineData("ctx.runStep('k', {});", "ctx.RunStep(\"k\");")]
     [InlineData("for (const __item_1 of ctx.coerceItems(ctx.vars.p)) {\n    }", "foreach (var __item_1 in ctx.CoerceItems(ctx.vars.p)) {")]
     [InlineData("return { a: ctx.vars.a };", "return new { a = ctx.vars.a };")]
+    [InlineData("ctx.vars.out = ctx.vars.in;\n    return { out: ctx.vars.out };", "ctx.vars.@out = ctx.vars.@in;\n  return new { @out = ctx.vars.@out };")]
     [InlineData("ctx.runStep('k', { data: 'a' + ctx.vars.x + 'b' });", "ctx.RunStep(\"k\", new { data = \"a\" + ctx.vars.x + \"b\" });")]
     [InlineData("ctx.vars.a = '}';\n    ctx.vars.b = 'c';", "ctx.vars.b = \"c\";")]
     [InlineData("// don't close } here\n    ctx.vars.b = 'c';", "ctx.vars.b = \"c\";")]
