@@ -40,10 +40,32 @@ public static class CSharpScriptRunnerBuilder
             return NormalizeSnippet(csharpScript.Trim());
         }
 
+        // 字符串字面量与 // 注释内的括号不计层级；反斜杠转义字符串中的下一个字符。
         var depth = 0;
+        var inString = false;
         for (var i = openBrace; i < csharpScript.Length; i++)
         {
-            if (csharpScript[i] == '{')
+            if (inString)
+            {
+                if (csharpScript[i] == '\\')
+                {
+                    i++;
+                }
+                else if (csharpScript[i] == '"')
+                {
+                    inString = false;
+                }
+            }
+            else if (csharpScript[i] == '"')
+            {
+                inString = true;
+            }
+            else if (csharpScript[i] == '/' && i + 1 < csharpScript.Length && csharpScript[i + 1] == '/')
+            {
+                var lineEnd = csharpScript.IndexOf('\n', i);
+                i = lineEnd < 0 ? csharpScript.Length : lineEnd;
+            }
+            else if (csharpScript[i] == '{')
             {
                 depth++;
             }
