@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Microsoft.CodeAnalysis.CSharp;
 
 namespace Quicker.ActionRuntime.ScriptCompiler;
 
@@ -755,7 +756,7 @@ public static partial class JavaScriptToCSharpTranspiler
 
     private static string FormatAnonymousMemberName(string key)
     {
-        return CSharpAnonymousMemberKeywords.Contains(key) ? "@" + key : key;
+        return CSharpAnonymousMemberKeywords.Contains(key) || SyntaxFacts.GetKeywordKind(key) != SyntaxKind.None ? "@" + key : key;
     }
 
     private static bool CanUseAnonymousInitializer(string entries)
@@ -991,10 +992,5 @@ public static partial class JavaScriptToCSharpTranspiler
         "char", "bool", "byte", "sbyte", "short", "ushort", "int", "uint", "long", "ulong",
         "float", "double", "decimal", "string", "object", "void", "return", "case", "switch",
         "break", "default", "class", "struct", "enum", "new",
-        "abstract", "as", "base", "catch", "checked", "const", "continue", "delegate", "do", "else", "event",
-        "explicit", "extern", "false", "finally", "fixed", "for", "foreach", "goto", "if", "implicit", "in",
-        "interface", "internal", "is", "lock", "namespace", "null", "operator", "out", "override", "params",
-        "private", "protected", "public", "readonly", "ref", "sealed", "sizeof", "stackalloc", "static", "this",
-        "throw", "true", "try", "typeof", "unchecked", "unsafe", "using", "virtual", "volatile", "while",
     };
 }
