@@ -106,7 +106,8 @@ public static class FileOperationOutputCatalog
         var value = param.Value ?? string.Empty;
         if (value.StartsWith("$=", StringComparison.Ordinal))
         {
-            return $"ctx.GetVar({CsStringLiteral(value[2..].Trim())})";
+            // A plain variable name is read as that variable; any other expression is evaluated.
+            return Text.JsonExtractOutputCatalog.EmitStepInputExpression(step, inputKey);
         }
 
         if (value.StartsWith("$$", StringComparison.Ordinal))

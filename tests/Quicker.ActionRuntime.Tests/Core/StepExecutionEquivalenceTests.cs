@@ -238,6 +238,8 @@ public class StepExecutionEquivalenceTests
                 Step("sys:regexExtract", new() { ["data"] = "ab12", ["pattern"] = Var("pat") }, new() { ["match1"] = "m1" }),
                 Step("sys:regexExtract", new() { ["data"] = "ab34", ["pattern"] = "$={pat}" }, new() { ["match1"] = "m2" }),
                 Step("sys:checkPathExists", new() { ["path"] = $"$=@\"{Path.GetTempPath()}\"" }, new() { ["isExists"] = "e" }),
+                Step("sys:fileOperation", new() { ["type"] = "makeDir", ["path"] = $"$=@\"{TempDir}\"" }),
+                Step("sys:fileOperation", new() { ["type"] = "deleteEmptyFolder", ["path"] = TempDir }),
                 Step("sys:jsonExtract", new() { ["data"] = """{"x":1}""", ["p0"] = "" }, new() { ["v0"] = "j" }),
                 Step("sys:evalexpression", new() { ["expression"] = Var("expr") }, new() { ["output"] = "sum" }),
             ],
