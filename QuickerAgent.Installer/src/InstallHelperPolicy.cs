@@ -226,10 +226,10 @@ namespace QuickerAgent.Installer
                         // catch.
                         if (!entry.Identity.Same(entry.Lease.ReadIdentity()))
                             return new ProcessStopResult(false, "PROCESS_IDENTITY_CHANGED", requests);
-                        bool daemonExited = entry.Lease.HasExited;
+                        bool exited = entry.Lease.HasExited;
                         if (platform.MonotonicMilliseconds >= deadline)
                             return new ProcessStopResult(false, "OWNERSHIP_CHECK_TIMEOUT", requests);
-                        if (!daemonExited)
+                        if (!exited)
                         {
                             seenRunning = true;
                             if (!allowClose)
