@@ -57,22 +57,19 @@ public sealed class ScriptUiApi
             Buttons = ReadString(inputs, "buttons") ?? "OKCancel",
             Icon = ReadString(inputs, "icon") ?? "Question",
         });
-        var map = (Dictionary<string, object?>)result;
 
-        return System.Convert.ToBoolean(map["okOrYes"]);
+        return System.Convert.ToBoolean(result["okOrYes"]);
     }
 
     public string? Prompt(string message, object? options = null)
     {
         var inputs = ScriptApiOptions.CreateInputs(options);
-        var prompt = UiOperations.Prompt(_hostServices, message, new PromptOptions
+        return UiOperations.Prompt(_hostServices, message, new PromptOptions
         {
             DefaultValue = ReadString(inputs, "defaultValue"),
             Title = ReadString(inputs, "title"),
             Prompt = ReadString(inputs, "prompt"),
         });
-
-        return prompt;
     }
 
     private static string? ReadString(IReadOnlyDictionary<string, object?> map, string key)
