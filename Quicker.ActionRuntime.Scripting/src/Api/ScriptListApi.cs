@@ -98,8 +98,7 @@ public sealed class ScriptListApi
     /// <summary>Join list items with separator。/// </summary>
     public string Join(object? list, string separator = ",")
     {
-        var result = _ctx.Text.Join(list, separator);
-        return result?.ToString() ?? string.Empty;
+        return _ctx.Text.Join(list, separator) ?? string.Empty;
     }
 
     /// <summary>Map each item using a callback。Callback receives (item, index)。/// </summary>
