@@ -62,7 +62,7 @@ public static class WireActionJsonFormatter
     }
 
     /// <summary>
-    /// Raw stepJson Q.4 flat row (no outer wrapper).
+    /// Raw stepJson flat row (no outer wrapper).
     /// </summary>
     public static string FormatWireStepInput(string? rawStepJson)
     {
