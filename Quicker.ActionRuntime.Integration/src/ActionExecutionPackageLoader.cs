@@ -51,8 +51,8 @@ public static class ActionExecutionPackageLoader
 
         // Only this branch prefixes the error with the source path, or with "input" when no path
         // was given.
-        if (!XActionProgramJson.TryParse(obj, out var plainProgram, out var err2))
-            throw new InvalidOperationException((string.IsNullOrWhiteSpace(sourcePath) ? "input" : sourcePath) + ": " + (err2 ?? "Invalid xaction JSON."));
+        if (!XActionProgramJson.TryParse(obj, out var plainProgram, out var plainError))
+            throw new InvalidOperationException((string.IsNullOrWhiteSpace(sourcePath) ? "input" : sourcePath) + ": " + (plainError ?? "Invalid xaction JSON."));
 
         return new ActionExecutionPackage { Program = plainProgram };
     }
