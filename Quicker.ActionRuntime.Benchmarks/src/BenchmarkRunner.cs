@@ -225,10 +225,8 @@ public sealed class BenchmarkRunner
 
         foreach (var outputKey in scenario.EquivalenceKeys)
         {
-            var leftValue = jsonResult.OutputVars?.GetValueOrDefault(outputKey);
-            var left = NormalizeValue(leftValue);
-            var rightValue = scriptResult.OutputVars?.GetValueOrDefault(outputKey);
-            var right = NormalizeValue(rightValue);
+            var left = NormalizeValue(jsonResult.OutputVars?.GetValueOrDefault(outputKey));
+            var right = NormalizeValue(scriptResult.OutputVars?.GetValueOrDefault(outputKey));
             if (!string.Equals(left, right, StringComparison.Ordinal))
             {
                 return (false, $"Output mismatch for '{outputKey}': json='{left}' script='{right}'");
