@@ -5,7 +5,7 @@ using Quicker.ActionRuntime.Abstractions.Models;
 namespace Quicker.ActionRuntime.ScriptCompiler;
 
 /// <summary>
-/// 阶段 3-1：将 <c>ActionStep</c> 下沉成
+/// 将 <c>ActionStep</c> 下沉成
 /// <c>ctx.runStep(key, inputs, outputs)</c> 调用。
 /// <para>
 /// 写法约定：
