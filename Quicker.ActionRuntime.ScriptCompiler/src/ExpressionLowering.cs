@@ -99,27 +99,27 @@ internal static class ExpressionLowering
 
     private static bool IsSafeBooleanExpression(string expression)
     {
-        var prefixAllowed =
+        var allCharsAllowed =
             expression.All(ch =>
                 char.IsLetterOrDigit(ch) || ch == ' ' || ch == '.' || ch == '_' || ch == '+'
                 || ch == '-' || ch == '*' || ch == '/' || ch == '%' || ch == '('
                 || ch == ')' || ch == '!' || ch == '&' || ch == '|' || ch == '<'
                 || ch == '>' || ch == '=' || ch == '?' || ch == '"');
 
-        return prefixAllowed
+        return allCharsAllowed
             && !expression.Contains('{', System.StringComparison.Ordinal)
             && !expression.Contains('}', System.StringComparison.Ordinal);
     }
 
     private static bool IsSafeNumericExpression(string expression)
     {
-        var prefixAllowed =
+        var allCharsAllowed =
             expression.All(ch =>
                 char.IsLetterOrDigit(ch) || ch == ' ' || ch == '.' || ch == '_' || ch == '+'
                 || ch == '-' || ch == '*' || ch == '/' || ch == '%' || ch == '(' || ch == ')'
                 || ch == '?' || ch == '"');
 
-        return prefixAllowed
+        return allCharsAllowed
             && !expression.Contains('{', System.StringComparison.Ordinal)
             && !expression.Contains('}', System.StringComparison.Ordinal);
     }
