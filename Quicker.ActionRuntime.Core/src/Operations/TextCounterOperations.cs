@@ -36,11 +36,11 @@ public static class TextCounterOperations
     {
         ArgumentNullException.ThrowIfNull(request);
         // Null content is treated as empty, so every count is zero in that case.
-        var (line, charCount, visableCharCount, cnCnt) = Count(request.Content ?? string.Empty);
+        var (line, charCount, visibleCharCount, cnCnt) = Count(request.Content ?? string.Empty);
         var result = new Dictionary<string, object?>(StringComparer.OrdinalIgnoreCase);
         if (request.IncludeLine) result["line"] = line;
         if (request.IncludeChar) result["char"] = charCount;
-        if (request.IncludeVisibleChar) result["visableChar"] = visableCharCount;
+        if (request.IncludeVisibleChar) result["visableChar"] = visibleCharCount;
         if (request.IncludeCnChar) result["cnChar"] = cnCnt;
         return TextCounterResult.Ok(result);
     }
@@ -52,7 +52,7 @@ public static class TextCounterOperations
 
         var line = 1;
         var charCnt = 0;
-        var visableCharCnt = 0;
+        var visibleCharCnt = 0;
         var cnCnt = 0;
         foreach (var ch in content!.EnumerateRunes())
         {
@@ -61,13 +61,13 @@ public static class TextCounterOperations
             // 排除控制字符、空白字符与零宽字符。
             if (!Rune.IsControl(ch) && !Rune.IsWhiteSpace(ch) && !IsZeroWidthChar(ch.Value))
             {
-                visableCharCnt++;
+                visibleCharCnt++;
             }
 
             if (IsChineseCharacter(ch.Value)) cnCnt++;
         }
 
-        return (line, charCnt, visableCharCnt, cnCnt);
+        return (line, charCnt, visibleCharCnt, cnCnt);
     }
 
     private static bool IsChineseCharacter(int ch)
