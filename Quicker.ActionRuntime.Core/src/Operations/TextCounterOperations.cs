@@ -72,12 +72,11 @@ public static class TextCounterOperations
 
     private static bool IsChineseCharacter(int ch)
     {
-        var unicode = ch;
         // Each row is an inclusive [start, end] pair, and the check stops at the first range that
         // contains the character.
         for (var i = 0; i < ChineseUnicodeRanges.GetLength(0); i++)
         {
-            if (unicode >= ChineseUnicodeRanges[i, 0] && unicode <= ChineseUnicodeRanges[i, 1])
+            if (ch >= ChineseUnicodeRanges[i, 0] && ch <= ChineseUnicodeRanges[i, 1])
                 return true;
         }
 
