@@ -65,15 +65,15 @@ public static class EncOperations
         // instance once its single hash is computed.
         return hashType.ToUpperInvariant() switch
         {
-            "MD5" => CryptoHelpers(MD5.Create(), input),
-            "SHA1" => CryptoHelpers(SHA1.Create(), input),
-            "SHA256" => CryptoHelpers(SHA256.Create(), input),
-            "SHA384" => CryptoHelpers(SHA384.Create(), input),
-            "SHA512" => CryptoHelpers(SHA512.Create(), input),
+            "MD5" => ComputeHashCore(MD5.Create(), input),
+            "SHA1" => ComputeHashCore(SHA1.Create(), input),
+            "SHA256" => ComputeHashCore(SHA256.Create(), input),
+            "SHA384" => ComputeHashCore(SHA384.Create(), input),
+            "SHA512" => ComputeHashCore(SHA512.Create(), input),
             _ => throw new InvalidOperationException($"Unsupported hash algorithm: {hashType}")
         };
 
-        static byte[] CryptoHelpers(HashAlgorithm algorithm, byte[] data)
+        static byte[] ComputeHashCore(HashAlgorithm algorithm, byte[] data)
         {
             using var _ = algorithm;
             return algorithm.ComputeHash(data);
