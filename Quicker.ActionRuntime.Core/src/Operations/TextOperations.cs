@@ -159,7 +159,7 @@ public static class TextOperations
     {
         // A null template becomes "{0}", so the result is just the first argument.
         var format = request.Format ?? "{0}";
-        var values = (object[]?)request.Args ?? [];
+        var values = request.Args ?? [];
         // Arguments are copied into exactly five slots. Extra arguments are dropped and missing
         // ones stay null, which formats as empty, so Format("{0}-{1}", "a") gives "a-". A
         // placeholder of {5} or higher throws FormatException.
