@@ -4,7 +4,7 @@ using Quicker.ActionRuntime.Abstractions.Operations.Host;
 namespace Quicker.ActionRuntime.Abstractions;
 
 /// <summary>
-/// 运行引擎宿主端能力接口，对应 runtime-engine.md §4.1.3 / §4.1.5。
+/// 运行引擎宿主端能力接口。
 /// Abstractions 只描述契约；WPF 通知、具体窗口和剪贴板实现由宿主项注入。
 /// </summary>
 public interface IHostServices

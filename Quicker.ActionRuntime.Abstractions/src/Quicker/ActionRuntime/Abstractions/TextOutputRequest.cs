@@ -10,7 +10,7 @@ namespace Quicker.ActionRuntime.Abstractions;
 
 /// <summary>
 /// RE-equivalent parameters for sending text to the foreground window
-/// (runtime-engine.md §4.2 / <c>ProViewService.SendText</c>).
+/// (<c>ProViewService.SendText</c>).
 /// </summary>
 public sealed class TextOutputRequest
 {

@@ -1,7 +1,7 @@
 namespace Quicker.ActionRuntime.Abstractions.Scripting;
 
 /// <summary>
-/// 外部脚本步骤（R-2，runtime-engine-instructions.md §11.3 / §12）的高层执行选项，
+/// 外部脚本步骤的高层执行选项，
 /// 由 <see cref="IScriptRunner"/> 实现消费；实现方或宿主若需要
 /// 额外可配置项，再单独扩展，不在这里平铺。
 /// </summary>

@@ -7,8 +7,7 @@ using System.Collections.Generic;
 namespace Quicker.ActionRuntime.Abstractions.Scripting;
 
 /// <summary>
-/// RE <c>ScriptExecutionResult</c>（runtime-engine-instructions.md §12.3 写的是
-/// <c>IsSuccess/ExitCode/ErrorMessage/ReturnValues</c>）；仅作为
+/// RE <c>ScriptExecutionResult</c>（<c>IsSuccess/ExitCode/ErrorMessage/ReturnValues</c>）；仅作为
 /// <c>ExecuteScriptCode</c> 与宿主实现之间的传输模型，不替代 ExecuteCSharp 复用的强类型
 /// <c>Operations.Scripting.ScriptExecutionResult</c>。
 /// </summary>
