@@ -3,7 +3,7 @@ using Quicker.ActionRuntime.Abstractions;
 namespace Quicker.ActionRuntime.Core.Compilation;
 
 /// <summary>
-/// 强类型变量容器基类，用于 SpecificInputGenerator 生成的编译程序（Plan v2 §12.2）。
+/// 强类型变量容器基类，用于 SpecificInputGenerator 生成的编译程序。
 /// </summary>
 /// <seealso cref="ICompiledProgramVars"/>
 public abstract class CompiledProgramVars : ICompiledProgramVars

@@ -3,7 +3,7 @@ using Quicker.ActionRuntime.Abstractions.Models;
 
 namespace Quicker.ActionRuntime.Core.Compilation;
 
-/// <summary>解析/序列化单步 JSON，供 Roslyn 编译模块使用（Plan v2 §12.2）。</summary>
+/// <summary>解析/序列化单步 JSON，供 Roslyn 编译模块使用。</summary>
 public static class CompiledStepJson
 {
     private static readonly JsonSerializerSettings Settings = new JsonSerializerSettings
