@@ -6,7 +6,7 @@ using Quicker.ActionRuntime.Core.Codegen;
 namespace Quicker.ActionRuntime.Core.Compilation;
 
 /// <summary>
-/// 按指纹缓存已编译的程序 runner（R1-5）。支持 L1（内存）+ L2（磁盘）二级缓存（R1-4）。
+/// 按指纹缓存已编译的程序 runner。支持 L1（内存）+ L2（磁盘）二级缓存。
 /// </summary>
 public sealed class CompiledProgramCache
 {
@@ -155,7 +155,7 @@ public sealed class CompiledProgramCache
         return result;
     }
 
-    /// <summary>后台预编译 <see cref="XAction"/> 主步骤与子程序（R1-5-4）。</summary>
+    /// <summary>后台预编译 <see cref="XAction"/> 主步骤与子程序。</summary>
     /// <remarks>已缓存 miss/成功状态的 program，再次调用直接命中 cache.GetOrCompile 返回。</remarks>
     public int WarmFromProgram(XAction program)
     {

@@ -1,6 +1,6 @@
 namespace Quicker.ActionRuntime.Core.Compilation;
 
-/// <summary>宿主在进程早期调用，确保 Quicker Desktop 默认启用持久编译缓存（R1-4）。</summary>
+/// <summary>宿主在进程早期调用，确保 Quicker Desktop 默认启用持久编译缓存。</summary>
 public static class CompiledProgramCacheBootstrap
 {
     private static int _quickerDesktopEnabled;

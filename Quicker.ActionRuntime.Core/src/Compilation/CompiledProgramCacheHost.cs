@@ -1,6 +1,6 @@
 namespace Quicker.ActionRuntime.Core.Compilation;
 
-/// <summary>进程级编译缓存单例（R1-4）。</summary>
+/// <summary>进程级编译缓存单例。</summary>
 public static class CompiledProgramCacheHost
 {
     private static readonly Lazy<CompiledProgramCache> SharedLazy = new(CreateShared);

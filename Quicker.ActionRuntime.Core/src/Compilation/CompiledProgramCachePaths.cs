@@ -1,6 +1,6 @@
 namespace Quicker.ActionRuntime.Core.Compilation;
 
-/// <summary>编译缓存目录与开关解析（R1-4）。</summary>
+/// <summary>编译缓存目录与开关解析。</summary>
 public static class CompiledProgramCachePaths
 {
     /// <summary>环境变量：覆盖默认磁盘缓存目录。</summary>

@@ -1,6 +1,6 @@
 namespace Quicker.ActionRuntime.Core.Compilation;
 
-/// <summary>程序编译缓存观测指标（R1-4 / R1-5）。</summary>
+/// <summary>程序编译缓存观测指标。</summary>
 public sealed class CompiledProgramCacheStats
 {
     /// <summary>L1 内存缓存条目数。</summary>
