@@ -33,7 +33,7 @@ public static class ActionProgramCompiler
             return new ProgramCompilationResult { IsSuccess = false, SourceCode = draft.SourceCode, Diagnostics = compiled.Diagnostics };
         }
 
-        var result = new ProgramCompilationResult
+        return new ProgramCompilationResult
         {
             IsSuccess = true,
             Runner = compiled.Runner,
@@ -45,6 +45,5 @@ public static class ActionProgramCompiler
                 ? ["Interpretive fallback steps: " + string.Join(", ", draft.FallbackStepKeys)]
                 : []
         };
-        return result;
     }
 }

@@ -52,7 +52,7 @@ public static class CompiledSubProgramSupport
     // The cast and child-scope creation sit before the try, so an exception here leaves the method
     // rather than becoming an error record. The using disposes the child when the method returns,
     // after outputs have been copied.
-    var parentRuntime = (RuntimeContext)context.AsRuntime();
+    var parentRuntime = context.AsRuntime();
     using RuntimeContext child = parentRuntime.CreateChildScope(subProgram);
 
     try
@@ -114,7 +114,7 @@ public static class CompiledSubProgramSupport
       return new SubProgramExecutionError($"未找到子程序：{subProgramName}", ActionStopFlag.Failed);
     }
 
-    var parentRuntime = (RuntimeContext)context.AsRuntime();
+    var parentRuntime = context.AsRuntime();
     using RuntimeContext child = parentRuntime.CreateChildScope(subProgram);
 
     try

@@ -70,7 +70,6 @@ internal static class CompiledVarTypeMapper
   /// </summary>
   public static string FormatLoadRhs(string getVarExpression, ActionVarType type)
   {
-    TypeSpec spec = GetSpec(type);
     return type switch
     {
       ActionVarType.Long => $"Convert.ToInt64({getVarExpression} ?? 0L)",
