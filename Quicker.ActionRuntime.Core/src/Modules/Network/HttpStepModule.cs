@@ -41,8 +41,7 @@ public sealed class HttpStepModule : RuntimeAttributeStepModule<HttpStepModule.P
         // each run.
         if (!p.Context.Operations.TryGet<IHttpOperations>(out var resolvedHttpOperations))
         {
-            IHttpOperations fallbackHttpOperations = new HttpOperationsService();
-            httpOperations = fallbackHttpOperations;
+            httpOperations = new HttpOperationsService();
         }
         else
         {
