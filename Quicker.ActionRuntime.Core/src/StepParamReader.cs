@@ -17,8 +17,7 @@ internal static class StepParamReader
 
     public static string ReadInputString(IRuntimeContext context, ActionStep step, string key)
     {
-        var value = ReadInput(context, step, key);
-        return value?.ToString();
+        return ReadInput(context, step, key)?.ToString();
     }
 
     /// <summary>
