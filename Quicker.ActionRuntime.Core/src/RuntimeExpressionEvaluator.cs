@@ -215,7 +215,7 @@ internal sealed class RuntimeExpressionEvaluator
     private static HashSet<string> GetKnownExpressionVariableKeys(IRuntimeContext context)
     {
         var keys = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { QuickerInParamKey };
-        foreach (var key in ((IDictionary<string, object>)context.GetVariables()).Keys)
+        foreach (var key in context.GetVariables().Keys)
         {
             if (!string.IsNullOrWhiteSpace(key))
             {
