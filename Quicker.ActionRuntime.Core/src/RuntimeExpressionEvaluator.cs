@@ -68,8 +68,7 @@ internal sealed class RuntimeExpressionEvaluator
         variableDict._context = new RuntimeExpressionContext(context);
         if (context.IsDebugging)
         {
-            var debugDict = (VariableDictionary)variableDict;
-            context.Logger.Info("变量字典内容: " + debugDict.GetDebugInfo());
+            context.Logger.Info("变量字典内容: " + ((VariableDictionary)variableDict).GetDebugInfo());
             context.Logger.Info("处理后的表达式: " + expression);
         }
 
@@ -258,8 +257,7 @@ internal sealed class RuntimeExpressionEvaluator
         }
 
         var clipText = context.HostServices.TryGetClipboardText() ?? string.Empty;
-        var sharedDict = (VariableDictionary)variableDict;
-        sharedDict.SetProperty(ClipTextVariable, clipText);
+        ((VariableDictionary)variableDict).SetProperty(ClipTextVariable, clipText);
         return expression.Replace(ClipTextToken, ClipTextVariable, StringComparison.Ordinal);
     }
 
@@ -284,8 +282,7 @@ internal sealed class RuntimeExpressionEvaluator
                     context.Logger.Warning($"变量 {varName} 的值为 null，可能会造成表达式解析出错。");
                 }
 
-                var sharedDict = (VariableDictionary)variableDict;
-                sharedDict.SetProperty(dynamicVar, value);
+                ((VariableDictionary)variableDict).SetProperty(dynamicVar, value);
             }
 
             return dynamicVar;
@@ -336,8 +333,7 @@ internal sealed class RuntimeExpressionEvaluator
 
     private static string ReplaceVariableTokens(string expression, IRuntimeContext context, dynamic variableDict)
     {
-        var definedVars = GetKnownExpressionVariableKeys(context);
-        return ReplaceVariableTokens(expression, context, variableDict, definedVars);
+        return ReplaceVariableTokens(expression, context, variableDict, GetKnownExpressionVariableKeys(context));
     }
 
     private static string ReplaceVariableTokens(string expression, IRuntimeContext context, dynamic variableDict, IReadOnlySet<string> knownKeys)
@@ -481,8 +477,7 @@ internal sealed class RuntimeExpressionEvaluator
                 context.Logger.Warning($"变量 {varName} 的值为 null，可能会造成表达式解析出错。");
             }
 
-            var sharedDict = (VariableDictionary)variableDict;
-            sharedDict.SetProperty(dynamicVar, value);
+            ((VariableDictionary)variableDict).SetProperty(dynamicVar, value);
             expression = expression.Replace(token, dynamicVar, StringComparison.Ordinal);
         }
 
@@ -513,8 +508,7 @@ internal sealed class RuntimeExpressionEvaluator
                 context.Logger.Warning($"变量 {varName} 的值为 null，可能会造成表达式解析出错。");
             }
 
-            var sharedDict = (VariableDictionary)variableDict;
-            sharedDict.SetProperty(dynamicVar, value);
+            ((VariableDictionary)variableDict).SetProperty(dynamicVar, value);
             return dynamicVar;
         });
     }
